@@ -1,0 +1,9 @@
+class Module
+{
+  /// <summary>
+  /// Returns its argument unchanged.
+  /// </summary>
+  public static int t(int i){
+    return i;
+  }
+}
