@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Himado = CommentTools.Himado.HimaUtl;
+using HimaUtl = CommentTools.Himado.HimaUtl;
 
 namespace CommentTools
 {
@@ -10,22 +10,22 @@ namespace CommentTools
         {
             // The update page address is fixed here; the text returned is whatever that page
             // serves.
-            return await Himado.GetCPPlgPage("http://updates.example/cp/cp_update.html");
+            return await HimaUtl.GetCPPlgPage("http://updates.example/cp/cp_update.html");
         }
 
         public static async Task<string> hima_GetMovieInfoAsync(string MovieId)
         {
-            return await Himado.GetMovieInfoAsync(MovieId);
+            return await HimaUtl.GetMovieInfoAsync(MovieId);
         }
 
         public static async Task<System.Xml.XmlDocument> hima_GetGroupFromMovieIdAsync(string MovieId)
         {
-            return await Himado.GroupSearchFromMovieIdAsync(MovieId);
+            return await HimaUtl.GroupSearchFromMovieIdAsync(MovieId);
         }
 
         public static async Task<System.Xml.XmlDocument> hima_GetGroupFromMovieNameAsync(string MovieName)
         {
-            return await Himado.GroupSearchFromMovieNameAsync(MovieName);
+            return await HimaUtl.GroupSearchFromMovieNameAsync(MovieName);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace CommentTools
 
         public static string hima_GetMovieId(System.Xml.XmlDocument GroupXml)
         {
-            return Himado.GetMovieId(GroupXml);
+            return HimaUtl.GetMovieId(GroupXml);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace CommentTools
         /// </summary>
         public static GroupId[] hima_GetGroupIds(System.Xml.XmlDocument GroupXml)
         {
-            CommentTools.Himado.GroupId[] hgrps = Himado.GetGroupIds(GroupXml);
+            CommentTools.Himado.GroupId[] hgrps = HimaUtl.GetGroupIds(GroupXml);
             GroupId[] grps = new GroupId[hgrps.Length];
             for (int index = 0; index < grps.Length; index++)
             {
@@ -78,9 +78,9 @@ namespace CommentTools
             // least two groups; a single group, or the flag off, falls back to the plain download,
             // which ignores last_res.
             if(is20141205 && groupIds.Length>=2)
-              return await Himado.GetCommentAsync2(groupIds, last_res, DownloadMax);
+              return await HimaUtl.GetCommentAsync2(groupIds, last_res, DownloadMax);
             else
-              return await Himado.GetCommentAsync(groupIds, DownloadMax, false);
+              return await HimaUtl.GetCommentAsync(groupIds, DownloadMax, false);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace CommentTools
         /// </summary>
         public static async Task hima_PostCommentAsync(string MovieId, long Vpos, string Mail, string Comment)
         {
-            await Himado.PostCommentAsync(MovieId, Vpos, Mail, Comment);
+            await HimaUtl.PostCommentAsync(MovieId, Vpos, Mail, Comment);
         }
     } // class Cometan
 }//namespace CommentTools
