@@ -287,30 +287,6 @@ namespace Cometan
         }
 
         /// <summary>
-        /// Milliseconds since 1970-01-01 UTC; EPOCH is that instant in .NET ticks.
-        /// </summary>
-        public class UnixEpochTime
-        {
-            public static long now()
-            {
-                DateTime now = DateTime.Now;
-                DateTime utcnow = now.ToUniversalTime();
-                return (utcnow.Ticks - EPOCH) / TimeSpan.TicksPerMillisecond;
-            }
-
-            /// <summary>
-            /// Expects a tick count for a UTC DateTime; local ticks would be offset by the time
-            /// zone.
-            /// </summary>
-            public static long toUnixEpochTime(long time)
-            {
-                return (time - EPOCH) / TimeSpan.TicksPerMillisecond;
-            }
-
-            public const long EPOCH = 621355968000000000L;  // UNIXエポック時刻 (Ticks)
-        }
-
-        /// <summary>
         /// Drops C0 control characters and DEL but keeps line feeds, so tabs and carriage returns
         /// vanish too. Characters such as these are rejected by the XML parser.
         /// </summary>
@@ -372,7 +348,7 @@ namespace Cometan
                 // 12345.0 ms is sent as 1234.
                 body += "&vpos=" + ((int)(vpos / 10)).ToString();
                 // Post time is sent in whole seconds since the Unix epoch.
-                body += "&adddate=" + (UnixEpochTime.now() / 1000).ToString();
+                body += "&adddate=" + (Cometan2.UnixEpochTime.now() / 1000).ToString();
 
                 body += "&mail=" + HttpUtility.UrlEncode(command, enc);
                 body += "&comment=" + HttpUtility.UrlEncode(comment, enc);
@@ -851,4 +827,39 @@ namespace Cometan
 
 
 
+}
+
+namespace Cometan2
+{
+    /// <summary>
+    /// Milliseconds since 1970-01-01 UTC; EPOCH is that instant in .NET ticks.
+    /// </summary>
+    public class UnixEpochTime
+    {
+        public static long now()
+        {
+            DateTime now = DateTime.Now;
+            DateTime utcnow = now.ToUniversalTime();
+            return (utcnow.Ticks - EPOCH) / TimeSpan.TicksPerMillisecond;
+        }
+
+        /// <summary>
+        /// Expects a tick count for a UTC DateTime; local ticks would be offset by the time
+        /// zone.
+        /// </summary>
+        public static long toUnixEpochTime(long time)
+        {
+            return (time - EPOCH) / TimeSpan.TicksPerMillisecond;
+        }
+
+        /// <summary>
+        /// Unix seconds as local time.
+        /// </summary>
+        public static DateTime FromUnixTime(long seconds)
+        {
+            return new DateTime(EPOCH + seconds * TimeSpan.TicksPerSecond, DateTimeKind.Utc).ToLocalTime();
+        }
+
+        public const long EPOCH = 621355968000000000L;  // UNIXエポック時刻 (Ticks)
+    }
 }

@@ -768,7 +768,7 @@ namespace Cometan2
         /// <returns></returns>
         private static string Get_RawString(XmlDocument dom)
         {
-            StringWriter2 sw = new StringWriter2();
+            Utf8StringWriter sw = new Utf8StringWriter();
             TextWriter tr = sw;
             var s = "";
 
@@ -779,24 +779,24 @@ namespace Cometan2
             return s;
         }
 
-        /// <summary>
-        /// utf-8固定のStringWriter
-        /// </summary>
-        private class StringWriter2 : StringWriter
-        {
-            /// <summary>
-            /// XmlDocument.Save writes the writer's Encoding into the XML declaration. A plain
-            /// StringWriter reports UTF-16, so this override makes the declaration say utf-8.
-            /// </summary>
-            public override System.Text.Encoding Encoding
-            {
-                get
-                {
-                    return System.Text.Encoding.UTF8;
-                }
-            }
-        }
-
 		#endregion
 	}
+
+    /// <summary>
+    /// utf-8固定のStringWriter
+    /// </summary>
+    public class Utf8StringWriter : StringWriter
+    {
+        /// <summary>
+        /// XmlDocument.Save writes the writer's Encoding into the XML declaration. A plain
+        /// StringWriter reports UTF-16, so this override makes the declaration say utf-8.
+        /// </summary>
+        public override System.Text.Encoding Encoding
+        {
+            get
+            {
+                return System.Text.Encoding.UTF8;
+            }
+        }
+    }
 }

@@ -56,7 +56,7 @@ namespace Cometan2
       //XMLのデータを出力
       public static string ToStringXml(XmlDocument doc)
       {
-         Utf8Writer u = new Utf8Writer();
+         Utf8StringWriter u = new Utf8StringWriter();
          doc.Save(u);
          string st = u.ToString();
          u.Close();
