@@ -188,7 +188,7 @@ namespace Cometan2
             if (!this.IsLoading)
             {
                 this.IsLoading = true;
-                Cometan.GroupId[] gid = null;
+                global::CommentTools.Cometan.GroupId[] gid = null;
                 try
                 {
                     if (this.com != null)
@@ -271,7 +271,7 @@ namespace Cometan2
                         // current_xml is replaced only on this path. A cancel leaves the previous
                         // value in place.
                         this.timer_Loading.Start();
-                        this.current_xml = await Cometan.hima_GetCommentAsync(this.groupWindow.rslt.ToArray(), this.groupWindow.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
+                        this.current_xml = await global::CommentTools.Cometan.hima_GetCommentAsync(this.groupWindow.rslt.ToArray(), this.groupWindow.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
                         return last_id;
                     }
                     else
