@@ -74,7 +74,7 @@ namespace Cometan2 {
 		public int telop_mediaPos = 0;
 		public int telop_size = 8;
 		public int telop_speed = 4;
-		public int telop_row = 10;
+		public int telop_row = 0;
 		public int telop_opacity = 100;
 		public int telop_viewMax = 50;
 		public int telop_Color = 0;
@@ -161,7 +161,7 @@ namespace Cometan2 {
 		public int NG_shareComm = 0;
 		public int NG_length = 100;
 		public int NG_same = 10;
-		public int NG_mini = 2;
+		public int NG_mini = 50;
 		public bool NG_click = false;
 		public int NG_nicoScore = 0;
 
