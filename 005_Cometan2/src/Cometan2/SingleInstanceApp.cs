@@ -56,7 +56,6 @@ namespace SingleInstanceApp {
 }
 
 namespace RemoteObject {
-	[Serializable]
 	public class RemoteEventArgs : EventArgs {
 		public string[] CommandArgs { get; set; }
 	}
