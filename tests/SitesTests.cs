@@ -104,10 +104,10 @@ namespace Tests
             Assert.False(refused.isLogin);
 
             var nosub = Plugin("nosub");
-            await nosub.PostCommentAsync("101", "nosub post", "big shita pink", 12345);
+            await nosub.PostCommentAsync("101", "nosub <post> & 1+1", "big shita pink", 12345);
             Assert.True(nosub.isLogin);
             var chat = Last(await nosub.GetCommentAsync("101", 1000));
-            Assert.Equal("nosub post", chat.InnerText);
+            Assert.Equal("nosub <post> & 1+1", chat.InnerText);
             Assert.Equal("big shita #ff8080", chat.GetAttribute("mail"));
             Assert.Equal("12340", chat.GetAttribute("vpos"));
             Assert.InRange(long.Parse(chat.GetAttribute("date")), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);

@@ -86,8 +86,7 @@ namespace nosub
             string color = arg.color;
             string nowdatetime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-            // The text is HTML-encoded here but not URL-encoded, so '&' or '+' in the result stays
-            // raw in the form body.
+            // The text is HTML-encoded here, then URL-encoded into the form body.
             Comment = WebUtility.HtmlEncode(Comment);
             // Vpos comes in hundredths of a second and the server takes seconds with one decimal.
             // The integer division drops the last digit first, so 12345 becomes 1234 and then
@@ -99,7 +98,7 @@ namespace nosub
             postData = postData + "&playerID=" + vid;
             postData = postData + "&mode=" + mode;
             postData = postData + "&color=" + color;
-            postData = postData + "&message=" + Comment;
+            postData = postData + "&message=" + WebUtility.UrlEncode(Comment);
             postData = postData + "&playTime=" + tt1.ToString();
             postData = postData + "&fontsize=" + fontsize;
             postData = postData + "&date=" + nowdatetime;
