@@ -14,6 +14,15 @@ using System.IO;
 namespace Cometan2
 {
     /// <summary>
+    /// The engines chosen by SaveStatus.movie_player; any other value plays through MediaElement.
+    /// </summary>
+    public enum players
+    {
+        AxWindMediaPlayer = 1,
+        libVLC = 2,
+    }
+
+    /// <summary>
     /// Single facade over MediaElement (type 0), the WMP control (type 1) and the VLC control (type
     /// 2); callers use it without knowing the engine.
     /// </summary>
@@ -74,6 +83,19 @@ namespace Cometan2
         }
         public void PlayerClose() { }
 
+        /// <summary>
+        /// Unloads the media.
+        /// </summary>
+        public void Close()
+        {
+            switch (playerType) {
+                case 0: mediaElement.Close(); break;
+                case 1: aWMP.close(); break;
+                case 2: aVLC.Source = null; break;
+                default: break;
+            }
+        }
+
         public int CurrentAudioTrack
         {
             get {
@@ -102,6 +124,20 @@ namespace Cometan2
                 }
             }
         }
+        /// <summary>
+        /// Switches to audio track num, counted from 1 as the audio track menu counts them.
+        /// </summary>
+        public void AudioTrack(int num)
+        {
+            switch (playerType) {
+                case 1:
+                    if (aWMP.currentMedia == null) { return; }
+                    wmpControls.currentAudioLanguageIndex = num;
+                    break;
+                case 2: aVLC.AudioTrack = num; break;
+                default: break;
+            }
+        }
         public string TrackName(int num)
         {
             // Only VLC supplies track names; other engines get an empty string.
@@ -116,6 +152,15 @@ namespace Cometan2
                 case 0: mediaElement.Play(); break;
                 case 1: aWMP.Ctlcontrols.play(); break;
                 case 2: aVLC.Play(); break;
+                default: break;
+            }
+        }
+        public void Stop()
+        {
+            switch (playerType) {
+                case 0: mediaElement.Stop(); break;
+                case 1: aWMP.Ctlcontrols.stop(); break;
+                case 2: aVLC.Stop(); break;
                 default: break;
             }
         }
@@ -193,6 +238,14 @@ namespace Cometan2
                     default: return 0;
                 } 
             }
+        }
+
+        /// <summary>
+        /// Height over width of the video, as the host's height is its width times this.
+        /// </summary>
+        public double AspectRatio
+        {
+            get { return (double)NaturalVideoHeight / NaturalVideoWidth; }
         }
 
         public double Volume
@@ -507,6 +560,37 @@ namespace Cometan2
                     case 2: return aVLC.Position;
                     default: return new TimeSpan(); 
                 }  
+            }
+            set {
+                switch (playerType)
+                {
+                    case 0: mediaElement.Position = value;
+                        break;
+                    case 1: aWMP.Ctlcontrols.currentPosition = value.TotalSeconds;
+                        break;
+                    case 2: aVLC.Position = value;
+                        break;
+                    default: break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 再生中メディアの持続時間 (no TimeSpan until the engine knows it)
+        /// </summary>
+        public Duration NaturalDuration
+        {
+            get {
+                switch (playerType)
+                {
+                    case 0: return mediaElement.NaturalDuration;
+                    case 1:
+                        // duration is in seconds.
+                        if (aWMP.currentMedia == null) { return Duration.Automatic; }
+                        return new Duration(TimeSpan.FromSeconds(aWMP.currentMedia.duration));
+                    case 2: return aVLC.NaturalDuration;
+                    default: return Duration.Automatic;
+                }
             }
         }
     } // class cMoviePlayer
