@@ -17,6 +17,15 @@ namespace Cometan2
         public bool IsColor;                       //全カラーコメント
         public byte enter;                         //改行フラグ
         public TimeSpan time { get; set; }         //再生時間
+        /// <summary>
+        /// 再生時間の vpos 値(100分の1秒表記): time under the name the comment loader and the
+        /// play-order sort use.
+        /// </summary>
+        public int vpos2
+        {
+            get { return (int)(time.Ticks / (TimeSpan.TicksPerMillisecond * 10)); }
+            set { time = CommentTools.ConvertVpos2(value); }
+        }
         public string id { get; set; }             //ユーザーＩＤ
         public string command { get; set; }        //mail:184等
         public string comment { get; set; }        //コメントテキスト
