@@ -5,7 +5,8 @@ namespace Cometan2
 {
     /// <summary>
     /// A borderless window kept over the ActiveX player, which WPF cannot draw over, holding the
-    /// skin grid (title, comments and controls over the video).
+    /// skin grid (title, comments and controls over the video) and a ring shown while comments
+    /// load.
     /// </summary>
     public partial class OverlayWindow : Window
     {
@@ -20,7 +21,7 @@ namespace Cometan2
             InitializeComponent();
             this.parent = parent;
             this.ratio = ratio;
-            Content = skin;
+            grid_overlay.Children.Add(skin);
             Owner = Window.GetWindow(parent);
             Owner.LocationChanged += (s, e) => Fit();
             parent.SizeChanged += (s, e) => Fit();
