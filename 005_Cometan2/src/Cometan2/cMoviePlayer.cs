@@ -81,10 +81,8 @@ namespace Cometan2
                 mediaElement = (MediaElement)player;
             }           
         }
-        public void PlayerClose() { }
-
         /// <summary>
-        /// Unloads the media.
+        /// Unloads the media (the empty PlayerClose, under the name its caller uses).
         /// </summary>
         public void Close()
         {
