@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Tests
 {
+    using Cometan = CommentTools.Cometan;
+
     /// <summary>Starts the sites' stand-in (stubs/Sites) and points every request at it, in Japan's time zone.</summary>
     public class SitesFixture : IDisposable
     {

@@ -15,6 +15,8 @@ using CommentTools;
 
 namespace Example
 {
+    using Cometan = CommentTools.Cometan;
+
     static class Program
     {
         const string Usage = "usage: Example <nico|nosub|saymove> <list|urls|login|comments|post|info|update|debug> [id|account password|arg] [vpos mail comment]\n"
