@@ -12,7 +12,6 @@ using AxAXVLC;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
-using PasswordManage;
 using Microsoft.VisualBasic;
 using CommentPlugin;
 
@@ -58,15 +57,15 @@ namespace Cometan2
 
                 bool isPlugin = false;
 
-                amv.InitCommentPos(true);
+                bulletStatus.InitCommentPos(true);
 
                 label_commCount.Content = "Loading....";
                 ang.Content = "Loading....";
-                aof.Stop();
+                timer_messageOut.Stop();
                 ang.Visibility = System.Windows.Visibility.Visible;
                 ring_Comm.Visibility = System.Windows.Visibility.Visible;
-                if (amu != null && amu.IsVisible)
-                    amu.ring_Comm.Visibility = System.Windows.Visibility.Visible;
+                if (dgw != null && dgw.IsVisible)
+                    dgw.ring_Comm.Visibility = System.Windows.Visibility.Visible;
                 aog.Start();
 
                 btn_reload.IsEnabled = false;
@@ -112,7 +111,7 @@ namespace Cometan2
                                     string tempNg = temp;
                                     // For appending plugins the fetched text goes through aro
                                     // before it becomes current_xml.
-                                    current_xml = aro(tempNg);
+                                    current_xml = MergeComments(tempNg);
                                 }
                                 else
                                 {
@@ -141,7 +140,7 @@ namespace Cometan2
                                 {
                                     string temp = await plug.GetCommentAsync(id, plug.limit);
                                     string tempNg = temp;
-                                    current_xml = aro(tempNg);
+                                    current_xml = MergeComments(tempNg);
                                 }
                                 else
                                 {
@@ -189,7 +188,7 @@ namespace Cometan2
                                 {
                                     isDo = true;
                                     current_xml = File.ReadAllText(localFolder + @"\" + fileNames[0]);
-                                    id = arw(localFolder + @"\" + fileNames[0]);
+                                    id = GetCommentIdFromFileName(localFolder + @"\" + fileNames[0]);
                                     current_commPath = localFolder + @"\" + fileNames[0];
                                 }
                                 else if (fileNames.Count > 1)//2つ以上なら選択ウィンドウを開く
@@ -204,7 +203,7 @@ namespace Cometan2
                                     {
                                         isDo = true;
                                         current_xml = System.IO.File.ReadAllText(current_commPath);
-                                        id = arw(current_commPath);
+                                        id = GetCommentIdFromFileName(current_commPath);
                                     }
                                     else
                                     {
@@ -224,7 +223,7 @@ namespace Cometan2
                                     {
                                         isDo = true;
                                         current_xml = File.ReadAllText(files[ihoge]);
-                                        id = arw(files[ihoge]);
+                                        id = GetCommentIdFromFileName(files[ihoge]);
                                         current_commPath = files[ihoge];
                                         break;
                                     }
@@ -276,10 +275,10 @@ namespace Cometan2
                         shareNG = null;
                         // !isSelect marks the data as coming from a local file rather than a
                         // download.
-                        arp(!isSelect,true);
+                        LoadComments(!isSelect,true);
                     }
                     else
-                        arp(!isSelect,isMustAdd);
+                        LoadComments(!isSelect,isMustAdd);
 
                     //XMLを保存
                     if (isSelect)
@@ -324,7 +323,7 @@ namespace Cometan2
                         // aof starts only when a load path ran. It appears to be the counterpart
                         // of aog started above, while a path that did nothing hides the label
                         // directly.
-                        aof.Start();
+                        timer_messageOut.Start();
                     }
                     else
                     {
@@ -351,15 +350,15 @@ namespace Cometan2
             {
                 // A null group result does nothing. A non-empty or empty string both load, so ""
                 // is treated as a valid group choice.
-                string grp = await GroupIDGet();
+                string grp = await GroupComment_Get();
                 if (!string.IsNullOrEmpty(grp))
                 {
-                    await SearchGrpComment(grp);
+                    await RequestCData_OpenXML(grp);
                     MovePanelRow();
                 }
                 else if (grp != null)
                 {
-                    await SearchGrpComment(grp);
+                    await RequestCData_OpenXML(grp);
                     MovePanelRow();
                 }
             }

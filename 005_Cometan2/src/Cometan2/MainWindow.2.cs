@@ -24,17 +24,17 @@ namespace Cometan2
             MainWindow self = this;
             if (self.IsMediaOpend) {
                 if (!self.bhc && self.chk_IsPause.IsChecked.Value) {
-                    self.anf.Visibility = self.asg(false);
+                    self.anf.Visibility = self.ToVisibility(false);
                     if (!self.IsAfter) {
-                        if (self.apt) {
+                        if (self.range_flag) {
                             // If an end point is set and the clock is at or past it, comments are
                             // reset and the player rewinds to the start point, or to zero, before
                             // playing.
-                            if (self.CurrentTS >= self.apv) {
+                            if (self.CurrentTS >= self.range_end) {
                                 self.ane.Children.Clear();
-                                self.amv.InitCommentPos(true);
-                                if (self.aps) {
-                                    self.player.Position = self.apu;
+                                self.bulletStatus.InitCommentPos(true);
+                                if (self.start_flag) {
+                                    self.player.Position = self.range_start;
                                 } else {
                                     self.player.Position = new TimeSpan();
                                 }
@@ -55,33 +55,33 @@ namespace Cometan2
                     }
                     self.chk_IsPause.IsChecked = false;
                     self.bhc = true;
-                    self.aod.Start();
-                    self.aob.Start();
+                    self.timer_scr.Start();
+                    self.timer_bullet.Start();
 
                     if (self.status.IsTopMost == true) {
                         self.Topmost = true;
                     }
                 } else {
-                    self.aod.Stop();
+                    self.timer_scr.Stop();
                     self.chk_IsPause.IsChecked = true;
-                    self.aob.Stop();
+                    self.timer_bullet.Stop();
                     self.bhc = false;
                     if (!self.IsAfter) {
                         self.player.Pause();
                     }
                     // Shows the paused time as hh:mm:ss.
                     string position = self.CurrentTS.ToString("hh\\:mm\\:ss");
-                    self.asd(position, false);
+                    self.ShowMessage(position, false);
                     self.Topmost = false;
                 }
-            } else if (self.apf) {
+            } else if (self.IsFirstOpen) {
                 if (self.firstPlayList && self.playlist.Count > 0) {
                     self.firstPlayList = false;
                     string[] files = { self.playlist[0] };
                     self.OpenFiles(files);
                 } else if (self.status.resume) {
-                    if (self.amw.Nodes.Count > 0) {
-                        string[] files = self.amw.GetHistory(1);
+                    if (self.resume.Nodes.Count > 0) {
+                        string[] files = self.resume.GetHistory(1);
                         self.OpenFiles(files);
                     }
                 }
@@ -97,30 +97,30 @@ namespace Cometan2
             MainWindow self = this;
             self.bhc = false;
             self.chk_IsPause.IsChecked = true;
-            self.anf.Visibility = self.asg(false);
-            self.aod.Stop();
-            self.aob.Stop();
-            if (self.aps) {
+            self.anf.Visibility = self.ToVisibility(false);
+            self.timer_scr.Stop();
+            self.timer_bullet.Stop();
+            if (self.start_flag) {
                 self.player.Pause();
-                self.player.Position = self.apu;
+                self.player.Position = self.range_start;
             } else {
                 self.player.Stop();
             }
             self.IsAfter = false;
             self.Topmost = false;
             self.ane.Children.Clear();
-            self.amv.InitCommentPos(true);
+            self.bulletStatus.InitCommentPos(true);
             // The comment list is rescrolled only when auto-scroll is on, media is open and
             // comments exist, and when either the amu window or the side panel is visible.
             if (self.status.IsAutoScroll && self.DataContext != null && self.IsMediaOpend && self.cd != null && self.cd.Count > 0) {
-                if (self.amu != null) {
-                    if (self.amu.IsVisible) {
-                        self.arf();
+                if (self.dgw != null) {
+                    if (self.dgw.IsVisible) {
+                        self.comment_reload();
                     } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
-                        self.arf();
+                        self.comment_reload();
                     }
                 } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
-                    self.arf();
+                    self.comment_reload();
                 }
             }
         }
@@ -144,15 +144,15 @@ namespace Cometan2
         private void SetAspect(double heightRatio, double widthRatio)
         {
             MainWindow self = this;
-            self.anx = heightRatio;
-            self.any = widthRatio;
-            if (self.anx == 0d) {
+            self.aspectHeight = heightRatio;
+            self.aspectWidth = widthRatio;
+            if (self.aspectHeight == 0d) {
                 self.player.Stretch = Stretch.Uniform;
                 self.player.Height = double.NaN;
                 self.player.Width = double.NaN;
             } else {
                 self.player.Stretch = Stretch.Fill;
-                self.asx();
+                self.FitPlayerToAspect();
             }
         }
 
@@ -203,14 +203,14 @@ namespace Cometan2
                         timer.Tick += delegate(object tickSender, EventArgs tickArgs) {
                             timer.Stop();
                             int i = 0;
-                            int count = self.amv.arz.GetLength(0);
+                            int count = self.bulletStatus.arz.GetLength(0);
                             while (i < count) {
-                                if (self.amv.arz[i, 0] == 1) {
+                                if (self.bulletStatus.arz[i, 0] == 1) {
                                     CommentPlugin.CommentACmo comment = new CommentPlugin.CommentACmo();
                                     comment.id = i;
                                     comment.space = (int)self.player.CommentSpaceX;
-                                    self.amv.arz[i, 0] = 0;
-                                    self.amv.arA(comment);
+                                    self.bulletStatus.arz[i, 0] = 0;
+                                    self.bulletStatus.arA(comment);
                                 }
                                 i++;
                             }
@@ -222,7 +222,7 @@ namespace Cometan2
                         break;
                 }
                 if (!(speedText.Equals(""))) {
-                    self.asd(speedText + "%", false);
+                    self.ShowMessage(speedText + "%", false);
                 }
             }
         }
@@ -273,13 +273,13 @@ namespace Cometan2
             MainWindow self = this;
             // Jumps are rejected at or before the start point, at or after the end point, or past
             // the duration.
-            if (self.aps) {
-                if (ts <= self.apu) {
+            if (self.start_flag) {
+                if (ts <= self.range_start) {
                     return;
                 }
             }
-            if (self.apt) {
-                if (ts >= self.apv) {
+            if (self.range_flag) {
+                if (ts >= self.range_end) {
                     return;
                 }
             }
@@ -300,12 +300,12 @@ namespace Cometan2
             switch (playerType) {
                 case 2:
                     // For player type 2 the pause state is recorded before the position changes.
-                    self.aou.tempPauseState = self.chk_IsPause.IsChecked.Value;
+                    self.axAxVLC.tempPauseState = self.chk_IsPause.IsChecked.Value;
                     break;
             }
             self.player.Position = ts;
             self.ane.Children.Clear();
-            self.amv.InitCommentPos(resetComments);
+            self.bulletStatus.InitCommentPos(resetComments);
             // A paused player is kept paused after the jump, and the comment list is rescrolled
             // under the same conditions as in StopMedia.
             if ((self.chk_IsPause.IsChecked.Value)) {
@@ -313,14 +313,14 @@ namespace Cometan2
                 if (((self.status.IsAutoScroll && self.DataContext != null) && self.IsMediaOpend)) {
                     if (self.cd != null) {
                         if (self.cd.Count > 0) {
-                            if (self.amu != null) {
-                                if (self.amu.IsVisible) {
-                                    self.arf();
+                            if (self.dgw != null) {
+                                if (self.dgw.IsVisible) {
+                                    self.comment_reload();
                                 } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
-                                    self.arf();
+                                    self.comment_reload();
                                 }
                             } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
-                                self.arf();
+                                self.comment_reload();
                             }
                         }
                     }
@@ -353,15 +353,15 @@ namespace Cometan2
                     self.ShowInfo();
                     return;
                 }
-                self.anf.Visibility = self.asg(false);
-                self.ang.Visibility = self.asg(false);
+                self.anf.Visibility = self.ToVisibility(false);
+                self.ang.Visibility = self.ToVisibility(false);
             }
         }
         private void ShowInfo()
         {
             MainWindow self = this;
-            self.anf.Visibility = self.asg(true);
-            self.ang.Visibility = self.asg(true);
+            self.anf.Visibility = self.ToVisibility(true);
+            self.ang.Visibility = self.ToVisibility(true);
             self.anf.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
             int commentCount = 0;
             if ((self.cd != null)) {
@@ -438,29 +438,29 @@ namespace Cometan2
                 // The sign stays in TotalShift; this TimeSpan holds only its magnitude in seconds.
                 self.ts_TotalShift = new TimeSpan(0, 0, System.Math.Abs(self.TotalShift));
                 // Playback is never allowed to show a time before the start point.
-                if (self.aps) {
-                    if (self.CurrentTS < self.apu) {
-                        self.player.Position = self.apu;
-                        self.CurrentTS = self.apu;
+                if (self.start_flag) {
+                    if (self.CurrentTS < self.range_start) {
+                        self.player.Position = self.range_start;
+                        self.CurrentTS = self.range_start;
                     }
                 }
                 // Passing the end point pauses playback. Repeat rewinds and plays, stop-at-end
                 // rewinds and rescrolls, and otherwise the clock is pinned at the end point.
-                if (self.apt) {
-                    if (self.CurrentTS > self.apv) {
-                        self.aod.Stop();
+                if (self.range_flag) {
+                    if (self.CurrentTS > self.range_end) {
+                        self.timer_scr.Stop();
                         self.chk_IsPause.IsChecked = true;
-                        self.aob.Stop();
+                        self.timer_bullet.Stop();
                         self.bhc = false;
                         self.player.Pause();
                         self.IsAfter = false;
                         self.Topmost = false;
                         if (self.status.IsRepeat == true) {
                             self.ane.Children.Clear();
-                            self.amv.InitCommentPos(true);
-                            if (self.aps) {
-                                self.player.Position = self.apu;
-                                self.CurrentTS = self.apu;
+                            self.bulletStatus.InitCommentPos(true);
+                            if (self.start_flag) {
+                                self.player.Position = self.range_start;
+                                self.CurrentTS = self.range_start;
                             } else {
                                 self.player.Position = new TimeSpan();
                                 self.CurrentTS = new TimeSpan();
@@ -468,30 +468,30 @@ namespace Cometan2
                             self.PlayMedia();
                         } else if (self.status.IsStopEnd == true) {
                             self.ane.Children.Clear();
-                            self.amv.InitCommentPos(true);
-                            if (self.aps) {
-                                self.player.Position = self.apu;
-                                self.CurrentTS = self.apu;
+                            self.bulletStatus.InitCommentPos(true);
+                            if (self.start_flag) {
+                                self.player.Position = self.range_start;
+                                self.CurrentTS = self.range_start;
                             } else {
                                 self.player.Position = new TimeSpan();
                                 self.CurrentTS = new TimeSpan();
                             }
                             if (self.status.IsAutoScroll && self.DataContext != null && self.IsMediaOpend && self.cd != null && self.cd.Count > 0) {
-                                if (self.amu != null) {
-                                    if (self.amu.IsVisible) {
-                                        self.arf();
+                                if (self.dgw != null) {
+                                    if (self.dgw.IsVisible) {
+                                        self.comment_reload();
                                     } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
-                                        self.arf();
+                                        self.comment_reload();
                                     }
                                 } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
-                                    self.arf();
+                                    self.comment_reload();
                                 }
                             }
                         } else {
-                            self.player.Position = self.apv;
-                            self.CurrentTS = self.apv;
-                            string endText = self.apv.ToString("hh\\:mm\\:ss");
-                            self.asd(endText, false);
+                            self.player.Position = self.range_end;
+                            self.CurrentTS = self.range_end;
+                            string endText = self.range_end.ToString("hh\\:mm\\:ss");
+                            self.ShowMessage(endText, false);
                         }
                     }
                 }
@@ -500,7 +500,7 @@ namespace Cometan2
                 // After the end, the clock shows the held time rather than the player position.
                 self.CurrentTS = self.Ts_after;
             }
-            self.anq.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
+            self.label_current.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
             if (self.infoMode) {
                 self.ShowInfo();
             }
@@ -517,7 +517,7 @@ namespace Cometan2
                     return;
                 }
                 self.player.FirstPlay = false;
-                self.aou.axVLC2.audio.mute = true;
+                self.axAxVLC.axVLC2.audio.mute = true;
                 self.player.FirstPause = true;
                 self.player.Stop();
             }
@@ -540,7 +540,7 @@ namespace Cometan2
         private void Vlc_EndReached(object sender, EventArgs e)
         {
             MainWindow self = this;
-            self.aou.EndReached();
+            self.axAxVLC.EndReached();
             if (self.status.IsRepeat) {
                 self.StopMedia();
                 self.PlayMedia();
@@ -750,7 +750,7 @@ namespace Cometan2
         {
             MainWindow self = this;
             // Ignored while apn is set.
-            if (!(self.apn)) {
+            if (!(self.isAudioTrackUpdating)) {
                 MenuItem item = (MenuItem)sender;
                 MenuItem parent = (MenuItem)item.Parent;
                 // Menu position plus one gives the track number, so the menu must hold only the
@@ -770,10 +770,10 @@ namespace Cometan2
                 int playerType = self.player.playerType;
                 switch (playerType) {
                     case 1:
-                        self.asd("Audio" + track.ToString(), false);
+                        self.ShowMessage("Audio" + track.ToString(), false);
                         break;
                     case 2:
-                        self.asd(self.player.TrackName(track), false);
+                        self.ShowMessage(self.player.TrackName(track), false);
                         break;
                 }
             } finally {
@@ -798,22 +798,22 @@ namespace Cometan2
             if (self.player.NaturalDuration.HasTimeSpan) {
                 self.aow = self.player.NaturalDuration.TimeSpan;
                 if (self.status.IsAjustSize) {
-                    self.ave(1);
+                    self.ChangeSpecSize(1);
                 }
-                self.amw.AddFileRenew(self.current_source);
-                if (self.amw.IsContainFile(self.current_source)) {
+                self.resume.AddFileRenew(self.current_source);
+                if (self.resume.IsContainFile(self.current_source)) {
                     if (self.status.resume) {
-                        vpos = self.amw.GetVpos(self.current_source);
+                        vpos = self.resume.GetVpos(self.current_source);
                         if (vpos > -1) {
-                            startRange = self.amw.GetStartRange(self.current_source);
-                            endRange = self.amw.GetEndRange(self.current_source);
+                            startRange = self.resume.GetStartRange(self.current_source);
+                            endRange = self.resume.GetEndRange(self.current_source);
                         }
                     }
                     if (self.status.resumeAspect) {
-                        aspect = self.amw.GetAspect(self.current_source);
+                        aspect = self.resume.GetAspect(self.current_source);
                     }
                     if (self.status.resumeVolume) {
-                        volume = self.amw.GetVolume(self.current_source);
+                        volume = self.resume.GetVolume(self.current_source);
                     }
                 }
                 switch (self.player.playerType) {
@@ -858,7 +858,7 @@ namespace Cometan2
             }
             self.IsMediaOpend = true;
             self.aoa.Start();
-            self.asz();
+            self.ShowActualSizeTitle();
             bool resumed = false;
             // Stored positions are in 10 ms units, so the limit is the duration in the same units.
             // A 10-minute file (600000 ms) gives a limit of 60000.
@@ -889,7 +889,7 @@ namespace Cometan2
                     // The end point is passed both as a fraction of the duration and as a time. 90
                     // s into a 600 s file gives 0.15.
                     var endRatio = time.TotalSeconds / self.aow.TotalSeconds;
-                    self.axn(endRatio, time);
+                    self.setRangEnd(endRatio, time);
                 }
             }
             if (startRange > -1) {
@@ -898,7 +898,7 @@ namespace Cometan2
                 // accepted.
                 if (time <= self.aow) {
                     var startRatio = time.TotalSeconds / self.aow.TotalSeconds;
-                    self.axm(startRatio, time);
+                    self.setRange(startRatio, time);
                 }
             }
             if (!self.status.StartPause) {
@@ -914,10 +914,10 @@ namespace Cometan2
                     }
                 }
             }
-            if ((self.amu != null)) {
-                if ((self.amu.IsVisible)) {
-                    if (!(self.amu.IsActive)) {
-                        self.amu.TransMode();
+            if ((self.dgw != null)) {
+                if ((self.dgw.IsVisible)) {
+                    if (!(self.dgw.IsActive)) {
+                        self.dgw.TransMode();
                         self.Activate();
                     }
                 }
@@ -949,7 +949,7 @@ namespace Cometan2
             MainWindow self = this;
             // A playback error clears a pending open request through apl. If media was open, it is
             // marked closed and code 1 is queued for ProcessPendingOpen.
-            self.aot.close();
+            self.axWmp.close();
             self.speed_ratio = 1;
             self.player.SpeedRatio = 1;
             if (self.IsMediaOpend) {

@@ -176,9 +176,9 @@ namespace Cometan2
 		private bool IsDataGridReady;
 		private String[] key_type = new String[] { "指定秒数戻る(←)", "指定秒数進む(→)", "再生速度Down(↓)", "再生速度Up(↑)", "前のﾌﾞｯｸﾏｰｸ(Ctrl←)", "次のﾌﾞｯｸﾏｰｸ(Ctrl→)", "前の動画(Home)", "次の動画(End)", "無効" };
 
-		public string App_Dir = System.IO.Path.GetDirectoryName(amf.Location);
+		public string App_Dir = System.IO.Path.GetDirectoryName(m_asm.Location);
 		public string CP_Dir = "";
-		private string cfgPath = System.IO.Path.GetFileNameWithoutExtension(amf.Location) + "1.0.cfg";
+		private string cfgPath = System.IO.Path.GetFileNameWithoutExtension(m_asm.Location) + "1.0.cfg";
 		private string ngWordPath = "NGWord.xml";
 		private string ngIdPath = "NGID.xml";
 		private string ngCommandPath = "NGCommand.xml";
@@ -243,7 +243,7 @@ namespace Cometan2
 			timer_alt.Interval = new TimeSpan(0, 0, 0, 0, 2000);
 			timer_alt.Tick += ctrl_request;
 			timer_scr.Interval = new TimeSpan(0, 0, 0, 0, 1500);
-			timer_scr.Tick += scroll_request;
+			timer_scr.Tick += AutoScrollTimer_Tick;
 			timer_messageOut.Interval = new TimeSpan(0, 0, 0, 0, 2000);
 			timer_messageOut.Tick += write_timer_request;
 			// 334 ms for the single-click timer is shorter than the 500 ms double-click timer.
@@ -268,7 +268,7 @@ namespace Cometan2
 			timer_resume.Interval = new TimeSpan(0, 0, 1);
 			timer_resume.Tick += resume_request;
 			timer_bullet.Interval = new TimeSpan(0, 0, 0, 0, 50);
-			timer_bullet.Tick += bullet_request;
+			timer_bullet.Tick += BulletTimer_Tick;
 
 			// This must follow the status load, because plugin accounts, append flags and limits
 			// are read from the loaded settings.
@@ -277,7 +277,7 @@ namespace Cometan2
 			// The remote receive handler is attached only when multiple instances are disallowed,
 			// so another launch forwards its request to this window.
 			if (!status.IsManyBoot) {
-				SingleInstanceApp.RemoteObject.Received += remote_Received;
+				SingleInstanceApp.RemoteObject.Received += remoteEventHandler;
 			}
 		}
 
@@ -293,9 +293,9 @@ namespace Cometan2
 					axWmp = new cAxWMP();
 					axWmp.Dock = System.Windows.Forms.DockStyle.Fill;
 					host1.Child = axWmp;
-					grid_left.SizeChanged += grid_left_SizeChanged;
+					grid_left.SizeChanged += OnLeftGridSizeChanged;
 					axWmp.PlayStateChange += axWindowsMediaPlayer1_PlayStateChange;
-					axWmp.MediaError += axWmp_MediaError;
+					axWmp.MediaError += Wmp_MediaError;
 					// With an ActiveX player hosted in host1, the unused MediaElement is taken out
 					// of the media grid. In the default case it stays and host1 is left as it is.
 					grid_media.Children.Remove(mediaElement1);
@@ -309,10 +309,10 @@ namespace Cometan2
 					axAxVLC = new cAxVLC();
 					axAxVLC.Dock = System.Windows.Forms.DockStyle.Fill;
 					host1.Child = axAxVLC;
-					grid_left.SizeChanged += grid_left_SizeChanged;
-					axAxVLC.axVLC2.MediaPlayerPaused += axAxVLC2_MediaPlayerPaused;
-					axAxVLC.axVLC2.MediaPlayerTimeChanged += axAxVLC2_MediaPlayerTimeChanged;
-					axAxVLC.axVLC2.MediaPlayerEndReached += axAxVLC2_MediaPlayerEndReached;
+					grid_left.SizeChanged += OnLeftGridSizeChanged;
+					axAxVLC.axVLC2.MediaPlayerPaused += Vlc_FirstPause;
+					axAxVLC.axVLC2.MediaPlayerTimeChanged += Vlc_TimeChanged;
+					axAxVLC.axVLC2.MediaPlayerEndReached += Vlc_EndReached;
 					grid_media.Children.Remove(mediaElement1);
 					bind_wmp.Source = host1;
 					bind_wmp.Path = new System.Windows.PropertyPath(FrameworkElement.ActualHeightProperty);

@@ -49,7 +49,7 @@ namespace Cometan2
         {
             // Events raised while the window is still being built are ignored, since the player
             // and status are not ready yet.
-            if (!isInitialized)
+            if (!aml)
                 return;
             else
             {
@@ -57,7 +57,7 @@ namespace Cometan2
                 // audible.
                 IsMute = false;
                 player.Volume = e.NewValue; // プレイヤースライダーと音量スライダーの同期
-                setStatus(e.NewValue.ToString("F2"), false);
+                ShowMessage(e.NewValue.ToString("F2"), false);
             }
         }
 
@@ -86,48 +86,48 @@ namespace Cometan2
             switch (mode)
             {
                 case 0:
-                    stack_seekbar2.Visibility = ConvertVisiblity(false);
-                    stack_seekbar3.Visibility = ConvertVisiblity(false);
-                    seekbar = seekbar1;
+                    stack_seekbar2.Visibility = ToVisibility(false);
+                    stack_seekbar3.Visibility = ToVisibility(false);
+                    anh = seekbar1;
                     label_current = label_current1;
                     // A positive ViewChange pins the controls visible; at zero they are hidden
                     // here and shown on hover by Window_MouseMove.
                     if (status.ViewChange > 0)
                     {
-                        border_Ctrl.Visibility = ConvertVisiblity(true);
+                        border_Ctrl.Visibility = ToVisibility(true);
                     }
                     else
                     {
-                        border_Ctrl.Visibility = ConvertVisiblity(false);
+                        border_Ctrl.Visibility = ToVisibility(false);
                     }
                     preViewMode = 0;
                     break;
                 case 1:
-                    border_Ctrl.Visibility = ConvertVisiblity(false);
-                    stack_seekbar2.Visibility = ConvertVisiblity(false);
-                    seekbar = seekbar3;
+                    border_Ctrl.Visibility = ToVisibility(false);
+                    stack_seekbar2.Visibility = ToVisibility(false);
+                    anh = seekbar3;
                     label_current = label_current3;
                     if (status.ViewChange > 0)
-                        stack_seekbar3.Visibility = ConvertVisiblity(true);
+                        stack_seekbar3.Visibility = ToVisibility(true);
                     else
-                        stack_seekbar3.Visibility = ConvertVisiblity(false);
+                        stack_seekbar3.Visibility = ToVisibility(false);
                     preViewMode = 1;
                     break;
                 case 2:
-                    border_Ctrl.Visibility = ConvertVisiblity(false);
-                    stack_seekbar3.Visibility = ConvertVisiblity(false);
-                    seekbar = seekbar2;
+                    border_Ctrl.Visibility = ToVisibility(false);
+                    stack_seekbar3.Visibility = ToVisibility(false);
+                    anh = seekbar2;
                     label_current = label_current2;
                     if (status.ViewChange > 0)
-                        stack_seekbar2.Visibility = ConvertVisiblity(true);
+                        stack_seekbar2.Visibility = ToVisibility(true);
                     else
-                        stack_seekbar2.Visibility = ConvertVisiblity(false);
+                        stack_seekbar2.Visibility = ToVisibility(false);
                     preViewMode = 2;
                     break;
                 case 3:
-                    border_Ctrl.Visibility = ConvertVisiblity(false);
-                    stack_seekbar2.Visibility = ConvertVisiblity(false);
-                    stack_seekbar3.Visibility = ConvertVisiblity(false);
+                    border_Ctrl.Visibility = ToVisibility(false);
+                    stack_seekbar2.Visibility = ToVisibility(false);
+                    stack_seekbar3.Visibility = ToVisibility(false);
                     break;
             }
 
@@ -156,7 +156,7 @@ namespace Cometan2
             }
             else
             {
-                dock_Title.Visibility = ConvertVisiblity(false);
+                dock_Title.Visibility = ToVisibility(false);
             }
         }
 
@@ -165,15 +165,15 @@ namespace Cometan2
         {
             // The cursor may have been hidden by the idle timer; it is restored so the context
             // menu is usable.
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
             // シークバーからクリックした位置を割り出す
-            Point pos = Mouse.GetPosition(this.seekbar); 
-            double w = this.seekbar.ActualWidth;
+            Point pos = Mouse.GetPosition(this.anh); 
+            double w = this.anh.ActualWidth;
             // Ratio of the click position to the bar width, scaled by the bar's Maximum; for
             // example a click at x=150 on a 600-wide bar with Maximum 1200 gives 0.25 and 300
             // seconds. The cast to int drops fractional seconds.
             double magnif = pos.X / w;
-            double value = this.seekbar.Maximum * magnif;
+            double value = this.anh.Maximum * magnif;
             p_range_start = new TimeSpan(0, 0, (int)value);
 
             if (player.NaturalDuration.HasTimeSpan)
@@ -234,7 +234,7 @@ namespace Cometan2
             if (start_flag || range_flag)
             {
                 menu_resetRange.IsEnabled = true;
-                menu_currentSep.Visibility = ConvertVisiblity(true);
+                menu_currentSep.Visibility = ToVisibility(true);
 
                 if (start_flag)
                     menu_RangeShift.IsEnabled = true;
@@ -245,16 +245,16 @@ namespace Cometan2
                     menu_currentStart.Header = "開始位置:" + range_start.ToString(@"hh\:mm\:ss");
                 if (range_flag)
                     menu_currentRange.Header = "終了位置:" + range_end.ToString(@"hh\:mm\:ss");
-                menu_currentStart.Visibility = ConvertVisiblity(start_flag);
-                menu_currentRange.Visibility = ConvertVisiblity(range_flag);
+                menu_currentStart.Visibility = ToVisibility(start_flag);
+                menu_currentRange.Visibility = ToVisibility(range_flag);
             }
             else
             {
                 menu_resetRange.IsEnabled = false;
                 menu_RangeShift.IsEnabled = false;
-                menu_currentSep.Visibility = ConvertVisiblity(false);
-                menu_currentStart.Visibility = ConvertVisiblity(start_flag);
-                menu_currentRange.Visibility = ConvertVisiblity(range_flag);
+                menu_currentSep.Visibility = ToVisibility(false);
+                menu_currentStart.Visibility = ToVisibility(start_flag);
+                menu_currentRange.Visibility = ToVisibility(range_flag);
             }
             menu_resetRange.Foreground = MenuColor(menu_resetRange.IsEnabled);
             menu_RangeShift.Foreground = MenuColor(menu_RangeShift.IsEnabled);
@@ -288,7 +288,7 @@ namespace Cometan2
             range_start = position;
             // The converter reads this ratio whenever a seek bar's ActualWidth changes, so the
             // start marker keeps its proportional place when the window is resized.
-            seekPosition.ratio = ratio;
+            rangeConv1.ratio = ratio;
            
             // All three seek bars get their own binding because only one of them is visible at a
             // time, depending on the view mode, and each must show the same marker.
@@ -304,9 +304,9 @@ namespace Cometan2
             widthBinding_2.Path = widthBinding_1.Path;
             widthBinding_3.Path = widthBinding_1.Path;
 
-            widthBinding_1.Converter = seekPosition;
-            widthBinding_2.Converter = seekPosition;
-            widthBinding_3.Converter = seekPosition;
+            widthBinding_1.Converter = rangeConv1;
+            widthBinding_2.Converter = rangeConv1;
+            widthBinding_3.Converter = rangeConv1;
             grid_margin1.SetBinding(FrameworkElement.WidthProperty, widthBinding_1);
             grid_margin2.SetBinding(FrameworkElement.WidthProperty, widthBinding_2);
             grid_margin3.SetBinding(FrameworkElement.WidthProperty, widthBinding_3);
@@ -325,7 +325,7 @@ namespace Cometan2
 
             range_end = position;
                 
-            seekPosition2.ratio = ratio;
+            rangeConv2.ratio = ratio;
 
 
             Binding widthBinding_1 = new Binding();
@@ -340,9 +340,9 @@ namespace Cometan2
             widthBinding_2.Path = widthBinding_1.Path;
             widthBinding_3.Path = widthBinding_1.Path;
 
-            widthBinding_1.Converter = seekPosition2;
-            widthBinding_2.Converter = seekPosition2;
-            widthBinding_3.Converter = seekPosition2;
+            widthBinding_1.Converter = rangeConv2;
+            widthBinding_2.Converter = rangeConv2;
+            widthBinding_3.Converter = rangeConv2;
             // The range overlay width is driven by the end ratio, while the left margin from
             // setRange offsets its start.
             dock_range1.SetBinding(FrameworkElement.WidthProperty, widthBinding_1);
@@ -479,13 +479,13 @@ namespace Cometan2
             // hide timer.
             if (Mouse.OverrideCursor == Cursors.None)
             {
-                Vector distance_m = pos - pos_;
+                Vector distance_m = apy - pos_;
                 double dist_x = Math.Abs(distance_m.X);
                 double dist_y = Math.Abs(distance_m.Y);
                 if (dist_x > thres_x || dist_y > thres_y)
                 {
                     hodeTi.Stop();
-                    Mouse.OverrideCursor = preCursor;
+                    Mouse.OverrideCursor = mouseCursor;
                     hodeTi.Start();
                 }
             }
@@ -493,7 +493,7 @@ namespace Cometan2
             //ジェスチャー
             if (isGameMode && !alt_mode)
             { 
-                if (fullShift || WindowState == WindowState.Maximized)
+                if (IsFullScreen || WindowState == WindowState.Maximized)
                 {
                     // After a double action the threshold is tripled further, six percent instead
                     // of two, so one sweep does not fire twice.
@@ -556,19 +556,19 @@ namespace Cometan2
            
 
             //スキン処理
-            if (grid_skin.Children.Contains(set_skin) && grid_settings.IsEnabled==false)
+            if (grid_skin.Children.Contains(nicocomInfo) && btn_settings.IsEnabled==false)
             {
-                double skin_w = set_skin.grid_root.Width;
-                double skin_h = set_skin.grid_root.Height;
+                double skin_w = nicocomInfo.grid_root.Width;
+                double skin_h = nicocomInfo.grid_root.Height;
                 // The skin panel shows only while the pointer is inside its top-left rectangle,
                 // and only when settings are disabled.
                 if (pos_.Y < skin_h && pos_.X < skin_w)
                 {
-                    set_skin.Visibility = ConvertVisiblity(true);
+                    nicocomInfo.Visibility = ToVisibility(true);
                 }
                 else
                 {
-                    set_skin.Visibility = ConvertVisiblity(false);
+                    nicocomInfo.Visibility = ToVisibility(false);
                 }
             }
 
@@ -576,7 +576,7 @@ namespace Cometan2
 
 
             // Hover reveal applies only when the controls are not pinned by ViewChange.
-            if (!isInitialized || status.ViewChange != 0)
+            if (!aml || status.ViewChange != 0)
                 return;
             //ViewControl
             double mh = grid_media.ActualHeight ;
@@ -589,33 +589,33 @@ namespace Cometan2
                     // the bar height, or twice the bar height.
                     if (pos_.Y > mh - border_Ctrl.Height*1.2)
                     {
-                        border_Ctrl.Visibility = ConvertVisiblity(true);
+                        border_Ctrl.Visibility = ToVisibility(true);
                     }
                     else
                     {
-                        border_Ctrl.Visibility = ConvertVisiblity(false);
+                        border_Ctrl.Visibility = ToVisibility(false);
                     }
                     break;
 
                 case 1:
                     if (pos_.Y > mh - stack_seekbar3.Height)
                     {
-                        stack_seekbar3.Visibility = ConvertVisiblity(true);
+                        stack_seekbar3.Visibility = ToVisibility(true);
                     }
                     else
                     {
-                        stack_seekbar3.Visibility = ConvertVisiblity(false);
+                        stack_seekbar3.Visibility = ToVisibility(false);
                     }
                     break;
 
                 case 2:
                     if (pos_.Y > mh - stack_seekbar2.Height*2)
                     {
-                        stack_seekbar2.Visibility = ConvertVisiblity(true);
+                        stack_seekbar2.Visibility = ToVisibility(true);
                     }
                     else
                     {
-                        stack_seekbar2.Visibility = ConvertVisiblity(false);
+                        stack_seekbar2.Visibility = ToVisibility(false);
                     }
                     break;
             }
@@ -627,26 +627,26 @@ namespace Cometan2
             // Leaving the window stops the hide timer, so the cursor never stays hidden outside
             // it.
             hodeTi.Stop();
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
         }
 
         private void Window_MouseEnter(object sender, MouseEventArgs e)
         {
             hodeTi.Stop();
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
             hodeTi.Start();
         }
 
         private void Grid_MouseLeave(object sender, MouseEventArgs e)
         {
             hodeTi.Stop();
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
         }
 
         private void Grid_MouseEnter(object sender, MouseEventArgs e)
         {
             hodeTi.Stop();
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
             hodeTi.Start();
         }
 
@@ -676,18 +676,18 @@ namespace Cometan2
             }
             // Only one playlist window exists; a closed one is recreated, a minimized one
             // restored, otherwise focused.
-            if (plWindow == null || !plWindow.IsVisible)
+            if (plsw == null || !plsw.IsVisible)
             {
-                plWindow = new PlayListWindow(this, folder);
-                plWindow.Show();
+                plsw = new PlayListWindow(this, folder);
+                plsw.Show();
             }
-            else if (plWindow.WindowState == WindowState.Minimized)
+            else if (plsw.WindowState == WindowState.Minimized)
             {
-                plWindow.WindowState = WindowState.Normal;
+                plsw.WindowState = WindowState.Normal;
             }
             else
             {
-                plWindow.Focus();
+                plsw.Focus();
             }
         }
 
@@ -714,31 +714,31 @@ namespace Cometan2
                 MessageBox.Show("プレイリストフォルダがありません。\nplaylist.xmlを確認して下さい。");
                 return;
             }
-            if (plWindow == null || !plWindow.IsVisible)
+            if (plsw == null || !plsw.IsVisible)
             {
-                plWindow = new PlayListWindow(this, playlistFolder[folder_num]);
+                plsw = new PlayListWindow(this, playlistFolder[folder_num]);
                 currentPlayListFolder = folder_num;
-                plWindow.Show();
+                plsw.Show();
             }
-            else if (plWindow.WindowState == WindowState.Minimized)
+            else if (plsw.WindowState == WindowState.Minimized)
             {
                 // The open window is pointed at another folder only when the choice differs from
                 // the one it already shows.
                 if (currentPlayListFolder != folder_num)
                 {
-                    plWindow.ReOpenFolder(playlistFolder[folder_num]);
+                    plsw.ReOpenFolder(playlistFolder[folder_num]);
                     currentPlayListFolder = folder_num;
                 }
-                plWindow.WindowState = WindowState.Normal;
+                plsw.WindowState = WindowState.Normal;
             }
             else
             {
                 if (currentPlayListFolder != folder_num)
                 {
-                    plWindow.ReOpenFolder(playlistFolder[folder_num]);
+                    plsw.ReOpenFolder(playlistFolder[folder_num]);
                     currentPlayListFolder = folder_num;
                 }
-                plWindow.Focus();
+                plsw.Focus();
             }
         }
 
@@ -761,7 +761,7 @@ namespace Cometan2
 
         private void menu_JumpID_Click(object b, RoutedEventArgs e)
         {
-            Mouse.OverrideCursor = preCursor;
+            Mouse.OverrideCursor = mouseCursor;
             menu_JumpID.IsEnabled = true;
             menu_JumpID.Foreground = MenuColor(menu_JumpID.IsEnabled);
         }
@@ -790,7 +790,7 @@ namespace Cometan2
             int delIndex = parent.Items.IndexOf(two_item);
             // The menu position doubles as the removedText index; the menu must be built in the
             // same order.
-            removedText.RemoveAt(delIndex);
+            bookMarks.RemoveAt(delIndex);
             if (status.saveShift)
             {
                 AutoSave();
@@ -802,7 +802,7 @@ namespace Cometan2
         {
             MenuItem one_item = ((MenuItem)((MenuItem)b).Parent);
             MenuItem parent = (MenuItem)one_item.Parent;
-            EditTextItem(removedText[parent.Items.IndexOf(one_item)]);
+            PlayMark(bookMarks[parent.Items.IndexOf(one_item)]);
         }
 
         private void AdvShiftMenu_edit(object b, RoutedEventArgs e)
@@ -831,12 +831,12 @@ namespace Cometan2
             MenuItem parent = three_item.Parent as MenuItem;
             int index = parent.Items.IndexOf(three_item);
             TextBoxWindow tbWindow =
-                    new TextBoxWindow(this, removedText[index].name, status.IsOSK, "名前の変更",false);
+                    new TextBoxWindow(this, bookMarks[index].name, status.IsOSK, "名前の変更",false);
             tbWindow.ShowDialog();
             if (tbWindow.DialogResult == true)
             {
                 // The renamed text comes back through temp, filled by the dialog.
-                removedText[index].name = temp;
+                bookMarks[index].name = temp;
                 if (status.saveShift)
                 {
                     AutoSave();

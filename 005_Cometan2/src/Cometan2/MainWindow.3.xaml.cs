@@ -1,4 +1,3 @@
-using AxVLC;
 using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;
@@ -143,7 +142,7 @@ namespace Cometan2 {
                     fileNameWithoutExtension = string.Format("{0}_{1}{2}", fileNameWithoutExtension, plugins[current_server - 1].fileTag, str1);
                 }
             }
-            FileEdit.WriteText(str + "\\" + fileNameWithoutExtension + ".xml", current_xml, shift_time, advShifts, apz, status.saveShift);
+            FileEdit.WriteText(str + "\\" + fileNameWithoutExtension + ".xml", current_xml, shift_time, advShifts, bookMarks, status.saveShift);
             // The path is remembered only after WriteText has returned without an exception.
             current_commPath = str + "\\" + fileNameWithoutExtension + ".xml";
         }
@@ -197,7 +196,7 @@ namespace Cometan2 {
                                 // The previous bookmarks are replaced only once at least one
                                 // position parses. A mark element holding no valid numbers keeps
                                 // the old list.
-                                flag = true; apz = new List<BookMark>();
+                                flag = true; bookMarks = new List<BookMark>();
                             }
                             // Stored values are in hundredths of a second. For example, 150
                             // becomes 1500 ms, which is 1.5 s.
@@ -206,7 +205,7 @@ namespace Cometan2 {
                             if (strArrays1.Length > num1) {
                                 str1 = WebUtility.UrlDecode(strArrays1[num1]);
                             }
-                            apz.Add(new BookMark() { Position = timeSpan, name = str1 });
+                            bookMarks.Add(new BookMark() { Position = timeSpan, name = str1 });
                         }
                         num1++;
                     }
@@ -674,7 +673,7 @@ namespace Cometan2 {
         }
 
         public void SortBookMark() {
-            apz.Sort((BookMark a, BookMark b) => {
+            bookMarks.Sort((BookMark a, BookMark b) => {
                 return a.Position.CompareTo(b.Position);
             });
         }
@@ -737,7 +736,7 @@ namespace Cometan2 {
                 return;
             }
             status.telop_mode = 0;
-            ToggleBottom();
+            SetupCommentCanvas();
         }
 
         private void TelopMode1_Click(object b, RoutedEventArgs e) {
@@ -745,7 +744,7 @@ namespace Cometan2 {
                 return;
             }
             status.telop_mode = 1;
-            ToggleBottom();
+            SetupCommentCanvas();
         }
 
         private void TelopMode4_Click(object b, RoutedEventArgs e) {
@@ -753,7 +752,7 @@ namespace Cometan2 {
                 return;
             }
             status.telop_mode = 4;
-            ToggleBottom();
+            SetupCommentCanvas();
         }
 
         private void TelopMode2_Click(object b, RoutedEventArgs e) {
@@ -761,7 +760,7 @@ namespace Cometan2 {
                 return;
             }
             status.telop_mode = 2;
-            ToggleBottom();
+            SetupCommentCanvas();
         }
 
         private void TelopMode3_Click(object b, RoutedEventArgs e) {
@@ -769,7 +768,7 @@ namespace Cometan2 {
                 return;
             }
             status.telop_mode = 3;
-            ToggleBottom();
+            SetupCommentCanvas();
         }
 
         private void ToggleTelop() {
@@ -871,12 +870,12 @@ namespace Cometan2 {
 
         private void Media_MouseLeftButtonDown(object b, System.Windows.Input.MouseButtonEventArgs e) {
             RefreshSortList();
-            if (!amm && !aqa) {
+            if (!IsFullScreen && !aqa) {
                 // DragMove returns once the button is released, so the position check below sees
                 // where the window ended up.
                 DragMove();
             }
-            if (amm || WindowState == WindowState.Maximized) {
+            if (IsFullScreen || WindowState == WindowState.Maximized) {
                 ape = true;
             }
             // The window did not move, so this press counts as a click: it toggles the chosen
@@ -902,11 +901,11 @@ namespace Cometan2 {
                 if (status.IsPause) {
                     PlayMedia();
                 }
-                anz.Stop();
+                hodeTi.Stop();
                 // The cursor timer is restarted so that the cursor stays visible for a full
                 // interval after the click.
-                System.Windows.Input.Mouse.OverrideCursor = anc;
-                anz.Start();
+                System.Windows.Input.Mouse.OverrideCursor = mouseCursor;
+                hodeTi.Start();
             }
         }
     }

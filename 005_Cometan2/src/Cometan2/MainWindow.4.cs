@@ -20,7 +20,7 @@ namespace Cometan2
 
         private void autoHideMouseCursorTimerTick(object sender, EventArgs e)
         {
-            this.anz.Stop();
+            this.hodeTi.Stop();
             // Hides the cursor only while it is over the media area. The position is saved so
             // later mouse moves can be compared with it.
             if (this.grid_media.IsMouseOver)
@@ -45,7 +45,7 @@ namespace Cometan2
         /// <summary>レイヤ数を返します</summary>
         private int GetMaxRows()
         {
-            return this.GetTelopRowNum();
+            return this.GetMaxCount();
         }
 
         private int GetMaxCount()
@@ -110,7 +110,7 @@ namespace Cometan2
                 if (!string.IsNullOrWhiteSpace(attrTemp))
                     cd.no = int.Parse(attrTemp);
 
-                cd.enter = this.GetEnter(cd.comment);
+                cd.enter = this.CountLineBreaks(cd.comment);
                 // The comment list is locked because comments may be added from another thread.
                 lock (this.cd)
                 {
@@ -123,19 +123,19 @@ namespace Cometan2
         private async void CheckForUpdatesWithPlugin()
         {
             bool isNotified = false;
-            this.timer.Stop();
-            this.infomation = new Infomation();
-            this.infomation.btn_cancel.Click += new RoutedEventHandler(System_btn_cancel);
+            this.aoh.Stop();
+            this.nicocomInfo = new Infomation();
+            this.nicocomInfo.btn_cancel.Click += new RoutedEventHandler(InfoClose_Click);
             int moveLength = 26;
             // Each notice line grows the dialog by moveLength (26), so the height matches the
             // number of links added.
             if (await Version.CheckFile())
             {
-                this.infomation.grid_root.Height += moveLength;
+                this.nicocomInfo.grid_root.Height += moveLength;
                 var allocTextBlock = "本体の更新版があります ";
                 var allocUrlStr = @"http://updates.example/";
                 var txtLink = new textHyperLink(allocTextBlock, allocUrlStr);
-                this.infomation.stack_infolist.Children.Add(txtLink);
+                this.nicocomInfo.stack_infolist.Children.Add(txtLink);
                 isNotified = true;
             }
 
@@ -161,11 +161,11 @@ namespace Cometan2
                             }
                             else
                             {
-                                this.infomation.grid_root.Height += moveLength;
+                                this.nicocomInfo.grid_root.Height += moveLength;
                                 var allocTextBlock = plugin.viewName + "の更新版があります";
                                 var allocUrlStr = pluginVersion;
                                 var txtLink = new textHyperLink(allocTextBlock, allocUrlStr);
-                                this.infomation.stack_infolist.Children.Add(txtLink);
+                                this.nicocomInfo.stack_infolist.Children.Add(txtLink);
                                 isNotified = true;
                             }
                         }
@@ -192,11 +192,11 @@ namespace Cometan2
                             var p_version = regex.Value.Substring(item.Key.Length);
                             if (int.TryParse(p_version, out pluginValue) && pluginValue > item.Value)
                             {
-                                this.infomation.grid_root.Height += moveLength;
+                                this.nicocomInfo.grid_root.Height += moveLength;
                                 var allocTextBlock = item.Key + "の更新版があります";
                                 var allocUrlStr = @"http://updates.example/cp/cp_update.html";
                                 var txtLink = new textHyperLink(allocTextBlock, allocUrlStr);
-                                this.infomation.stack_infolist.Children.Add(txtLink);
+                                this.nicocomInfo.stack_infolist.Children.Add(txtLink);
                                 isNotified = true;
                             }
                         }
@@ -208,12 +208,12 @@ namespace Cometan2
             // dropped.
             if (isNotified)
             {
-                this.grid_skin.Children.Add(this.infomation);
-                this.animation.Start();
+                this.grid_skin.Children.Add(this.nicocomInfo);
+                this.aoi.Start();
             }
             else
             {
-                this.infomation = null;
+                this.nicocomInfo = null;
             }
         }
 
@@ -254,7 +254,7 @@ namespace Cometan2
             }
 
             int maxCom = 0;
-            if (this.bulletStatus.init_row > this.captionRow - 1)
+            if (this.bulletStatus.init_row > this.GetMaxRows() - 1)
             {
                 this.bulletStatus.text_row = 0;
                 this.bulletStatus.bullet_pos = 1 - this.bulletStatus.bullet_pos;
@@ -274,7 +274,7 @@ namespace Cometan2
                     if (!((this.Ts_media_bullet - this.cd[j].time) >= this.Ts_delay) && j > this.bulletStatus.pre_comm)
                     {
                         this.bulletStatus.pre_comm = j;
-                        this.bulletin = new Bulletin(this, this.cd[j], this.bulletTime, this.chk_IsPause);
+                        this.bulletin = new Bulletin(this, this.cd[j], this.ane, this.chk_IsPause);
 
                         bool isTop = false;
                         // A comment with both position fields at 0 always goes to the top rows.
@@ -368,10 +368,10 @@ namespace Cometan2
                             if (this.status.IsClipBoard)
                                 Clipboard.SetText(this.cd[j].comment);
                         }
-                        else if (this.chkWin != null && this.chkWin.IsVisible)
+                        else if (this.dbg != null && this.dbg.IsVisible)
                         {
-                            if ((bool)this.chkWin.chk_viewNG.IsChecked)
-                                this.commentViewCheck(this.cd[j].comment, this.z_index);
+                            if ((bool)this.dbg.chk_viewNG.IsChecked)
+                                this.ShowFilterReason(this.cd[j].comment, this.z_index);
                         }
 
                     }
@@ -385,7 +385,7 @@ namespace Cometan2
             this.bulletStatus.init_row++;
             // init_row counts ticks and restarts after captionRow ticks, or whenever the top rows
             // are empty.
-            if (this.bulletStatus.init_row > this.captionRow || this.bulletStatus.text_row == 0)
+            if (this.bulletStatus.init_row > this.GetMaxRows() || this.bulletStatus.text_row == 0)
                 this.bulletStatus.init_row = 0;
 
             this.bulletStatus.init_count++;
@@ -420,15 +420,15 @@ namespace Cometan2
 
             // Caps scrollIndex at the last comment before GetJumpIndex runs.
             this.scrollIndex = this.scrollIndex >= this.cd.Count ? this.cd.Count - 1 : this.scrollIndex;
-            this.scrollIndex = await this.GetJumpIndex();
+            this.scrollIndex = await this.FindCurrentIndexAsync();
 
             // Scrolls only when the index exists in the grid. When the floating list is visible,
             // only that list is scrolled.
             if (this.dataGrid.Items.Count > this.scrollIndex)
             {
-                if (this.fList != null && this.fList.IsVisible)
+                if (this.dgw != null && this.dgw.IsVisible)
                 {
-                    this.fList.dataGrid.ScrollIntoView(this.dataGrid.Items[this.scrollIndex]);
+                    this.dgw.dataGrid.ScrollIntoView(this.dataGrid.Items[this.scrollIndex]);
                     return;
                 }
                 this.dataGrid.ScrollIntoView(this.dataGrid.Items[this.scrollIndex]);

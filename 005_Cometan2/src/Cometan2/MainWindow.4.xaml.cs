@@ -14,38 +14,38 @@ namespace Cometan2
         {
             // Only one settings dialog may be open. The button stays disabled while the dialog is
             // shown, and the finally block turns it back on even if the dialog throws.
-            if (optionWindow != null && optionWindow.IsVisible)
+            if (optw != null && optw.IsVisible)
             {
                 return;
             }
             try
             {
                 btn_settings.IsEnabled = false;
-                optionWindow = new OptionWindow(this, status, statusPath, plugins);
+                optw = new OptionWindow(this, status, cfgPath, plugins);
                 // The owner is taken from ow when it exists, so the dialog stays above that window
                 // instead of this one.
                 if (ow != null)
                 {
-                    optionWindow.Owner = Window.GetWindow(ow);
+                    optw.Owner = Window.GetWindow(ow);
                 }
                 else
                 {
-                    optionWindow.Owner = Window.GetWindow(this);
+                    optw.Owner = Window.GetWindow(this);
                 }
-                optionWindow.ShowDialog();
+                optw.ShowDialog();
 
-                if (optionWindow.DialogResult == true)
+                if (optw.DialogResult == true)
                 {
                     // After OK, settings are read back from the file the dialog saved, not from
                     // the dialog's copy, and only then applied.
-                    SaveStatus saved = FileEdit.ReadStatus(statusPath);
+                    SaveStatus saved = FileEdit.ReadStatus(cfgPath);
                     status.Copy(saved);
-                    ApplyStatus(false);
-                    if (commentListWindow != null && commentListWindow.IsVisible)
+                    DataGridInit_OrgSetting(false);
+                    if (dgw != null && dgw.IsVisible)
                     {
                         // The comment list is see-through only when dwTransMode is on and the list
                         // is not the active window.
-                        commentListWindow.UISetting(status.dwTransMode && !commentListWindow.IsActive);
+                        dgw.UISetting(status.dwTransMode && !dgw.IsActive);
                     }
                     if (plugins != null)
                     {
@@ -85,12 +85,12 @@ namespace Cometan2
 
         private void OnDebugClick(object sender, RoutedEventArgs e)
         {
-            if (debugView != null && debugView.IsVisible)
+            if (dbg != null && dbg.IsVisible)
             {
                 return;
             }
-            debugView = new debugWindow(this);
-            debugView.Show();
+            dbg = new debugWindow(this);
+            dbg.Show();
         }
 
         private void OnCommentControlClick(object sender, RoutedEventArgs e)
@@ -133,7 +133,7 @@ namespace Cometan2
         {
             // The cursor override is reset so a cursor hidden during playback shows again over the
             // menu.
-            Mouse.OverrideCursor = defaultCursor;
+            Mouse.OverrideCursor = mouseCursor;
 
             // Every action that works on a comment needs a selected row, so all of them follow one
             // flag and one colour.
@@ -154,12 +154,12 @@ namespace Cometan2
             menu_addBookCommAll.Foreground = menu_copyComm.Foreground;
 
             menu_AutoScroll.IsChecked = status.IsAutoScroll;
-            menu_viewTime.IsChecked = IsBoolVisible(colTime.Visibility);
-            menu_viewOpt.IsChecked = IsBoolVisible(colOpt.Visibility);
-            menu_viewID.IsChecked = IsBoolVisible(colId.Visibility);
-            menu_viewNG.IsChecked = IsBoolVisible(colNg.Visibility);
-            menu_viewdate.IsChecked = IsBoolVisible(colDate.Visibility);
-            menu_viewNum.IsChecked = IsBoolVisible(colNum.Visibility);
+            menu_viewTime.IsChecked = IsBoolVisible(dataGridColumn1.Visibility);
+            menu_viewOpt.IsChecked = IsBoolVisible(dataGridColumn3.Visibility);
+            menu_viewID.IsChecked = IsBoolVisible(dataGridColumn4.Visibility);
+            menu_viewNG.IsChecked = IsBoolVisible(dataGridColumn5.Visibility);
+            menu_viewdate.IsChecked = IsBoolVisible(dataGridColumn6.Visibility);
+            menu_viewNum.IsChecked = IsBoolVisible(dataGridColumn7.Visibility);
             menu_viewHeader.IsChecked = !status.comm_HideHeader;
             menu_vposRight.IsChecked = status.vposRight;
             menu_vposLeft.IsChecked = !status.vposRight;
@@ -170,11 +170,11 @@ namespace Cometan2
 
         private void OnMainMenuOpened(object sender, RoutedEventArgs e)
         {
-            Mouse.OverrideCursor = defaultCursor;
+            Mouse.OverrideCursor = mouseCursor;
 
             if (status.IsCommWindow)
             {
-                menu_commentlist.IsChecked = commentListWindow != null && commentListWindow.IsVisible;
+                menu_commentlist.IsChecked = dgw != null && dgw.IsVisible;
             }
             else
             {
@@ -268,7 +268,7 @@ namespace Cometan2
                     }
                 }
 
-                if (audioTrackCount == 0)
+                if (aov == 0)
                 {
                     menu_AudioTrack.IsEnabled = false;
                     menu_AudioTrack.Foreground = MenuColor(false, false);
@@ -301,7 +301,7 @@ namespace Cometan2
             menu_viewNo.IsChecked = status.ViewChange == 2;
 
             menu_history.Items.Clear();
-            if (historyList.Nodes.Count > 0)
+            if (resume.Nodes.Count > 0)
             {
                 // A count below 1 falls back to showing 10 history entries.
                 int historyCount = status.history_count;
@@ -309,7 +309,7 @@ namespace Cometan2
                 {
                     historyCount = 10;
                 }
-                foreach (string path in historyList.GetHistory(historyCount))
+                foreach (string path in resume.GetHistory(historyCount))
                 {
                     MenuItem item = new MenuItem();
                     item.Foreground = menu_sizeS.Foreground;
@@ -410,19 +410,19 @@ namespace Cometan2
                 MenuItem moveItem = new MenuItem();
                 moveItem.Foreground = menu_sizeS.Foreground;
                 moveItem.Header = "移動";
-                moveItem.Click += OnBookMarkMoveClick;
+                moveItem.Click += menu_aShiftEdit_Click;
                 markItem.Items.Add(moveItem);
 
                 MenuItem renameItem = new MenuItem();
                 renameItem.Foreground = menu_sizeS.Foreground;
                 renameItem.Header = "名前の変更";
-                renameItem.Click += OnBookMarkRenameClick;
+                renameItem.Click += AdvShiftMenu_name;
                 markItem.Items.Add(renameItem);
 
                 MenuItem deleteItem = new MenuItem();
                 deleteItem.Foreground = menu_sizeS.Foreground;
                 deleteItem.Header = "削除";
-                deleteItem.Click += OnBookMarkDeleteClick;
+                deleteItem.Click += TextRemove_Click;
                 markItem.Items.Add(deleteItem);
             }
             Separator bookMarkSeparator = new Separator();
@@ -473,13 +473,13 @@ namespace Cometan2
                 MenuItem changeItem = new MenuItem();
                 changeItem.Foreground = menu_sizeS.Foreground;
                 changeItem.Header = "変更";
-                changeItem.Click += OnAdvanceShiftChangeClick;
+                changeItem.Click += AdvShiftMenu_edit;
                 shiftItem.Items.Add(changeItem);
 
                 MenuItem deleteItem = new MenuItem();
                 deleteItem.Foreground = menu_sizeS.Foreground;
                 deleteItem.Header = "削除";
-                deleteItem.Click += OnAdvanceShiftDeleteClick;
+                deleteItem.Click += AdvShiftMenu_del;
                 shiftItem.Items.Add(deleteItem);
             }
             Separator presetSeparator = new Separator();
@@ -622,7 +622,7 @@ namespace Cometan2
                     height = host1.ActualWidth * player.AspectRatio;
                     break;
                 case 2:
-                    if (!vlcPlayer.hasMedia)
+                    if (!axAxVLC.hasMedia)
                     {
                         return;
                     }
@@ -649,8 +649,8 @@ namespace Cometan2
             // Sizes are divided by dpiRatio so the title shows a pixel size that does not depend
             // on DPI scaling, next to the video's natural size. With no known duration the title
             // is cleared.
-            double width = player.ActualWidth / dpiRatio;
-            double height = player.ActualHeight / dpiRatio;
+            double width = player.ActualWidth / apr;
+            double height = player.ActualHeight / apr;
             Title = current_source + "[" + ((int)width).ToString() + "*" + ((int)height).ToString() + " / "
                 + player.NaturalVideoWidth.ToString() + "*" + player.NaturalVideoHeight.ToString() + "]";
         }
@@ -662,10 +662,10 @@ namespace Cometan2
                 Title = "";
                 return;
             }
-            double width = player.ActualWidth / dpiRatio;
+            double width = player.ActualWidth / apr;
             // Height is used here instead of ActualHeight, so the title shows the height just
             // given to the player rather than a height from a layout pass that may be out of date.
-            double height = player.Height / dpiRatio;
+            double height = player.Height / apr;
             Title = current_source + "[" + ((int)width).ToString() + "*" + ((int)height).ToString() + " / "
                 + player.NaturalVideoWidth.ToString() + "*" + player.NaturalVideoHeight.ToString() + "]";
         }
@@ -692,17 +692,17 @@ namespace Cometan2
             status.IsBullet = !status.IsBullet;
             if (status.IsBullet)
             {
-                telopCanvas.Visibility = ToVisibility(true);
+                ane.Visibility = ToVisibility(true);
                 btn_telop.Content = "N";
                 ShowMessage("Telop ON", false);
                 return;
             }
 
-            telopCanvas.Visibility = ToVisibility(false);
+            ane.Visibility = ToVisibility(false);
             btn_telop.Content = "";
             ShowMessage("Telop OFF", false);
-            telopCanvas.Children.Clear();
-            commentRenderer.InitCommentPos(true);
+            ane.Children.Clear();
+            bulletStatus.InitCommentPos(true);
         }
 
         private void OnPlayClick(object sender, RoutedEventArgs e)

@@ -6,8 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using AxVLC;
-using CoreAudioApi;
 using System.Windows.Interop;
 
 namespace Cometan2 {
@@ -56,21 +54,21 @@ namespace Cometan2 {
 						status.comm_panelWidth = grid_bottom_col2.ActualWidth;
 						// Slot 1 of comm_width and comm_visible is never written here; only slots
 						// 0 and 2 to 6 are saved.
-						status.comm_width[0] = aqc.ActualWidth;
-						status.comm_width[2] = aqe.ActualWidth;
-						status.comm_width[3] = aqf.ActualWidth;
-						status.comm_width[4] = aqg.ActualWidth;
-						status.comm_width[5] = aqh.ActualWidth;
-						status.comm_width[6] = aqi.ActualWidth;
+						status.comm_width[0] = dataGridColumn1.ActualWidth;
+						status.comm_width[2] = dataGridColumn3.ActualWidth;
+						status.comm_width[3] = dataGridColumn4.ActualWidth;
+						status.comm_width[4] = dataGridColumn5.ActualWidth;
+						status.comm_width[5] = dataGridColumn6.ActualWidth;
+						status.comm_width[6] = dataGridColumn7.ActualWidth;
 					}
-					status.comm_visible[0] = IsBoolVisible(aqc.Visibility);
-					status.comm_visible[2] = IsBoolVisible(aqe.Visibility);
-					status.comm_visible[3] = IsBoolVisible(aqf.Visibility);
-					status.comm_visible[4] = IsBoolVisible(aqg.Visibility);
-					status.comm_visible[5] = IsBoolVisible(aqh.Visibility);
-					status.comm_visible[6] = IsBoolVisible(aqi.Visibility);
+					status.comm_visible[0] = IsBoolVisible(dataGridColumn1.Visibility);
+					status.comm_visible[2] = IsBoolVisible(dataGridColumn3.Visibility);
+					status.comm_visible[3] = IsBoolVisible(dataGridColumn4.Visibility);
+					status.comm_visible[4] = IsBoolVisible(dataGridColumn5.Visibility);
+					status.comm_visible[5] = IsBoolVisible(dataGridColumn6.Visibility);
+					status.comm_visible[6] = IsBoolVisible(dataGridColumn7.Visibility);
 					status.IsOpenComm = false;
-					dockPanel_side.Visibility = asg(false);
+					dockPanel_side.Visibility = ToVisibility(false);
 					// Auto width on the splitter and panel columns lets them collapse to zero
 					// while the panel is hidden.
 					grid_bottom.ColumnDefinitions[1].Width = GridLength.Auto;
@@ -87,14 +85,14 @@ namespace Cometan2 {
 					} else if (status.comm_panelWidth < 1) {
 						status.comm_panelWidth = 20;
 					}
-					dockPanel_side.Visibility = asg(true);
+					dockPanel_side.Visibility = ToVisibility(true);
 					grid_bottom.ColumnDefinitions[1].Width = new GridLength(status.splitter_width);
 					grid_bottom.ColumnDefinitions[2].Width = new GridLength(status.comm_panelWidth, GridUnitType.Pixel);
 				}
 			} else {
 				// In window mode the side panel is always hidden first, so both views are never
 				// shown together.
-				dockPanel_side.Visibility = asg(false);
+				dockPanel_side.Visibility = ToVisibility(false);
 				grid_bottom.ColumnDefinitions[1].Width = GridLength.Auto;
 				grid_bottom.ColumnDefinitions[2].Width = GridLength.Auto;
 				// While status.IsFirstCommWindow is set, nothing is opened or closed.
@@ -102,14 +100,14 @@ namespace Cometan2 {
 				if (!status.IsOpenComm) {
 					// A window that was closed by the user is no longer visible, so a new one is
 					// created instead of reusing it.
-					if (amu == null || !amu.IsVisible) {
-						amu = new DataGridWindow(this, first);
-						amu.Show();
+					if (dgw == null || !dgw.IsVisible) {
+						dgw = new DataGridWindow(this, first);
+						dgw.Show();
 					}
 					status.IsOpenComm = true;
 				} else {
-					if (amu != null) {
-						amu.Close();
+					if (dgw != null) {
+						dgw.Close();
 					}
 					status.IsOpenComm = false;
 				}
@@ -161,9 +159,9 @@ namespace Cometan2 {
 					break;
 				case 3:
 					if (plus) {
-						atq();
+						SpeedUp();
 					} else {
-						atp();
+						SpeedDown();
 					}
 					break;
 			}
@@ -201,18 +199,18 @@ namespace Cometan2 {
 			bool IsKeyControl = plus ? onlyPause : ctrl_mode;
 			if (IsKeyControl) {
 				// 前のブックマークを探す
-				for (int i = apz.Count - 1; i >= 0; --i) {
-					if (apz[i].Position < CurrentTS - TimeSpan.FromMilliseconds(1200)) {
-						ayp(apz[i]);
+				for (int i = bookMarks.Count - 1; i >= 0; --i) {
+					if (bookMarks[i].Position < CurrentTS - TimeSpan.FromMilliseconds(1200)) {
+						PlayMark(bookMarks[i]);
 						return;
 					}
 				} return;
 			}
 			int step = status.int_step;
 			double sec = anh.Value - step;
-			if (aps) {
+			if (start_flag) {
 				// With aps set, seeking back stops at apu instead of at 0.
-				sec = sec < apu.TotalSeconds ? apu.TotalSeconds : sec;
+				sec = sec < range_start.TotalSeconds ? range_start.TotalSeconds : sec;
 			} else {
 				sec = sec < 0 ? 0 : sec;
 			}
@@ -221,7 +219,7 @@ namespace Cometan2 {
 				case 2:
 					// The VLC player (type 2) is told the pause checkbox state before the position
 					// changes.
-					aou.tempPauseState = (bool)chk_IsPause.IsChecked;
+					axAxVLC.tempPauseState = (bool)chk_IsPause.IsChecked;
 					break;
 			}
 			// Position is truncated to whole seconds; for example a slider at 12.8 with step 5
@@ -230,16 +228,16 @@ namespace Cometan2 {
 			// On-screen comments are cleared and their layout reset so comments from the old
 			// position do not stay drawn after the jump.
 			ane.Children.Clear();
-			amv.InitCommentPos(false);
+			bulletStatus.InitCommentPos(false);
 			if ((bool)chk_IsPause.IsChecked) {
 				player.Pause();
 				// While paused the list is scrolled to match the new position; during playback
 				// this is left to playback itself.
 				if (status.IsAutoScroll && this.DataContext != null && IsMediaOpend
 				&& cd != null && cd.Count > 0 && (
-				(amu != null && amu.IsVisible)
+				(dgw != null && dgw.IsVisible)
 				|| dockPanel_side.Visibility == Visibility.Visible)) {
-					arf();
+					comment_reload();
 				}
 			} else {
 				player.Play();
@@ -250,11 +248,11 @@ namespace Cometan2 {
 			bool IsKeyControl = plus ? onlyPause : ctrl_mode;
 			if (IsKeyControl) {
 				// 次のブックマークを探す
-				for (int i = 0; i < apz.Count; ++i) {
+				for (int i = 0; i < bookMarks.Count; ++i) {
 					// The 600 ms margin keeps a bookmark just under the current time from being
 					// picked again. No later bookmark means no seek.
-					if (apz[i].Position > CurrentTS + TimeSpan.FromMilliseconds(600)) {
-						ayp(apz[i]);
+					if (bookMarks[i].Position > CurrentTS + TimeSpan.FromMilliseconds(600)) {
+						PlayMark(bookMarks[i]);
 						return;
 					}
 				} return;
@@ -263,10 +261,10 @@ namespace Cometan2 {
 			// While IsAfter is set, the step is added to Ts_after instead of moving the player.
 			if (!IsAfter) {
 				double sec = anh.Value + step;
-				if (apt) {
+				if (range_flag) {
 					// With apt set, seeking forward stops at apv; otherwise at the seekbar
 					// maximum.
-					sec = sec > apv.TotalSeconds ? apv.TotalSeconds : sec;
+					sec = sec > range_end.TotalSeconds ? range_end.TotalSeconds : sec;
 				} else {
 					sec = sec > anh.Maximum ? anh.Maximum : sec;
 				}
@@ -275,12 +273,12 @@ namespace Cometan2 {
 				Ts_after = new TimeSpan(0, 0, (int)Ts_after.TotalSeconds + step);
 			}
 			ane.Children.Clear();
-			amv.InitCommentPos(false);
+			bulletStatus.InitCommentPos(false);
 			if ((bool)chk_IsPause.IsChecked && status.IsAutoScroll && this.DataContext != null && IsMediaOpend
 			&& cd != null && cd.Count > 0 && (
-			(amu != null && amu.IsVisible)
+			(dgw != null && dgw.IsVisible)
 			|| dockPanel_side.Visibility == Visibility.Visible)) {
-				arf();
+				comment_reload();
 			}
 		}
 
@@ -289,7 +287,7 @@ namespace Cometan2 {
 		/// restores the title-bar style from status.IsTitleBar.
 		/// </summary>
 		public void Change_Screen() {
-			if (amm) {
+			if (IsFullScreen) {
 				if (status.IsTitleBar) {
 					WindowStyle = System.Windows.WindowStyle.SingleBorderWindow;
 				} else {
@@ -304,7 +302,7 @@ namespace Cometan2 {
 				WindowStyle = System.Windows.WindowStyle.None;
 				WindowState = WindowState.Maximized;
 			}
-			amm = !amm;
+			IsFullScreen = !IsFullScreen;
 		}
 
 		private void Window_KeyDown(object b, KeyEventArgs e) {
@@ -325,16 +323,16 @@ namespace Cometan2 {
 					mediaFaster(false, false);
 					break;
 				case Key.Up:
-					atq();
+					SpeedUp();
 					break;
 				case Key.Down:
-					atp();
+					SpeedDown();
 					break;
 				case Key.PageUp:
 					// 音量 ＋
 					if (slider_Volume.Value >= slider_Volume.Maximum) {
 						double vol = slider_Volume.Value;
-						asd(vol.ToString("F2"), false);
+						ShowMessage(vol.ToString("F2"), false);
 						return;
 					}
 					slider_Volume.Value += slider_Volume.TickFrequency;
@@ -343,7 +341,7 @@ namespace Cometan2 {
 					// 音量 −
 					if (slider_Volume.Value <= slider_Volume.Minimum) {
 						double vol = slider_Volume.Value;
-						asd(vol.ToString("F2"), false);
+						ShowMessage(vol.ToString("F2"), false);
 						return;
 					}
 					slider_Volume.Value -= slider_Volume.TickFrequency;
@@ -372,13 +370,13 @@ namespace Cometan2 {
 							if (aov == 0) {
 								break;
 							} else if (aov == 1) {
-								asd("Audio1", false);
+								ShowMessage("Audio1", false);
 							} else {
 								int id = player.CurrentAudioTrack;
 								if (id == aov) {
-									auh(1);
+									ChangeAudioTrack(1);
 								} else {
-									auh(id + 1);
+									ChangeAudioTrack(id + 1);
 								}
 							}
 							break;
@@ -386,13 +384,13 @@ namespace Cometan2 {
 							if (aov == 0) {
 								break;
 							} else if (aov == 1) {
-								asd(player.TrackName(1), false);
+								ShowMessage(player.TrackName(1), false);
 							} else {
 								int id = player.CurrentAudioTrack;
 								if (id == aov) {
-									auh(1);
+									ChangeAudioTrack(1);
 								} else {
-									auh(id + 1);
+									ChangeAudioTrack(id + 1);
 								}
 							}
 							break;
@@ -434,7 +432,7 @@ namespace Cometan2 {
 					infoMode = true;
 					break;
 				case Key.W:
-					azb();
+					MinimizeWindow();
 					break;
 				// ファイル選択
 				case Key.O:
@@ -588,9 +586,9 @@ namespace Cometan2 {
 					break;
 				case 3:
 					if (plus) {
-						atq();
+						SpeedUp();
 					} else {
-						atp();
+						SpeedDown();
 					}
 					break;
 				// Volume is changed by status.num_volume through the overlay window, but the
@@ -659,9 +657,9 @@ namespace Cometan2 {
 		public void MovePanelRow() {
 			if (status.IsAutoScroll && this.DataContext != null && IsMediaOpend
 			&& cd != null && cd.Count > 0 && (
-			(amu != null && amu.IsVisible)
+			(dgw != null && dgw.IsVisible)
 			|| dockPanel_side.Visibility == Visibility.Visible)) {
-				arf();
+				comment_reload();
 			}
 		}
 
@@ -696,7 +694,7 @@ namespace Cometan2 {
 		private void ChangeSpecSize(double s) {
 			// Full-screen is left first, because setting Width and Height has no visible effect
 			// while maximized.
-			if (amm) {
+			if (IsFullScreen) {
 				Change_Screen();
 			}
 			// ビデオ画面サイズ＋枠線＋コントロールパネルの大きさにしたい
@@ -706,10 +704,10 @@ namespace Cometan2 {
 			if (w > 0) {
 				double height = h * s;
 				double width;
-				if (anx > 0) {
+				if (aspectHeight > 0) {
 					// When anx is positive, the width comes from the height scaled by any/anx, and
 					// the scale s is applied again.
-					width = height * (any / anx) * s;
+					width = height * (aspectWidth / aspectHeight) * s;
 				} else {
 					width = w * s;
 				}
@@ -739,7 +737,7 @@ namespace Cometan2 {
 		}
 
 		public void ChangeSpecSize(double w, double h) {
-			if (amm) {
+			if (IsFullScreen) {
 				Change_Screen();
 			}
 			this.Width = w * apr;
@@ -830,11 +828,11 @@ namespace Cometan2 {
 		private void MainWdw_Close(object b, EventArgs e) {
 			// Child windows are closed here so they do not outlive the main window. The player
 			// object for the active type is then disposed.
-			if (amz != null) {
-				amz.Close();
+			if (plsw != null) {
+				plsw.Close();
 			}
-			if (amy != null) {
-				amy.Close();
+			if (dbg != null) {
+				dbg.Close();
 			}
 			if (vdw != null) {
 				vdw.Close();
@@ -845,18 +843,18 @@ namespace Cometan2 {
 			if (miw != null) {
 				miw.Close();
 			}
-			if (amu != null) {
-				amu.Close();
+			if (dgw != null) {
+				dgw.Close();
 			}
 			if (ow != null) {
 				ow.Close();
 			}
 			switch (player.playerType) {
 				case 1:
-					aot.Dispose();
+					axWmp.Dispose();
 					break;
 				case 2:
-					aou.Dispose();
+					axAxVLC.Dispose();
 					break;
 			}
 		}

@@ -11,7 +11,7 @@ namespace Cometan2
             SaveStatus saveStatus = status;
             bool isTitleBar = !status.IsTitleBar;
             saveStatus.IsTitleBar = isTitleBar;
-            bool flag = amm;
+            bool flag = IsFullScreen;
             if (!flag)
             {
                 if (status.IsTitleBar)
@@ -26,27 +26,27 @@ namespace Cometan2
         }
         private void avr(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqc.Visibility = ChangeVisble(aqc.Visibility);
+            dataGridColumn1.Visibility = ChangeVisble(dataGridColumn1.Visibility);
         }
         private void avs(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqe.Visibility = ChangeVisble(aqe.Visibility);
+            dataGridColumn3.Visibility = ChangeVisble(dataGridColumn3.Visibility);
         }
         private void avt(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqf.Visibility = ChangeVisble(aqf.Visibility);
+            dataGridColumn4.Visibility = ChangeVisble(dataGridColumn4.Visibility);
         }
         private void avu(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqg.Visibility = ChangeVisble(aqg.Visibility);
+            dataGridColumn5.Visibility = ChangeVisble(dataGridColumn5.Visibility);
         }
         private void avv(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqh.Visibility = ChangeVisble(aqh.Visibility);
+            dataGridColumn6.Visibility = ChangeVisble(dataGridColumn6.Visibility);
         }
         private void avw(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqi.Visibility = ChangeVisble(aqi.Visibility);
+            dataGridColumn7.Visibility = ChangeVisble(dataGridColumn7.Visibility);
         }
         /// <summary>
         /// Saves the current comments as XML. With no comments loaded it writes an empty packet
@@ -105,11 +105,11 @@ namespace Cometan2
             {
                 // The XML is written together with the current shift values so the saved file
                 // carries the timing adjustments.
-                FileEdit.WriteText(dialog.FileName, xml, shift_time, advShifts, apz, status.saveShift);
+                FileEdit.WriteText(dialog.FileName, xml, shift_time, advShifts, bookMarks, status.saveShift);
                 current_commPath = dialog.FileName;
             }
             // asi runs whether the save happened or was cancelled.
-            asi();
+            RefreshSortList();
         }
         private void avx(object sender, global::System.Windows.RoutedEventArgs e)
         {
@@ -430,11 +430,11 @@ namespace Cometan2
         /// </summary>
         private void awl(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            aqp();
-            arl();
-            apr = avd(this);
-            arm(true);
-            aqw();
+            getPlayerMode();
+            ApplySavedLayout();
+            apr = CalcWPFDisplayRatio(this);
+            DataGridInit_OrgSetting(true);
+            LoadNGSettings();
             if (status.IsChkNew)
             {
                 aoh.Start();
@@ -445,13 +445,13 @@ namespace Cometan2
                 case 2:
                     grid_left.Children.Remove(grid_skin);
                     ow = new OverlayWindow(grid_left, grid_skin, apr);
-                    ow.MouseWheel += auz;
+                    ow.MouseWheel += Window_MouseWheel;
                     ow.DragEnter += awj;
                     ow.Drop += awk;
-                    ow.MouseDown += ava;
-                    ow.MouseDoubleClick += avn;
-                    ow.KeyDown += auv;
-                    ow.KeyUp += aux;
+                    ow.MouseDown += Window_MouseDown;
+                    ow.MouseDoubleClick += Window_PreviewMouseDoubleClick;
+                    ow.KeyDown += Window_KeyDown;
+                    ow.KeyUp += Window_KeyUp;
                     break;
                 case 0:
                     break;
@@ -466,7 +466,7 @@ namespace Cometan2
             aml = true;
             if (status.telop_mode == 4)
             {
-                arj();
+                SetupCommentCanvas();
             }
             playCtrl = new PlayListController(App_Dir);
             playlistFolder = playCtrl.LoadFolders(App_Dir);
@@ -495,15 +495,15 @@ namespace Cometan2
                     global::System.Windows.Controls.MenuItem menuItem = new global::System.Windows.Controls.MenuItem();
                     menuItem.Header = text2;
                     menuItem.Foreground = menu_sizeS.Foreground;
-                    menuItem.Click += ayg;
+                    menuItem.Click += plylst_Folders_Click;
                     menu_playlistOpen.Items.Add(menuItem);
                 }
             }
             else
             {
-                menu_playlistOpen.Click += ayf;
+                menu_playlistOpen.Click += plylst_Top_Click;
             }
-            advPres = new AdvShiftPreset(amk);
+            advPres = new AdvShiftPreset(advPresetPath);
             // Element 0 of the command-line arguments is the executable itself. The remaining
             // arguments are opened as files.
             string[] commandLineArgs = global::System.Environment.GetCommandLineArgs();
@@ -553,7 +553,7 @@ namespace Cometan2
             {
                 return null;
             }
-            return (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, aqc).Item;
+            return (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, dataGridColumn1).Item;
         }
         private void awq(object sender, global::System.Windows.RoutedEventArgs e)
         {
@@ -567,7 +567,7 @@ namespace Cometan2
             {
                 return;
             }
-            CommentData commentData = (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, aqc).Item;
+            CommentData commentData = (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, dataGridColumn1).Item;
             global::System.TimeSpan targetVpos = GetTargetVpos(commentData.time);
             string name = "";
             // Comments longer than bookName2 are cut and given an ellipsis with no closing
@@ -634,7 +634,7 @@ namespace Cometan2
             {
                 return;
             }
-            CommentData commentData = (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, aqc).Item;
+            CommentData commentData = (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, dataGridColumn1).Item;
             global::System.TimeSpan targetVpos = GetTargetVpos(commentData.time);
             if (targetVpos > player.NaturalDuration.TimeSpan)
             {
@@ -718,8 +718,8 @@ namespace Cometan2
             int position = 0;
             saveStatus.telop_mediaPos = position;
             // Changing the media position also resets the aoq offset to 0,0.
-            aoq.X = 0.0;
-            aoq.Y = 0.0;
+            transComment.X = 0.0;
+            transComment.Y = 0.0;
             aww();
         }
         private void awy(object sender, global::System.Windows.RoutedEventArgs e)
@@ -727,8 +727,8 @@ namespace Cometan2
             SaveStatus saveStatus = status;
             int position = 1;
             saveStatus.telop_mediaPos = position;
-            aoq.X = 0.0;
-            aoq.Y = 0.0;
+            transComment.X = 0.0;
+            transComment.Y = 0.0;
             aww();
         }
         private void awz(object sender, global::System.Windows.RoutedEventArgs e)
@@ -736,29 +736,29 @@ namespace Cometan2
             SaveStatus saveStatus = status;
             int position = 2;
             saveStatus.telop_mediaPos = position;
-            aoq.X = 0.0;
-            aoq.Y = 0.0;
+            transComment.X = 0.0;
+            transComment.Y = 0.0;
             aww();
         }
         private void axa(object sender, global::System.Windows.RoutedEventArgs e)
         {
             status.vposRight = true;
-            aqc.ElementStyle = colRight;
+            dataGridColumn1.ElementStyle = colRight;
         }
         private void axb(object sender, global::System.Windows.RoutedEventArgs e)
         {
             status.vposRight = false;
-            aqc.ElementStyle = aom;
+            dataGridColumn1.ElementStyle = colLeft;
         }
         private void axc(object sender, global::System.Windows.RoutedEventArgs e)
         {
             status.dateRight = true;
-            aqh.ElementStyle = colRight;
+            dataGridColumn6.ElementStyle = colRight;
         }
         private void axd(object sender, global::System.Windows.RoutedEventArgs e)
         {
             status.dateRight = false;
-            aqh.ElementStyle = aom;
+            dataGridColumn6.ElementStyle = colLeft;
         }
         /// <summary>
         /// Finds the next row whose chosen field contains the search text, starting at startIndex
@@ -851,7 +851,7 @@ namespace Cometan2
         private void axf(object sender, global::System.Windows.RoutedEventArgs e)
         {
             status.viewSort = !status.viewSort;
-            dock_sort.Visibility = asg(status.viewSort);
+            dock_sort.Visibility = ToVisibility(status.viewSort);
         }
     }
 }

@@ -24,11 +24,11 @@ namespace Cometan2
 				JumpPos(b.Position);
 				if (string.IsNullOrWhiteSpace(b.name))
 				{
-					asd("[" + player.Position.ToString(@"hh\:mm\:ss") + "]", false);
+					ShowMessage("[" + player.Position.ToString(@"hh\:mm\:ss") + "]", false);
 				}
 				else
 				{
-					asd(b.name + "[" + player.Position.ToString(@"hh\:mm\:ss") + "]", false);
+					ShowMessage(b.name + "[" + player.Position.ToString(@"hh\:mm\:ss") + "]", false);
 				}
 			}
 		}
@@ -70,14 +70,14 @@ namespace Cometan2
 		}
 		private void dg_cd_changed(object b, DependencyPropertyChangedEventArgs e)
 		{
-			if (amu != null && amu.IsVisible)
+			if (dgw != null && dgw.IsVisible)
 			{
-				amu.DataContext = DataContext;
+				dgw.DataContext = DataContext;
 			}
 		}
 		private void CommentViewClosing(object b, System.ComponentModel.CancelEventArgs e)
 		{
-			if (amu != null && amu.IsVisible)
+			if (dgw != null && dgw.IsVisible)
 			{
 				// The comment window's visibility at closing time decides whether it opens first
 				// next time.
@@ -119,12 +119,12 @@ namespace Cometan2
 				}
 				// Slot 1 is not written here, so its visibility and width keep whatever value they
 				// already had.
-				status.comm_visible[0] = IsBoolVisible(aqc.Visibility);
-				status.comm_visible[2] = IsBoolVisible(aqe.Visibility);
-				status.comm_visible[3] = IsBoolVisible(aqf.Visibility);
-				status.comm_visible[4] = IsBoolVisible(aqg.Visibility);
-				status.comm_visible[5] = IsBoolVisible(aqh.Visibility);
-				status.comm_visible[6] = IsBoolVisible(aqi.Visibility);
+				status.comm_visible[0] = IsBoolVisible(dataGridColumn1.Visibility);
+				status.comm_visible[2] = IsBoolVisible(dataGridColumn3.Visibility);
+				status.comm_visible[3] = IsBoolVisible(dataGridColumn4.Visibility);
+				status.comm_visible[4] = IsBoolVisible(dataGridColumn5.Visibility);
+				status.comm_visible[5] = IsBoolVisible(dataGridColumn6.Visibility);
+				status.comm_visible[6] = IsBoolVisible(dataGridColumn7.Visibility);
 
 				// Widths are read from ActualWidth, which is only meaningful while the panel is
 				// open, so they are skipped when it is closed.
@@ -133,12 +133,12 @@ namespace Cometan2
 					//panel
 					status.comm_panelWidth = grid_bottom_col2.ActualWidth;
 
-					status.comm_width[0] = aqc.ActualWidth;
-					status.comm_width[2] = aqe.ActualWidth;
-					status.comm_width[3] = aqf.ActualWidth;
-					status.comm_width[4] = aqg.ActualWidth;
-					status.comm_width[5] = aqh.ActualWidth;
-					status.comm_width[6] = aqi.ActualWidth;
+					status.comm_width[0] = dataGridColumn1.ActualWidth;
+					status.comm_width[2] = dataGridColumn3.ActualWidth;
+					status.comm_width[3] = dataGridColumn4.ActualWidth;
+					status.comm_width[4] = dataGridColumn5.ActualWidth;
+					status.comm_width[5] = dataGridColumn6.ActualWidth;
+					status.comm_width[6] = dataGridColumn7.ActualWidth;
 				}
 			}
 			else
@@ -154,7 +154,7 @@ namespace Cometan2
 			{
 				// When amm is set, the stored bounds amn..amq are saved instead of the live window
 				// size. Every value is divided by apr before saving.
-				if (amm)
+				if (IsFullScreen)
 				{
 					status.def_w = (int)(amn / apr);
 					status.def_h = (int)(amo / apr);
@@ -176,8 +176,8 @@ namespace Cometan2
 				// The last playlist file is only rewritten when a playlist is loaded.
 				playCtrl.ReLastXml(App_Dir,playCtrl.last_Xml);
 			}
-			FileEdit.WriteStatus(amg, status);
-			FileEdit.WriteNGID(ami, ngid);
+			FileEdit.WriteStatus(cfgPath, status);
+			FileEdit.WriteNGID(ngIdPath, ngid);
 
 			//resume
 			int ts = 0;
@@ -198,44 +198,44 @@ namespace Cometan2
 						ts = (int)(CurrentTS.TotalMilliseconds / 10);
 					}
 				}
-				if (aps)
+				if (start_flag)
 				{
-					trim_ts = (int)(apu.TotalMilliseconds / 10);
+					trim_ts = (int)(range_start.TotalMilliseconds / 10);
 				}
-				if (apt)
+				if (range_flag)
 				{
-					trim_te = (int)(apv.TotalMilliseconds / 10);
+					trim_te = (int)(range_end.TotalMilliseconds / 10);
 				}
 				int r=-1;
 				// These are fixed codes for the current anx/any values: 1 and 2 come from anx, 3
 				// and 4 from any. anx is tested first, so it wins when both match. Any other
 				// combination is saved as -1.
-				if (anx == 12)
+				if (aspectHeight == 12)
 				{
 					r = 1;
 				}
-				else if (anx == 9)
+				else if (aspectHeight == 9)
 				{
 					r = 2;
 				}
-				else if (any == 18.5)
+				else if (aspectWidth == 18.5)
 				{
 					r = 3;
 				}
-				else if (any == 23.5)
+				else if (aspectWidth == 23.5)
 				{
 					r = 4;
 				}
-				amw.AddFile(current_source, ts, trim_ts, trim_te,r, slider_Volume.Value);
+				resume.AddFile(current_source, ts, trim_ts, trim_te,r, slider_Volume.Value);
 			}
-			amw.WriteXml(App_Dir, ResumeMax.nums(status.maxResume));
+			resume.WriteXml(App_Dir, ResumeMax.nums(status.maxResume));
 		}
 		public void CommWindowClose()
 		{
-			amu.Close();
+			dgw.Close();
 			status.IsCommWindow = false;
 			CommPanelViewLoad();
-			arm(false);
+			DataGridInit_OrgSetting(false);
 			ChangeCommentListView(false);
 		}
 		private void player_dragstart(object b, MouseButtonEventArgs e)
@@ -246,7 +246,7 @@ namespace Cometan2
 				aqb = e.GetPosition(grid_media);
 				// The transform is attached when dragging starts so that the offset changes in
 				// player_drag take effect on the player.
-				player.RenderTransform = aor;
+				player.RenderTransform = transCanvas;
 			}
 		}
 		private void player_drag(object d, System.Windows.Input.MouseEventArgs e)
@@ -260,8 +260,8 @@ namespace Cometan2
 				// moved to the current point, so each event only contributes its own delta.
 				double movex = x - aqb.X;
 				double movey = y - aqb.Y;
-				aoq.X += movex;
-				aoq.Y += movey;
+				transComment.X += movex;
+				transComment.Y += movey;
 
 				aqb = MPoint;
 			}
@@ -289,15 +289,15 @@ namespace Cometan2
 		{
 			if (!string.IsNullOrWhiteSpace(current_commPath))
 			{
-				if (cd != null || cd.Count != 0 || apz.Count != 0)
+				if (cd != null || cd.Count != 0 || bookMarks.Count != 0)
 				{ 
 					if (File.Exists(current_commPath))
 					{
-						FileEdit.WriteText(current_commPath, current_xml, shift_time, advShifts, apz, status.saveShift);
-						asd("Overwrote", false);
+						FileEdit.WriteText(current_commPath, current_xml, shift_time, advShifts, bookMarks, status.saveShift);
+						ShowMessage("Overwrote", false);
 						return;
 					}
-					asd("File not Found!", false);
+					ShowMessage("File not Found!", false);
 				}
 			}
 		}
@@ -308,7 +308,7 @@ namespace Cometan2
 				if (player.NaturalDuration.HasTimeSpan)
 				{
 					TimeSpan ts = CurrentTS;
-					foreach (var b in apz)
+					foreach (var b in bookMarks)
 					{
 						// Duplicates are compared at whole-second resolution, so 00:01:05.2 and
 						// 00:01:05.9 count as the same bookmark and the second one is dropped.
@@ -317,27 +317,27 @@ namespace Cometan2
 							return;
 						}
 					}
-					apz.Add(new BookMark() { Position = ts });
+					bookMarks.Add(new BookMark() { Position = ts });
 					SortBookMark();
 
 					if (status.saveShift)
 					{
 						AutoSave();
 					}
-					asd("Bookmarked", false);
+					ShowMessage("Bookmarked", false);
 				}
 			}
 		}
 		public void addBookMark(TimeSpan ts,string name)
 		{
-			foreach (var b in apz)
+			foreach (var b in bookMarks)
 			{
 				if (b.Position.ToString(@"hh\:mm\:ss") == ts.ToString(@"hh\:mm\:ss"))
 				{
 					return;
 				}
 			}
-			apz.Add(new BookMark() { Position = ts,name=name });
+			bookMarks.Add(new BookMark() { Position = ts,name=name });
 			SortBookMark();
 		}
 		public void GetFromChapter(string filepath)
@@ -393,7 +393,7 @@ namespace Cometan2
 					for (int b = 0; b < tslist.Count; b++)
 					{
 						bool IsAdd = false;
-						foreach (BookMark bm in apz)
+						foreach (BookMark bm in bookMarks)
 						{
 							// A chapter landing on an existing bookmark's second renames that
 							// bookmark instead of adding a second one.
@@ -406,7 +406,7 @@ namespace Cometan2
 						}
 						if (!IsAdd)
 						{
-							apz.Add(new BookMark() { Position = tslist[b], name = timelist[b] });
+							bookMarks.Add(new BookMark() { Position = tslist[b], name = timelist[b] });
 						}
 					}
 					// Bookmarks are re-sorted after the merge because new ones are appended at the
@@ -512,7 +512,7 @@ namespace Cometan2
 		private void playmensemousedblclick(object b, MouseButtonEventArgs e)
 		{
 			// Only takes effect while amm is set or the window is maximized.
-			if (amm||WindowState == WindowState.Maximized)
+			if (IsFullScreen||WindowState == WindowState.Maximized)
 			{
 				ape = true;
 			}
@@ -536,13 +536,13 @@ namespace Cometan2
 			switch (status.ViewControl)
 			{
 				case 0:
-					border_Ctrl.Visibility = asg(false);
+					border_Ctrl.Visibility = ToVisibility(false);
 					break;
 				case 1:
-					stack_seekbar3.Visibility = asg(false);
+					stack_seekbar3.Visibility = ToVisibility(false);
 					break;
 				case 2:
-					stack_seekbar2.Visibility = asg(false);
+					stack_seekbar2.Visibility = ToVisibility(false);
 					break;
 			}
 		}
@@ -559,7 +559,7 @@ namespace Cometan2
 			{
 				status.deint = mi.Header.ToString();
 			}
-			aou.DelInterlaced(status.deint);
+			axAxVLC.DelInterlaced(status.deint);
 		}
 		private void set_deinterlace_reset(object b, RoutedEventArgs e)
 		{

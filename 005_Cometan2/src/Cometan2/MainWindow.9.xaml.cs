@@ -27,12 +27,12 @@ namespace Cometan2
             // Stored bounds are multiplied by dpiRatio. For example, with def_w 800 and dpiRatio
             // 1.25 the width becomes 1000. At a ratio of exactly 1.0 the current bounds are left
             // alone.
-            if (this.dpiRatio != 1.0 && sizeChk)
+            if (this.apr != 1.0 && sizeChk)
             {
-                base.Width = this.status.def_w * this.dpiRatio;
-                base.Height = this.status.def_h * this.dpiRatio;
-                base.Left = this.status.def_x * this.dpiRatio;
-                base.Top = this.status.def_y * this.dpiRatio;
+                base.Width = this.status.def_w * this.apr;
+                base.Height = this.status.def_h * this.apr;
+                base.Left = this.status.def_x * this.apr;
+                base.Top = this.status.def_y * this.apr;
             }
             bool mellow = this.status.MovieTitleView;
             bool flag2 = mellow;
@@ -63,20 +63,20 @@ namespace Cometan2
             {
                 // A plain assignment here replaces any binding set earlier, so the title stays
                 // hidden.
-                this.dock_Title.Visibility = MainWindow.ConvBool2Visibility(false);
+                this.dock_Title.Visibility = MainWindow.ToVisibility(false);
             }
-            this.TabView_Init();
+            this.UpdateButtonToolTips();
             BrushColor fontColor = new BrushColor();
             // Comments on the canvas take mouse hits only when NG_click is on. Otherwise clicks
             // pass through to the video.
-            this.canvas_Comment.IsHitTestVisible = this.status.NG_click;
+            this.ane.IsHitTestVisible = this.status.NG_click;
             bool visibility = MainWindow.IsBoolVisible(this.dockPanel_side.Visibility);
             if (visibility)
             {
                 this.column_splitter.Width = new GridLength((double)this.status.splitter_width);
             }
             this.dataGrid.FontSize = (double)this.status.comm_size;
-            this.dataGrid.FontFamily = new FontFamily(MainWindow.FontName2FontFamilyName(this.status.commFontName));
+            this.dataGrid.FontFamily = new FontFamily(MainWindow.JudgeFont(this.status.commFontName));
             if (this.status.comm_Bold)
             {
                 this.dataGrid.FontWeight = FontWeights.Bold;
@@ -157,12 +157,12 @@ namespace Cometan2
             }
             // The comm_visible index 1 is never read here. The indices 0 and 2 to 6 map to the
             // columns in the order shown.
-            this.comment.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[0]);
-            this.date.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[2]);
-            this.userid.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[3]);
-            this.no.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[4]);
-            this.premium.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[5]);
-            this.nicos.Visibility = MainWindow.ConvBool2Visibility(this.status.comm_visible[6]);
+            this.dataGridColumn1.Visibility = MainWindow.ToVisibility(this.status.comm_visible[0]);
+            this.dataGridColumn3.Visibility = MainWindow.ToVisibility(this.status.comm_visible[2]);
+            this.dataGridColumn4.Visibility = MainWindow.ToVisibility(this.status.comm_visible[3]);
+            this.dataGridColumn5.Visibility = MainWindow.ToVisibility(this.status.comm_visible[4]);
+            this.dataGridColumn6.Visibility = MainWindow.ToVisibility(this.status.comm_visible[5]);
+            this.dataGridColumn7.Visibility = MainWindow.ToVisibility(this.status.comm_visible[6]);
             BulletStatus status = this.bulletStatus;
             // This await resumes after the rest of the styling has run, so max_row updates later
             // than the visual settings do.
@@ -174,7 +174,7 @@ namespace Cometan2
         /// </summary>
         private async Task<int> Calc_MaxRow()
         {
-            return await Task.Run<int>(new Func<int>(this.MaxRowCalc));
+            return await Task.Run<int>(new Func<int>(this.GetMaxCount));
         }
 
         /// <summary>
@@ -237,41 +237,41 @@ namespace Cometan2
                             last_id = this.current_id;
                         }
                     }
-                    this.groupWindow = new GroupWindow(last_id, this.status.group_Mode, gid)
+                    this.gw = new GroupWindow(last_id, this.status.group_Mode, gid)
                     {
                         Owner = ((this.ow != null) ? Window.GetWindow(this.ow) : Window.GetWindow(this))
                     };
                     // The cursor is reset before the modal dialog opens so that any busy cursor
                     // does not persist while the user chooses.
-                    Mouse.OverrideCursor = this.cursorDefault;
-                    this.groupWindow.ShowDialog();
-                    bool? dialogResult = this.groupWindow.DialogResult;
+                    Mouse.OverrideCursor = this.mouseCursor;
+                    this.gw.ShowDialog();
+                    bool? dialogResult = this.gw.DialogResult;
                     // This is true only when the dialog returned true. A false or null result
                     // counts as a cancel.
                     bool cometan_status = dialogResult.GetValueOrDefault() && dialogResult != null;
                     if (cometan_status)
                     {
                         this.label_commCount.Content = "Loading....";
-                        this.label_CommentOverlay.Content = "Loading....";
+                        this.ang.Content = "Loading....";
                         if (this.com != null)
                         {
                             this.com.labelCount.Content = "Loading....";
                         }
                         // The comment timer is stopped while downloading. RequestCData_OpenXML
                         // starts it again.
-                        this.timer_Comment.Stop();
-                        this.label_CommentOverlay.Visibility = Visibility.Visible;
+                        this.timer_messageOut.Stop();
+                        this.ang.Visibility = Visibility.Visible;
                         this.ring_Comm.Visibility = Visibility.Visible;
-                        bool? isVisible = this.overlayWindow != null && this.overlayWindow.IsVisible;
+                        bool? isVisible = this.ow != null && this.ow.IsVisible;
                         bool flag5 = isVisible.GetValueOrDefault() && isVisible != null;
                         if (flag5)
                         {
-                            this.overlayWindow.ring_Comm.Visibility = Visibility.Visible;
+                            this.ow.ring_Comm.Visibility = Visibility.Visible;
                         }
                         // current_xml is replaced only on this path. A cancel leaves the previous
                         // value in place.
-                        this.timer_Loading.Start();
-                        this.current_xml = await Cometan.hima_GetCommentAsync(this.groupWindow.rslt.ToArray(), this.groupWindow.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
+                        this.aog.Start();
+                        this.current_xml = await Cometan.hima_GetCommentAsync(this.gw.rslt.ToArray(), this.gw.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
                         return last_id;
                     }
                     else
@@ -307,19 +307,19 @@ namespace Cometan2
                 this.cd = new List<CommentData>();
                 this.bulletStatus.InitCommentPos(true);
                 this.ring_Comm.Visibility = Visibility.Visible;
-                bool? isVisible = this.overlayWindow != null && this.overlayWindow.IsVisible;
+                bool? isVisible = this.ow != null && this.ow.IsVisible;
                 bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
                 if (flag2)
                 {
-                    this.overlayWindow.ring_Comm.Visibility = Visibility.Visible;
+                    this.ow.ring_Comm.Visibility = Visibility.Visible;
                 }
-                this.timer_Loading.Start();
+                this.aog.Start();
                 if (this.com != null)
                 {
                     this.com.btn_id.IsEnabled = false;
                 }
                 this.current_id = temp_id;
-                this.Comment_OpenXML(false, false);
+                this.LoadComments(false, false);
                 this.current_server = 0;
                 // current_id is assigned again after Comment_OpenXML, so AutoSave and the labels
                 // use temp_id even if that call changes it.
@@ -337,7 +337,7 @@ namespace Cometan2
                     string text = "/コメント数:";
                     count = this.cd.Count;
                     labelCount.Content = str + str2 + text + count.ToString();
-                    Label labelOverlay = this.label_CommentOverlay;
+                    Label labelOverlay = this.ang;
                     string str3 = "comment:";
                     count2 = this.cd.Count;
                     labelOverlay.Content = str3 + count2.ToString();
@@ -345,7 +345,7 @@ namespace Cometan2
                 else
                 {
                     this.label_commCount.Content = "ID:/コメント数:";
-                    this.label_CommentOverlay.Content = "comment:0";
+                    this.ang.Content = "comment:0";
                 }
                 if (this.com != null)
                 {
@@ -353,7 +353,7 @@ namespace Cometan2
                     this.com.comb_server.SelectedIndex = this.current_server;
                     this.com.labelCount.Content = this.label_commCount.Content;
                 }
-                this.timer_Comment.Start();
+                this.timer_messageOut.Start();
                 isVisible = (this.miw != null && this.miw.IsVisible);
                 bool flag3 = isVisible.GetValueOrDefault() && isVisible != null;
                 if (flag3)

@@ -33,16 +33,16 @@ namespace Cometan2
 
             // After the 30-tick hold, opacity drops by 0.07 per tick. It takes about 13 ticks to
             // fall below 0.1, and then the notice is hidden.
-            amt.Opacity -= 0.07;
-            if (amt.Opacity >= 0.1)
+            nicocomInfo.Opacity -= 0.07;
+            if (nicocomInfo.Opacity >= 0.1)
             {
                 return;
             }
 
             aoi.Stop();
-            amt.Visibility = asg(false);
+            nicocomInfo.Visibility = ToVisibility(false);
             // Opacity is restored after hiding so the next notice shows at full strength.
-            amt.Opacity = 1d;
+            nicocomInfo.Opacity = 1d;
         }
 
         private void InfoClose_Click(object sender, RoutedEventArgs e)
@@ -50,7 +50,7 @@ namespace Cometan2
             aoi.Stop();
             // The close button removes the notice from the grid instead of hiding it, so later
             // ticks or notices cannot show it again.
-            grid_skin.Children.Remove(amt);
+            grid_skin.Children.Remove(nicocomInfo);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Cometan2
         {
             try
             {
-                ngword = FileEdit.LoadNGWord(amh);
+                ngword = FileEdit.LoadNGWord(ngWordPath);
             }
             catch
             {
@@ -70,7 +70,7 @@ namespace Cometan2
 
             try
             {
-                ngopt = FileEdit.LoadNGCommand(amj);
+                ngopt = FileEdit.LoadNGCommand(ngCommandPath);
             }
             catch
             {
@@ -79,7 +79,7 @@ namespace Cometan2
 
             try
             {
-                ngid = FileEdit.LoadNGID(ami);
+                ngid = FileEdit.LoadNGID(ngIdPath);
             }
             catch
             {
@@ -95,11 +95,11 @@ namespace Cometan2
                 // gets the same angle. The angle returns to 0 once it reaches 360.
                 aoy += 20;
                 ring_Comm.RenderTransform = new RotateTransform() {Angle = aoy};
-                if (amu != null)
+                if (dgw != null)
                 {
-                    if (amu.IsVisible)
+                    if (dgw.IsVisible)
                     {
-                        var searchWindow = amu;
+                        var searchWindow = dgw;
                         var rotate = new RotateTransform() {Angle = aoy};
                         searchWindow.ring_Comm.RenderTransform = rotate;
                     }
@@ -136,7 +136,7 @@ namespace Cometan2
             // pass does not continue from a position computed under the old shift.
             if (aph != currentAdvShift)
             {
-                amv.pre_comm = -1;
+                bulletStatus.pre_comm = -1;
             }
 
             // Store the current shift only after the comparison, so the next tick detects any
@@ -175,17 +175,17 @@ namespace Cometan2
             // Clamps the next-comment index to the last entry so the step below never reads past
             // the end of cd. This relies on cd holding at least one item, which the guard above
             // ensures.
-            if (amv.next_com >= cd.Count)
-                amv.next_com = cd.Count - 1;
+            if (bulletStatus.next_com >= cd.Count)
+                bulletStatus.next_com = cd.Count - 1;
 
-            arc();
+            comment_invoke();
         }
 
         public void SendComment(string comment, string command)
         {
             var cd = new CommentData() {comment = comment};
             CommentTools.ConvertMail(cd, command);
-            anr = new Bulletin(this, cd, ane, chk_IsPause);
+            bulletin = new Bulletin(this, cd, ane, chk_IsPause);
             bool isScrolling;
             // A comment with neither a vertical nor a horizontal position scrolls. A fixed top,
             // middle or bottom comment also scrolls when the matching telop option is enabled.
@@ -207,52 +207,52 @@ namespace Cometan2
             int position;
             if (isScrolling)
             {
-                position = amv.bullet_pos;
+                position = bulletStatus.bullet_pos;
             }
             else
             {
                 switch (cd.tate_pos)
                 {
                     case 1:
-                        position = amv.ue_pos;
+                        position = bulletStatus.ue_pos;
                         break;
                     case 2:
-                        position = amv.sita_pos;
+                        position = bulletStatus.sita_pos;
                         break;
                     default:
-                        position = amv.naka_pos;
+                        position = bulletStatus.naka_pos;
                         break;
                 }
             }
 
             // Bullet returns a value above zero only when the comment was placed. The row and slot
             // counters advance only in that case.
-            aoz = anr.Bullet(amv.text_row, amv.max_row, position, true, isScrolling);
-            if (aoz > 0)
+            z_index = bulletin.Bullet(bulletStatus.text_row, bulletStatus.max_row, position, true, isScrolling);
+            if (z_index > 0)
             {
                 if (isScrolling)
                 {
                     // A comment advances one row for every two line breaks in it, plus one. For
                     // example, enter = 3 advances 3 / 2 + 1 = 2 rows.
-                    amv.text_row += (byte) (cd.enter / 2) + 1;
+                    bulletStatus.text_row += (byte) (cd.enter / 2) + 1;
                     int rowLimit;
                     // The user row limit applies only when it is between 1 and max_row - 1. Zero
                     // or an out-of-range value falls back to max_row.
-                    if (status.telop_row > 0 && status.telop_row < amv.max_row)
+                    if (status.telop_row > 0 && status.telop_row < bulletStatus.max_row)
                     {
                         rowLimit = status.telop_row;
                     }
                     else
                     {
-                        rowLimit = amv.max_row;
+                        rowLimit = bulletStatus.max_row;
                     }
 
-                    if (amv.text_row >= rowLimit)
+                    if (bulletStatus.text_row >= rowLimit)
                     {
-                        amv.text_row = 0;
+                        bulletStatus.text_row = 0;
                         // When the rows run out, restart at row 0 and switch bullet_pos between 0
                         // and 1. This assumes bullet_pos only ever holds 0 or 1.
-                        amv.bullet_pos = (byte) (1 - amv.bullet_pos);
+                        bulletStatus.bullet_pos = (byte) (1 - bulletStatus.bullet_pos);
                     }
                 }
                 else
@@ -262,16 +262,16 @@ namespace Cometan2
                         case 1:
                             // The top and bottom slots cycle through 0 to 5, and the middle slot
                             // cycles through 0 to 8, before wrapping back to 0.
-                            amv.ue_pos = amv.ue_pos > 4 ? (byte) 0 : (byte) (amv.ue_pos + 1);
-                            amv.init_tatepos = 0;
+                            bulletStatus.ue_pos = bulletStatus.ue_pos > 4 ? (byte) 0 : (byte) (bulletStatus.ue_pos + 1);
+                            bulletStatus.init_tatepos = 0;
                             break;
                         case 2:
-                            amv.sita_pos = amv.sita_pos > 4 ? (byte) 0 : (byte) (amv.sita_pos + 1);
-                            amv.init_tatepos = 0;
+                            bulletStatus.sita_pos = bulletStatus.sita_pos > 4 ? (byte) 0 : (byte) (bulletStatus.sita_pos + 1);
+                            bulletStatus.init_tatepos = 0;
                             break;
                         default:
-                            amv.naka_pos = amv.naka_pos > 7 ? (byte) 0 : (byte) (amv.naka_pos + 1);
-                            amv.init_tatepos = 0;
+                            bulletStatus.naka_pos = bulletStatus.naka_pos > 7 ? (byte) 0 : (byte) (bulletStatus.naka_pos + 1);
+                            bulletStatus.init_tatepos = 0;
                             break;
                     }
                 }
@@ -323,9 +323,9 @@ namespace Cometan2
         public void debugs(object obj)
         {
             // Debug output is dropped silently when there is no output target.
-            if (amy != null)
+            if (dbg != null)
             {
-                amy.show(obj.ToString());
+                dbg.show(obj.ToString());
             }
         }
 
@@ -344,20 +344,20 @@ namespace Cometan2
 
             // The scroll runs only when the comment list is visible, either in the search window
             // or in the side panel.
-            if (amu == null || !amu.IsVisible)
+            if (dgw == null || !dgw.IsVisible)
             {
                 if (dockPanel_side.Visibility == Visibility.Collapsed)
                     return;
             }
 
-            arf();
+            comment_reload();
         }
 
         private Task<int> FindCurrentIndexAsync()
         {
             // FindCurrentIndexAsync runs the search on a worker thread, so whatever it calls must
             // not touch UI elements.
-            return Task.Run(new Func<int>(azu));
+            return Task.Run(new Func<int>(FindCurrentIndex));
         }
 
         private int FindCurrentIndex()
@@ -366,9 +366,9 @@ namespace Cometan2
             // Scan from the cached index apb toward the current time. If that entry is already
             // later than Ts_media_cp, walk backwards; otherwise walk forwards. Each tick then
             // costs only the distance moved since the last one.
-            if (cd[apb].time > Ts_media_cp)
+            if (cd[scrollIndex].time > Ts_media_cp)
             {
-                for (index = apb; index > 0; index--)
+                for (index = scrollIndex; index > 0; index--)
                 {
                     if (cd[index].time <= Ts_media_cp)
                     {
@@ -378,7 +378,7 @@ namespace Cometan2
             }
             else
             {
-                for (index = apb; index < cd.Count; index++)
+                for (index = scrollIndex; index < cd.Count; index++)
                 {
                     if (cd[index].time > Ts_media_cp)
                     {
@@ -404,40 +404,40 @@ namespace Cometan2
             {
                 status.IsBullet = false;
                 canvas_comment.Children.Clear();
-                if (ana == null || !ana.IsVisible)
+                if (canVw == null || !canVw.IsVisible)
                 {
-                    ana = new CanvasWindow(mainWindow);
-                    ana.Show();
+                    canVw = new CanvasWindow(mainWindow);
+                    canVw.Show();
                 }
 
                 // ane, anf and ang always point at the active canvas and labels. The rest of the
                 // code draws through them, never through the fields directly.
-                ane = ana.canvas_comment;
-                anf = ana.lbl_status;
-                ang = ana.lbl_downstatus;
+                ane = canVw.canvas_comment;
+                anf = canVw.lbl_status;
+                ang = canVw.lbl_downstatus;
             }
             else
             {
                 ane = canvas_comment;
                 anf = lbl_status;
                 ang = lbl_downstatus;
-                if (ana != null)
+                if (canVw != null)
                 {
                     if (ane.IsVisible)
                     {
-                        ana.Close();
+                        canVw.Close();
                     }
                 }
 
                 if (status.telop_mode == 1)
                 {
                     ane.VerticalAlignment = VerticalAlignment.Stretch;
-                    ane.SetBinding(HeightProperty, aok);
+                    ane.SetBinding(HeightProperty, bind_mediaElement);
                 }
                 else
                 {
                     ane.VerticalAlignment = player.VerticalAlignment;
-                    ane.SetBinding(HeightProperty, aoj);
+                    ane.SetBinding(HeightProperty, bind_wmp);
                 }
             }
 
@@ -574,31 +574,31 @@ namespace Cometan2
                         switch (ii)
                         {
                             case 0:
-                                x = dataGrid.Columns.IndexOf(aqc);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn1);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 1:
-                                x = dataGrid.Columns.IndexOf(aqd);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn2);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 2:
-                                x = dataGrid.Columns.IndexOf(aqe);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn3);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 3:
-                                x = dataGrid.Columns.IndexOf(aqf);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn4);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 4:
-                                x = dataGrid.Columns.IndexOf(aqg);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn5);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 5:
-                                x = dataGrid.Columns.IndexOf(aqh);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn6);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                             case 6:
-                                x = dataGrid.Columns.IndexOf(aqi);
+                                x = dataGrid.Columns.IndexOf(dataGridColumn7);
                                 dataGrid.Columns.Move(x, i);
                                 break;
                         }
@@ -618,63 +618,63 @@ namespace Cometan2
                 dataGrid.HeadersVisibility = DataGridHeadersVisibility.Column;
             }
 
-            aqc.Visibility = asg(status.comm_visible[0]);
-            aqe.Visibility = asg(status.comm_visible[2]);
-            aqf.Visibility = asg(status.comm_visible[3]);
-            aqg.Visibility = asg(status.comm_visible[4]);
-            aqh.Visibility = asg(status.comm_visible[5]);
-            aqi.Visibility = asg(status.comm_visible[6]);
+            dataGridColumn1.Visibility = ToVisibility(status.comm_visible[0]);
+            dataGridColumn3.Visibility = ToVisibility(status.comm_visible[2]);
+            dataGridColumn4.Visibility = ToVisibility(status.comm_visible[3]);
+            dataGridColumn5.Visibility = ToVisibility(status.comm_visible[4]);
+            dataGridColumn6.Visibility = ToVisibility(status.comm_visible[5]);
+            dataGridColumn7.Visibility = ToVisibility(status.comm_visible[6]);
 
             if (status.vposRight)
             {
-                aqc.ElementStyle = colRight;
+                dataGridColumn1.ElementStyle = colRight;
             }
             else
             {
-                aqc.ElementStyle = (Style) aom;
+                dataGridColumn1.ElementStyle = (Style) colLeft;
             }
 
             if (status.dateRight)
             {
-                aqh.ElementStyle = colRight;
+                dataGridColumn6.ElementStyle = colRight;
             }
             else
             {
-                aqh.ElementStyle = (Style) aom;
+                dataGridColumn6.ElementStyle = (Style) colLeft;
             }
 
-            dock_sort.Visibility = asg(status.viewSort);
+            dock_sort.Visibility = ToVisibility(status.viewSort);
             radio_sortComm.IsChecked = true;
 
             // Widths of 0 or less are ignored, so the columns keep their default width.
             if (status.comm_width[0] > 0d)
             {
-                aqc.Width = status.comm_width[0];
+                dataGridColumn1.Width = status.comm_width[0];
             }
 
             if (status.comm_width[2] > 0d)
             {
-                aqe.Width = status.comm_width[2];
+                dataGridColumn3.Width = status.comm_width[2];
             }
 
             if (status.comm_width[3] > 0d)
             {
-                aqf.Width = status.comm_width[3];
+                dataGridColumn4.Width = status.comm_width[3];
             }
 
             if (status.comm_width[4] > 0d)
             {
-                aqg.Width = status.comm_width[4];
+                dataGridColumn5.Width = status.comm_width[4];
             }
 
             if (status.comm_width[5] > 0d)
             {
-                aqh.Width = status.comm_width[5];
+                dataGridColumn6.Width = status.comm_width[5];
             }
 
             if (status.comm_width[6] > 0d)
             {
-                aqi.Width = status.comm_width[6];
+                dataGridColumn7.Width = status.comm_width[6];
             }
         }
 
@@ -691,19 +691,19 @@ namespace Cometan2
                     switch (backStep)
                     {
                         case 0:
-                            btn_back.ToolTip = app[0];
+                            btn_back.ToolTip = key_type[0];
                             break;
                         case 1:
-                            btn_back.ToolTip = app[4];
+                            btn_back.ToolTip = key_type[4];
                             break;
                         case 2:
-                            btn_back.ToolTip = app[6];
+                            btn_back.ToolTip = key_type[6];
                             break;
                         case 3:
-                            btn_back.ToolTip = app[2];
+                            btn_back.ToolTip = key_type[2];
                             break;
                         default:
-                            btn_back.ToolTip = app[8];
+                            btn_back.ToolTip = key_type[8];
                             break;
                     }
 
@@ -713,19 +713,19 @@ namespace Cometan2
                         switch (slowSpeed)
                         {
                             case 0:
-                                btn_slow.ToolTip = app[0];
+                                btn_slow.ToolTip = key_type[0];
                                 break;
                             case 1:
-                                btn_slow.ToolTip = app[4];
+                                btn_slow.ToolTip = key_type[4];
                                 break;
                             case 2:
-                                btn_slow.ToolTip = app[6];
+                                btn_slow.ToolTip = key_type[6];
                                 break;
                             case 3:
-                                btn_slow.ToolTip = app[2];
+                                btn_slow.ToolTip = key_type[2];
                                 break;
                             default:
-                                btn_slow.ToolTip = app[8];
+                                btn_slow.ToolTip = key_type[8];
                                 break;
                         }
 
@@ -735,19 +735,19 @@ namespace Cometan2
                             switch (fastSpeed)
                             {
                                 case 0:
-                                    btn_fast.ToolTip = app[1];
+                                    btn_fast.ToolTip = key_type[1];
                                     break;
                                 case 1:
-                                    btn_fast.ToolTip = app[5];
+                                    btn_fast.ToolTip = key_type[5];
                                     break;
                                 case 2:
-                                    btn_fast.ToolTip = app[7];
+                                    btn_fast.ToolTip = key_type[7];
                                     break;
                                 case 3:
-                                    btn_fast.ToolTip = app[3];
+                                    btn_fast.ToolTip = key_type[3];
                                     break;
                                 default:
-                                    btn_fast.ToolTip = app[8];
+                                    btn_fast.ToolTip = key_type[8];
                                     break;
                             }
 
@@ -757,19 +757,19 @@ namespace Cometan2
                                 switch (forwardStep)
                                 {
                                     case 0:
-                                        btn_foward.ToolTip = app[1];
+                                        btn_foward.ToolTip = key_type[1];
                                         break;
                                     case 1:
-                                        btn_foward.ToolTip = app[5];
+                                        btn_foward.ToolTip = key_type[5];
                                         break;
                                     case 2:
-                                        btn_foward.ToolTip = app[7];
+                                        btn_foward.ToolTip = key_type[7];
                                         break;
                                     case 3:
-                                        btn_foward.ToolTip = app[3];
+                                        btn_foward.ToolTip = key_type[3];
                                         break;
                                     default:
-                                        btn_foward.ToolTip = app[8];
+                                        btn_foward.ToolTip = key_type[8];
                                         break;
                                 }
                             } while (false);
@@ -791,7 +791,7 @@ namespace Cometan2
             }
 
             // asi runs whether the dialog was confirmed or cancelled.
-            asi();
+            RefreshSortList();
         }
 
         public bool IsPosting
@@ -808,11 +808,11 @@ namespace Cometan2
                 if ((bool) value)
                 {
                     ang.Content = "Sending...";
-                    ang.Visibility = asg(true);
+                    ang.Visibility = ToVisibility(true);
                 }
                 else
                 {
-                    ang.Visibility = asg(false);
+                    ang.Visibility = ToVisibility(false);
                 }
             }
         }
