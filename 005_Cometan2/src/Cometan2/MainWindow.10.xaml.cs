@@ -31,7 +31,7 @@ namespace Cometan2
         /// local XML file. Then an automatic title download from the built-in server. Each step
         /// runs only while isDo is still false, so the first step that sets it wins.
         /// </summary>
-        private async Task SearchComment(string filePath, bool local, string loadId, bool file_Load, string filePath_ItemID, bool isLocalReload)
+        public async Task SearchComment(string filePath, bool local, string loadId, bool file_Load, string filePath_ItemID, bool isLocalReload)
         {
 
             // Re-entry guard. A second call during a load returns at once without touching the UI.

@@ -24,7 +24,7 @@ namespace Cometan2
             MainWindow self = this;
             if (self.IsMediaOpend) {
                 if (!self.bhc && self.chk_IsPause.IsChecked.Value) {
-                    self.anf.Visibility = self.ToVisibility(false);
+                    self.anf.Visibility = ToVisibility(false);
                     if (!self.IsAfter) {
                         if (self.range_flag) {
                             // If an end point is set and the clock is at or past it, comments are
@@ -97,7 +97,7 @@ namespace Cometan2
             MainWindow self = this;
             self.bhc = false;
             self.chk_IsPause.IsChecked = true;
-            self.anf.Visibility = self.ToVisibility(false);
+            self.anf.Visibility = ToVisibility(false);
             self.timer_scr.Stop();
             self.timer_bullet.Stop();
             if (self.start_flag) {
@@ -195,27 +195,8 @@ namespace Cometan2
                         speedText = ((int)(System.Math.Round(self.player.SpeedRatio, 2) * 100)).ToString();
                         break;
                     case 1:
-                        // For player type 1 no percent is shown. A one-shot 50 ms timer reissues
-                        // every comment flagged in arz with the current space, clearing each flag
-                        // so it is sent once.
-                        DispatcherTimer timer = new DispatcherTimer();
-                        timer.Interval = new TimeSpan(0, 0, 0, 0, 50);
-                        timer.Tick += delegate(object tickSender, EventArgs tickArgs) {
-                            timer.Stop();
-                            int i = 0;
-                            int count = self.bulletStatus.arz.GetLength(0);
-                            while (i < count) {
-                                if (self.bulletStatus.arz[i, 0] == 1) {
-                                    CommentPlugin.CommentACmo comment = new CommentPlugin.CommentACmo();
-                                    comment.id = i;
-                                    comment.space = (int)self.player.CommentSpaceX;
-                                    self.bulletStatus.arz[i, 0] = 0;
-                                    self.bulletStatus.arA(comment);
-                                }
-                                i++;
-                            }
-                        };
-                        timer.Start();
+                        // For player type 1 no percent is shown. Comments on screen follow the new
+                        // speed through speed_ratio, so nothing is reissued.
                         break;
                     case 2:
                         speedText = ((int)(System.Math.Round(self.player.SpeedRatio, 2) * 100)).ToString();
@@ -353,15 +334,15 @@ namespace Cometan2
                     self.ShowInfo();
                     return;
                 }
-                self.anf.Visibility = self.ToVisibility(false);
-                self.ang.Visibility = self.ToVisibility(false);
+                self.anf.Visibility = ToVisibility(false);
+                self.ang.Visibility = ToVisibility(false);
             }
         }
         private void ShowInfo()
         {
             MainWindow self = this;
-            self.anf.Visibility = self.ToVisibility(true);
-            self.ang.Visibility = self.ToVisibility(true);
+            self.anf.Visibility = ToVisibility(true);
+            self.ang.Visibility = ToVisibility(true);
             self.anf.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
             int commentCount = 0;
             if ((self.cd != null)) {

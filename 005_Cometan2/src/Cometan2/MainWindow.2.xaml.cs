@@ -9,6 +9,7 @@ namespace Cometan2
 	using System.Diagnostics;
 	using System.IO;
 	using System.Reflection;
+	using System.Threading.Tasks;
 	using System.Runtime.CompilerServices;
 	using System.Security.Permissions;
 	using System.Windows;
@@ -193,6 +194,56 @@ namespace Cometan2
 		public int currentPlayListFolder = -1;
 		public List<AdvanceShift> advShifts = new List<AdvanceShift>();
 		private List<BookMark> bookMarks = new List<BookMark>();
+
+		// Fields the fragments use and nothing else declared.
+		private bool start_flag;
+		private bool range_flag;
+		private TimeSpan range_start;
+		private TimeSpan range_end;
+		private TimeSpan p_range_start;
+		private Canvas ane;
+		private Label anf;
+		private Label ang;
+		private ProgressBar anh;
+		private Label label_current;
+		private double aspectHeight;
+		private double aspectWidth;
+		private double apr;
+		private bool aml;
+		private int aov;
+		private TimeSpan aow;
+		private bool isAudioTrackUpdating;
+		private double amn, amo, amp, amq;
+		private Point amr, ams;
+		private bool apc, apd, ape, apg, apq, apx;
+		private int aph, api, apj, apk, apl, apm, apo;
+		private int aox;
+		private double aoy;
+		private bool aqa;
+		private Point aqb;
+		private Point apy;
+		private Point before_pos;
+		private bool doubleFlag;
+		private bool isGameMode;
+		private bool is_mute;
+		private int z_index;
+		private int scrollIndex;
+		private Binding titleBinding;
+		/// <summary>
+		/// A comment more than this far behind the position is skipped rather than shown late.
+		/// </summary>
+		private TimeSpan Ts_delay = new TimeSpan(0, 0, 1);
+		/// <summary>
+		/// Ticks of timer_bullet (50 ms) in one second.
+		/// </summary>
+		private int ticksPerSecond = 20;
+		private DispatcherTimer aoa = new DispatcherTimer();
+		private DispatcherTimer aoc = new DispatcherTimer();
+		private DispatcherTimer aoe = new DispatcherTimer();
+		private DispatcherTimer aog = new DispatcherTimer();
+		private DispatcherTimer aoh = new DispatcherTimer();
+		private DispatcherTimer aoi = new DispatcherTimer();
+		private DispatcherTimer hodeTi = new DispatcherTimer();
 
 		public MainWindow()
 		{
@@ -400,6 +451,131 @@ namespace Cometan2
 		}
 
 		/// <summary>
+		/// Gives each timer the fragments start its interval and tick body: position, after-end,
+		/// message, loading ring, update check, notice fade and cursor hide.
+		/// </summary>
+		private void initControls()
+		{
+			aoa.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			aoa.Tick += PositionTimer_Tick;
+			aoc.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			aoc.Tick += AfterTimer_Tick;
+			aoe.Interval = new TimeSpan(0, 0, 0, 0, 2000);
+			aoe.Tick += MessageTimer_Tick;
+			aog.Interval = new TimeSpan(0, 0, 0, 0, 50);
+			aog.Tick += LoadingRingTimer_Tick;
+			aoh.Interval = new TimeSpan(0, 0, 1);
+			aoh.Tick += (sender, e) => CheckForUpdatesWithPlugin();
+			aoi.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			aoi.Tick += InfoTimer_Tick;
+			hodeTi.Interval = new TimeSpan(0, 0, 3);
+			hodeTi.Tick += autoHideMouseCursorTimerTick;
+		}
+
+		// Nothing starts these timers; each tick only stops its timer.
+		private void ctrl_request(object sender, EventArgs e) { timer_alt.Stop(); }
+		private void click_request(object sender, EventArgs e) { timer_click.Stop(); }
+		private void doubleClick_request(object sender, EventArgs e) { timer_doubleClick.Stop(); }
+		private void timer_repeat_request(object sender, EventArgs e) { timer_buttonRepeat.Stop(); }
+		private void timer_repeat_time_request(object sender, EventArgs e) { timer_buttonRepeat_time.Stop(); }
+		private void timer_playerFocus_request(object sender, EventArgs e) { timer_playerFocus.Stop(); }
+		private void resume_request(object sender, EventArgs e) { timer_resume.Stop(); }
+
+		/// <summary>
+		/// WMP reports the open, the end and the stops through its play state (1 stopped, 3
+		/// playing, 8 ended, 10 ready); each runs the step of the chain in MainWindow.2.cs that
+		/// waits for it.
+		/// </summary>
+		private void axWindowsMediaPlayer1_PlayStateChange(object sender, AxWMPLib._WMPOCXEvents_PlayStateChangeEvent e)
+		{
+			switch (e.newState) {
+				case 1:
+					ProcessPendingNextStop();
+					ProcessPendingStopAction();
+					ProcessPendingEndAction();
+					break;
+				case 3:
+					if (player.FirstPlay) {
+						player.FirstPlay = false;
+						OnMediaOpened();
+					}
+					break;
+				case 8:
+					QueueEndAction();
+					break;
+				case 10:
+					ProcessPendingOpen();
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Opens the movie among files (menu, drop, command line, second instance, playlist,
+		/// history): an .xml among them is its comment file, otherwise the comments are found as
+		/// SearchComment finds them for a new movie.
+		/// </summary>
+		public async void OpenFiles(string[] files)
+		{
+			string movie = null;
+			string xml = null;
+			foreach (string file in files) {
+				if (System.IO.Path.GetExtension(file).Equals(".xml", StringComparison.OrdinalIgnoreCase)) {
+					xml = file;
+				} else if (movie == null) {
+					movie = file;
+				}
+			}
+			if (movie == null) {
+				return;
+			}
+			IsFirstOpen = false;
+			StopMedia();
+			clearRanges();
+			current_source = movie;
+			current_commPath = "";
+			player.Source = movie;
+			if (xml != null) {
+				current_xml = File.ReadAllText(xml);
+				current_commPath = xml;
+				await SearchComment(movie, true, GetCommentIdFromFileName(xml), false, "", false);
+			} else {
+				await SearchComment(movie, false, "", true, "", false);
+			}
+		}
+
+		/// <summary>
+		/// Bookmarks every comment of one ID, named as a single comment's bookmark is (awr).
+		/// </summary>
+		public async Task addBookUsersComments(string id)
+		{
+			foreach (CommentData c in cd) {
+				if (c.id != id) {
+					continue;
+				}
+				if (c.comment.Length > status.bookName2) {
+					addBookMark(GetTargetVpos(c.time), "「" + c.comment.Substring(0, status.bookName2) + "…");
+				} else {
+					addBookMark(GetTargetVpos(c.time), "「" + c.comment + "」");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Shows a wheel notice (volume) as a message.
+		/// </summary>
+		private void OpenSucideOverlay(OwHwItem o)
+		{
+			ShowMessage(o.left + " " + o.right, false);
+		}
+
+		/// <summary>
+		/// audioText_LostFocus and audioText_KeyDown call this; nothing wires them, so it does nothing.
+		/// </summary>
+		private void updateAudioText(int index, bool commit)
+		{
+		}
+
+		/// <summary>
 		/// 入力文字列がnullまたは空の場合、Meiryoを返す
 		/// </summary>
 		/// <param name="s">フォント</param>
@@ -418,7 +594,7 @@ namespace Cometan2
 		private void write_timer_request(object sender, EventArgs e)
 		{
 			this.timer_messageOut.Stop();
-			toolMessage.Visibility = System.Windows.Visibility.Collapsed;
+			ang.Visibility = System.Windows.Visibility.Collapsed;
 		}
 
 		/// <summary>

@@ -515,13 +515,10 @@ namespace Cometan2 {
 		}
 
 		/// <summary>
-		/// The path is copied before Close, because closing the player may change currentPath.
+		/// Reloads the comments (key D, the reload button and menu) through SearchPost.
 		/// </summary>
-		public async void Reload() {
-			string temp_currentPath = currentPath;
-			player.Close();
-			currentMovieName = await GetVideoName.GetName(temp_currentPath);
-			PlayMedia(true);
+		public void Reload() {
+			SearchPost();
 		}
 
 		/// <summary>
