@@ -452,10 +452,13 @@ namespace Cometan2
 
 		/// <summary>
 		/// Gives each timer the fragments start its interval and tick body: position, after-end,
-		/// message, loading ring, update check, notice fade and cursor hide.
+		/// message, loading ring, update check, notice fade and cursor hide. The seek bar and clock
+		/// are the bottom panel's until ViewControlChange picks those of the view in use.
 		/// </summary>
 		private void initControls()
 		{
+			anh = seekbar1;
+			label_current = label_current1;
 			aoa.Interval = new TimeSpan(0, 0, 0, 0, 100);
 			aoa.Tick += PositionTimer_Tick;
 			aoc.Interval = new TimeSpan(0, 0, 0, 0, 100);
@@ -531,6 +534,10 @@ namespace Cometan2
 			IsFirstOpen = false;
 			StopMedia();
 			clearRanges();
+			// Shift, advanced shifts and bookmarks belong to the movie; its comment file brings its own.
+			shift_time = 0;
+			advShifts.Clear();
+			bookMarks.Clear();
 			current_source = movie;
 			current_commPath = "";
 			player.Source = movie;
