@@ -294,7 +294,7 @@ namespace Cometan2 {
                     // Fields are base-36 text: 0 vpos, 1 date, 2 user id, 3 score, 4 command, 5
                     // number.
                     commentDatum.vpos2 = CommentTools.NToInt(strArrays[0], 36);
-                    commentDatum.date = (long)CommentTools.NToInt(strArrays[1], 36);
+                    commentDatum.date = UnixEpochTime.FromUnixTime(CommentTools.NToInt(strArrays[1], 36));
                     commentDatum.score = CommentTools.NToInt(strArrays[3], 36);
                     commentDatum.ng = commentDatum.score;
                     commentDatum.command = strArrays[4];
