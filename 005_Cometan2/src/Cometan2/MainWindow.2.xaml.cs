@@ -9,9 +9,9 @@ namespace Cometan2
 	using System.Diagnostics;
 	using System.IO;
 	using System.Reflection;
-	using System.Threading.Tasks;
 	using System.Runtime.CompilerServices;
 	using System.Security.Permissions;
+	using System.Threading.Tasks;
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Controls.Primitives;
