@@ -753,6 +753,8 @@ namespace Cometan2 {
                 return;
             case 151:
                 btn_back = (System.Windows.Controls.Button)target;
+                // The back buttons step back and the forward buttons step forward: the body named
+                // btn_forward_Click passes plus false to ControlButton, btn_back_Click passes true.
                 btn_back.Click += new RoutedEventHandler(btn_forward_Click);
                 return;
             case 152:
