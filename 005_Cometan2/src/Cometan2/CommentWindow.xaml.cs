@@ -212,7 +212,7 @@ namespace Cometan2
             {
                 string url;
                 if (comb_server.SelectedIndex == 0)
-                    CommentPlugin.CommentTools.SortKeyword(tb_search.Text);
+                    CommentTools.SortKeyword(tb_search.Text);
                 else if (mw.plugins != null && mw.plugins.Length > 0)
                 {
                     url = mw.plugins[(comb_server.SelectedIndex - 1)].SearchURL(tb_search.Text);

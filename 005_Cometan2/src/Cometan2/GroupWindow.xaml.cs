@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using CommentTools;
 using System.Diagnostics;
-using CommentTools.Cometan;
+using static CommentTools.Cometan;
 
 namespace Cometan2
 {
@@ -109,7 +109,7 @@ namespace Cometan2
       private void Hyperlink_Click(object sender, RoutedEventArgs e)
       {
          Hyperlink l = (Hyperlink)e.OriginalSource;
-         System.Diagnostics.Process.Start(l.NavigateUri.AbsoluteUri);
+         System.Diagnostics.Process.Start(CommentTools.server_hima + l.NavigateUri.OriginalString);
       }
 
       private void btn_allsel_Click(object sender, RoutedEventArgs e)

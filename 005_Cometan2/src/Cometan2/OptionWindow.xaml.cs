@@ -75,6 +75,19 @@ namespace Cometan2
 			{
 				this.comb_center_button.Items.Add(item.header);
 			}
+			// The colour lists show BrushColor's entries in order, so the saved index picks the same colour.
+			BrushColor brsh = new BrushColor();
+			foreach (byte[] c in brsh.ForeColors)
+			{
+				this.comb_telopColor.Items.Add(ColorItem(c));
+				this.comb_commForeColor.Items.Add(ColorItem(c));
+				this.comb_commLineColor.Items.Add(ColorItem(c));
+			}
+			foreach (byte[] c in brsh.BackColors)
+			{
+				this.comb_commBackColor1.Items.Add(ColorItem(c));
+				this.comb_commBackColor2.Items.Add(ColorItem(c));
+			}
 
 
 			// Only families with a Japanese (ja-jp) name are offered in both font lists.
@@ -540,6 +553,11 @@ namespace Cometan2
 			{
 				this.ss.pluginCapcha.Add(name, value);
 			}
+		}
+
+		private static System.Windows.Shapes.Rectangle ColorItem(byte[] c)
+		{
+			return new System.Windows.Shapes.Rectangle { Width = 40, Height = 12, Stroke = System.Windows.Media.Brushes.Gray, Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(c[0], c[1], c[2])) };
 		}
 
 		/// <summary>
