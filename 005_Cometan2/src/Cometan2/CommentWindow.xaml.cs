@@ -42,8 +42,6 @@ namespace Cometan2
                 tb_search.Text = System.IO.Path.GetFileNameWithoutExtension(mw.current_source);
             }
 
-            comb_server.SelectedIndex = mw.current_server;
-
             tb_shift.Text = mw.shift_time.ToString();
             labelCount.Content = mw.label_commCount.Content;
 
@@ -66,6 +64,8 @@ namespace Cometan2
                     comb_server.Items.Add(plugin.viewName);
                 }
             }
+            // Selected after the plug-ins are listed, so a plug-in server is not lost.
+            comb_server.SelectedIndex = mw.current_server;
         }
 
         TransformGroup ZoomPanel = new TransformGroup();
