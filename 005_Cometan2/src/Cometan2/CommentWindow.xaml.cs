@@ -501,19 +501,19 @@ namespace Cometan2
         //gid取得
         async void StartSearch()
         {
-            // A null id from GroupIDGet skips the search. An empty or non-empty id both go on to
+            // A null id from GroupComment_Get skips the search. An empty or non-empty id both go on to
             // search.
             if (comb_server.SelectedIndex == 0 && mw.status.down_selectGroup)
             {
-                string id = await mw.GroupIDGet();
+                string id = await mw.GroupComment_Get();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    await mw.SearchGrpComment(id);
+                    await mw.RequestCData_OpenXML(id);
                     mw.MovePanelRow();
                 }
                 else if (id != null)
                 {
-                    await mw.SearchGrpComment(id);
+                    await mw.RequestCData_OpenXML(id);
                     mw.MovePanelRow();
                 }
                 return;
