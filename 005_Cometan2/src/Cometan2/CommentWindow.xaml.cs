@@ -42,8 +42,6 @@ namespace Cometan2
                 tb_search.Text = System.IO.Path.GetFileNameWithoutExtension(mw.current_source);
             }
 
-            comb_server.SelectedIndex = mw.current_server;
-
             tb_shift.Text = mw.shift_time.ToString();
             labelCount.Content = mw.label_commCount.Content;
 
@@ -66,6 +64,8 @@ namespace Cometan2
                     comb_server.Items.Add(plugin.viewName);
                 }
             }
+            // Selected after the plug-ins are listed, so a plug-in server is not lost.
+            comb_server.SelectedIndex = mw.current_server;
         }
 
         TransformGroup ZoomPanel = new TransformGroup();
@@ -212,7 +212,7 @@ namespace Cometan2
             {
                 string url;
                 if (comb_server.SelectedIndex == 0)
-                    CommentPlugin.CommentTools.SortKeyword(tb_search.Text);
+                    CommentTools.SortKeyword(tb_search.Text);
                 else if (mw.plugins != null && mw.plugins.Length > 0)
                 {
                     url = mw.plugins[(comb_server.SelectedIndex - 1)].SearchURL(tb_search.Text);
@@ -501,19 +501,19 @@ namespace Cometan2
         //gid取得
         async void StartSearch()
         {
-            // A null id from GroupIDGet skips the search. An empty or non-empty id both go on to
+            // A null id from GroupComment_Get skips the search. An empty or non-empty id both go on to
             // search.
             if (comb_server.SelectedIndex == 0 && mw.status.down_selectGroup)
             {
-                string id = await mw.GroupIDGet();
+                string id = await mw.GroupComment_Get();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    await mw.SearchGrpComment(id);
+                    await mw.RequestCData_OpenXML(id);
                     mw.MovePanelRow();
                 }
                 else if (id != null)
                 {
-                    await mw.SearchGrpComment(id);
+                    await mw.RequestCData_OpenXML(id);
                     mw.MovePanelRow();
                 }
                 return;
