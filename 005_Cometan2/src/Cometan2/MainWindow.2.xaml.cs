@@ -224,7 +224,6 @@ namespace Cometan2
 		private Point apy;
 		private Point before_pos;
 		private bool doubleFlag;
-		private bool isGameMode;
 		private bool is_mute;
 		private int z_index;
 		private int scrollIndex;

@@ -491,7 +491,7 @@ namespace Cometan2
             }
 
             //ジェスチャー
-            if (isGameMode && !alt_mode)
+            if (ape && !alt_mode)
             { 
                 if (IsFullScreen || WindowState == WindowState.Maximized)
                 {
