@@ -452,6 +452,7 @@ namespace Cometan2
                     ow.MouseDoubleClick += Window_PreviewMouseDoubleClick;
                     ow.KeyDown += Window_KeyDown;
                     ow.KeyUp += Window_KeyUp;
+                    ow.PreviewKeyUp += Window_PreviewKeyUp;
                     break;
                 case 0:
                     break;

@@ -262,11 +262,11 @@ namespace Cometan2
                         this.timer_messageOut.Stop();
                         this.ang.Visibility = Visibility.Visible;
                         this.ring_Comm.Visibility = Visibility.Visible;
-                        bool? isVisible = this.ow != null && this.ow.IsVisible;
+                        bool? isVisible = this.dgw != null && this.dgw.IsVisible;
                         bool flag5 = isVisible.GetValueOrDefault() && isVisible != null;
                         if (flag5)
                         {
-                            this.ow.ring_Comm.Visibility = Visibility.Visible;
+                            this.dgw.ring_Comm.Visibility = Visibility.Visible;
                         }
                         // current_xml is replaced only on this path. A cancel leaves the previous
                         // value in place.
@@ -307,11 +307,11 @@ namespace Cometan2
                 this.cd = new List<CommentData>();
                 this.bulletStatus.InitCommentPos(true);
                 this.ring_Comm.Visibility = Visibility.Visible;
-                bool? isVisible = this.ow != null && this.ow.IsVisible;
+                bool? isVisible = this.dgw != null && this.dgw.IsVisible;
                 bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
                 if (flag2)
                 {
-                    this.ow.ring_Comm.Visibility = Visibility.Visible;
+                    this.dgw.ring_Comm.Visibility = Visibility.Visible;
                 }
                 this.aog.Start();
                 if (this.com != null)

@@ -5,8 +5,7 @@ namespace Cometan2
 {
     /// <summary>
     /// A borderless window kept over the ActiveX player, which WPF cannot draw over, holding the
-    /// skin grid (title, comments and controls over the video) and a ring shown while comments
-    /// load.
+    /// skin grid (title, comments and controls over the video).
     /// </summary>
     public partial class OverlayWindow : Window
     {
