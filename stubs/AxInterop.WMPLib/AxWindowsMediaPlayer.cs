@@ -19,7 +19,6 @@ namespace AxWMPLib
 
     public class _WMPOCXEvents_MediaErrorEvent
     {
-        public object pMediaObject;
     }
     public delegate void _WMPOCXEvents_MediaErrorEventHandler(object sender, _WMPOCXEvents_MediaErrorEvent e);
 

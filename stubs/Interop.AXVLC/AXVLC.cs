@@ -58,7 +58,7 @@ namespace AXVLC
     {
         internal List<string> mrls = new List<string>();
 
-        public int count { get { return mrls.Count; } }
+        internal int count { get { return mrls.Count; } }
 
         public void clear()
         {
@@ -71,8 +71,8 @@ namespace AXVLC
         VLCPlugin plugin;
         public VLCPlaylistItems items { get; } = new VLCPlaylistItems();
         /// <summary>The item in play, -1 for none.</summary>
-        public int currentItem { get; private set; } = -1;
-        public bool isPlaying { get; private set; }
+        internal int currentItem { get; private set; } = -1;
+        internal bool isPlaying { get; private set; }
 
         internal VLCPlaylist(VLCPlugin plugin)
         {

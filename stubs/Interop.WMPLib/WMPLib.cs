@@ -32,7 +32,6 @@ namespace WMPLib
 
     public class WMPMedia
     {
-        public string sourceURL { get; set; }
         /// <summary>Seconds; 0 while unknown, as nothing is decoded here.</summary>
         public double duration { get; set; }
         public int imageSourceWidth { get; set; }
@@ -56,7 +55,7 @@ namespace WMPLib
             set
             {
                 _url = value ?? "";
-                currentMedia = (_url.Length > 0) ? new WMPMedia() { sourceURL = _url } : null;
+                currentMedia = (_url.Length > 0) ? new WMPMedia() : null;
                 currentPosition = 0;
                 SetState(1);
                 if (currentMedia != null && settings.autoStart)

@@ -100,7 +100,7 @@ namespace Cometan2 {
 		public bool dateRight = false;
 		public bool comm_HideHeader = false;
 		public int comm_size = 12;
-		public int comm_ForeColor = 0;
+		public int comm_ForeColor = 9;
 		public int comm_LineColor = 0;
 		public int comm_BackColor1 = 0;
 		public int comm_BackColor2 = 0;

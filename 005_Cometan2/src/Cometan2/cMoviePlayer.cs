@@ -81,18 +81,7 @@ namespace Cometan2
                 mediaElement = (MediaElement)player;
             }           
         }
-        /// <summary>
-        /// Unloads the media (the empty PlayerClose, under the name its caller uses).
-        /// </summary>
-        public void Close()
-        {
-            switch (playerType) {
-                case 0: mediaElement.Close(); break;
-                case 1: aWMP.close(); break;
-                case 2: aVLC.Source = null; break;
-                default: break;
-            }
-        }
+        public void PlayerClose() { }
 
         public int CurrentAudioTrack
         {
