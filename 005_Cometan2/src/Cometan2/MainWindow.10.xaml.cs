@@ -258,12 +258,11 @@ namespace Cometan2
                         isSelect = true;
                     }
 
-                    if (!string.IsNullOrWhiteSpace(id))
+                    if (!isSelect && !string.IsNullOrWhiteSpace(id))
                     {
-                        // id carries the server index as its first character and the item ID after
-                        // it. For example, "2abc" gives server 2 and ID "abc". A non-digit first
-                        // character throws, and the empty catch swallows it. Only one digit is
-                        // read, so server indexes above 9 cannot be encoded.
+                        // An id read from a saved file's name carries the server index as its
+                        // first digit and the item ID after it: "2123" gives server 2 and ID
+                        // "123". The ID routes (isSelect) hand in plain ids and keep the server.
                         current_server = int.Parse(id.Substring(0, 1));
                         current_id = id.Substring(1);
                     }

@@ -289,6 +289,8 @@ namespace Cometan2 {
                     CommentData commentDatum = new CommentData();
                     commentDatum.comment = WebUtility.HtmlDecode(keySelectorAndElementSelector.InnerText);
                     string str = CommentTools.Get_NamedItem(keySelectorAndElementSelector.Attributes.GetNamedItem("p"));
+                    // A chat without p is the plug-ins' layout (vpos, date, mail, user_id, ...).
+                    if (str == "") { AddCommentLIst(keySelectorAndElementSelector); return; }
                     string[] strArrays = CommentTools.ConvertP(str);
                     commentDatum.id = strArrays[2];
                     // Fields are base-36 text: 0 vpos, 1 date, 2 user id, 3 score, 4 command, 5
