@@ -172,6 +172,17 @@ namespace Tests
             Assert.Equal(new[] { TimeSpan.FromMilliseconds(1230), TimeSpan.FromSeconds(90) }, advs.Select(a => a.Position));
             Assert.Equal(new[] { 50, -20 }, advs.Select(a => a.Shift));
             Assert.Null(read.SetPreset("ed"));
+
+            // A deleted preset stays deleted after a restart.
+            read.DelPreset("op");
+            Assert.False(new AdvShiftPreset(path).SameName("op"));
+        }
+
+        [Fact]
+        public void UpdateCheckAsksForTheVersionAfterThisOne()
+        {
+            // Cometan2.exe carries 1.0.0; the update page's file for the next release is 1.0.1.
+            Assert.Equal("cometan1.0.1.zip", new Cometan2.Version().NextVersion());
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Tests
     [Collection("sites")]
     public class SitesTests
     {
-        const string Account = "user@example.com", Password = "secret";
+        const string Account = "user@example.com", Password = "se&cret +1";
 
         /// <summary>The plug-in as the program makes it: found in the plug-in folder and created by PluginHost.</summary>
         static CommentIPlugin Plugin(string name, string password = Password)

@@ -346,10 +346,8 @@ namespace nico
         #region ログイン
         public static async Task<string> LoginAsync(string Account, string Password, CookieContainer cc,double TimeOut)
         {
-            // Account and Password are concatenated without URL encoding, so '&', '=' or '+' in
-            // them change the form fields.
-            var req = "mail=" + Account;
-            req += "&password=" + Password;
+            var req = "mail=" + WebUtility.UrlEncode(Account);
+            req += "&password=" + WebUtility.UrlEncode(Password);
             req += "&next_url=&";
             var res = await PostAsync(m_loginURL, req, TimeOut, true, cc, null, "application/x-www-form-urlencoded");
             return res;

@@ -87,8 +87,8 @@ namespace Cometan2 {
 			return null;
 		}
 		/// <summary>
-		/// Only the first preset with a matching name is removed, and the file is not rewritten
-		/// here.
+		/// Only the first preset with a matching name is removed, and the file is rewritten as
+		/// AddPreset does.
 		/// </summary>
 		public void DelPreset(string name) {
 			foreach(AdvPreset p in presets) {
@@ -96,6 +96,7 @@ namespace Cometan2 {
 					// Returning right after Remove is needed, since going on with the foreach
 					// after the list changes would throw.
 					presets.Remove(p);
+					FileEdit.WriteText(presetPath, outputXml());
 					return;
 				}
 			}

@@ -508,12 +508,12 @@ namespace Cometan2
         {
             MainWindow self = this;
             // Runs only once per open. It performs the shared open handling, then restores the
-            // mute state from apx and the volume from the slider that were overridden during the
-            // muted first start.
+            // user's mute state (is_mute) and the volume from the slider that were overridden
+            // during the muted first start.
             if ((self.player.FirstPause)) {
                 self.player.FirstPause = false;
                 self.OnMediaOpened();
-                self.IsMute = self.apx;
+                self.IsMute = self.is_mute;
                 self.player.Volume = self.slider_Volume.Value;
             }
         }
@@ -699,6 +699,8 @@ namespace Cometan2
         {
             MainWindow self = this;
             // Menu entries are numbered from 1 to match the track numbers passed to AudioTrack.
+            // Each movie starts with an empty menu.
+            self.menu_AudioTrack.Items.Clear();
             self.aov = self.player.CountAudioTrack;
             if ((self.aov != 0)) {
                 int playerType = self.player.playerType;
@@ -832,10 +834,12 @@ namespace Cometan2
                 }
             }
             if (volume >= 0) {
-                // The slider is updated with aml cleared, and aml is restored afterwards.
+                // The slider is updated with aml cleared, and aml is restored afterwards, so the
+                // mute state stays; the player gets the volume here.
                 self.aml = false;
                 self.slider_Volume.Value = volume;
                 self.aml = true;
+                self.player.Volume = volume;
             }
             self.IsMediaOpend = true;
             self.aoa.Start();

@@ -215,7 +215,7 @@ namespace Cometan2
 		private bool isAudioTrackUpdating;
 		private double amn, amo, amp, amq;
 		private Point amr, ams;
-		private bool apc, apd, ape, apg, apq, apx;
+		private bool apc, apd, ape, apg, apq;
 		private int aph, api, apj, apk, apl, apm, apo;
 		private int aox;
 		private double aoy;
@@ -534,8 +534,11 @@ namespace Cometan2
 			StopMedia();
 			clearRanges();
 			// Shift, advanced shifts and bookmarks belong to the movie; its comment file brings its own.
-			shift_time = 0;
-			advShifts.Clear();
+			// The shift and the comment window's ID are cleared by setting. advShifts gets a new list,
+			// as a preset may hold the old one.
+			if (status.IsClearShift) shift_time = 0;
+			if (status.IsClearID && com != null) com.tb_id.Text = "";
+			advShifts = new List<AdvanceShift>();
 			bookMarks.Clear();
 			current_source = movie;
 			current_commPath = "";
