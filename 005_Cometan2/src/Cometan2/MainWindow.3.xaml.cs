@@ -332,7 +332,7 @@ namespace Cometan2 {
                     string[] strArrays = CommentTools.ConvertP(CommentTools.Get_NamedItem(item.Attributes.GetNamedItem("p")));
                     lock (shareUID) {
                         // Dictionary.Add requires each key to be unique.
-                        shareUID.Add(strArrays[3], strArrays[1]);
+                        shareUID.Add(strArrays[2], strArrays[1]);
                     }
                 });
             }
@@ -410,7 +410,7 @@ namespace Cometan2 {
                 Parallel.ForEach<XmlNode>(xmlNodeLists.Cast<XmlNode>(), item => {
                     string[] strArrays = CommentTools.ConvertP(CommentTools.Get_NamedItem(item.Attributes.GetNamedItem("p")));
                     lock (shareUID) {
-                        shareUID.Add(strArrays[6] + strArrays[3], strArrays[1]);
+                        shareUID.Add(strArrays[6] + strArrays[2], strArrays[1]);
                     }
                 });
             }

@@ -569,7 +569,7 @@ namespace Cometan2 {
 					break;
 				case 1:
 					if (plus) {
-						MediaControl(true);
+						mediaFaster();
 					} else {
 						MediaControl();
 					}
@@ -702,9 +702,9 @@ namespace Cometan2 {
 				double height = h * s;
 				double width;
 				if (aspectHeight > 0) {
-					// When anx is positive, the width comes from the height scaled by any/anx, and
-					// the scale s is applied again.
-					width = height * (aspectWidth / aspectHeight) * s;
+					// When anx is positive, the width comes from the height scaled by any/anx; the
+					// height already holds the scale s.
+					width = height * (aspectWidth / aspectHeight);
 				} else {
 					width = w * s;
 				}

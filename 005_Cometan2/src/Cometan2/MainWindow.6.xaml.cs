@@ -799,7 +799,7 @@ namespace Cometan2
                 {
                     s = ((CommentData)dataGridCellInfo.Item).command;
                 }
-                if (s.Contains(text))
+                if (s != null && s.Contains(text))
                 {
                     grid.Focus();
                     grid.SelectedIndex = num;
@@ -832,7 +832,7 @@ namespace Cometan2
                     {
                         s = ((CommentData)dataGridCellInfo.Item).command;
                     }
-                    if (!s.Contains(text))
+                    if (s == null || !s.Contains(text))
                     {
                         continue;
                     }

@@ -289,7 +289,7 @@ namespace Cometan2
 		{
 			if (!string.IsNullOrWhiteSpace(current_commPath))
 			{
-				if (cd != null || cd.Count != 0 || bookMarks.Count != 0)
+				if ((cd != null && cd.Count != 0) || bookMarks.Count != 0)
 				{ 
 					if (File.Exists(current_commPath))
 					{

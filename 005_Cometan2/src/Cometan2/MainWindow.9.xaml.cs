@@ -301,6 +301,8 @@ namespace Cometan2
             if (!this.IsLoading)
             {
                 this.IsLoading = true;
+                try
+                {
                 // DataContext is detached before cd is replaced, so the grid does not render a
                 // list that is being swapped out.
                 this.DataContext = null;
@@ -360,10 +362,18 @@ namespace Cometan2
                 {
                     await this.miw.SetMovieInfo();
                 }
-                // IsLoading is cleared only after the optional movie-info refresh. An exception
-                // before this line would leave it set and block later loads.
-                this.IsLoading = false;
-                this.ring_Comm.Visibility = Visibility.Collapsed;
+                }
+                finally
+                {
+                    // IsLoading is cleared only after the optional movie-info refresh, and also
+                    // when a step throws, so later loads are not blocked.
+                    if (this.com != null)
+                    {
+                        this.com.btn_id.IsEnabled = true;
+                    }
+                    this.IsLoading = false;
+                    this.ring_Comm.Visibility = Visibility.Collapsed;
+                }
             }
         }
     }

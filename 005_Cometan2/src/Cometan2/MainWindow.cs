@@ -370,7 +370,7 @@ namespace Cometan2
             {
                 for (index = scrollIndex; index > 0; index--)
                 {
-                    if (cd[index].time <= Ts_media_cp)
+                    if (cd[index - 1].time <= Ts_media_cp)
                     {
                         break;
                     }
