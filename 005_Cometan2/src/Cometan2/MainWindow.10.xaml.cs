@@ -234,7 +234,9 @@ namespace Cometan2
                         {
                             // Returning inside try still runs finally, so the UI is restored.
                             // Because isDo is false, the loading label is hidden instead of fading
-                            // out.
+                            // out. The movie info is refreshed here, as the return skips it below.
+                            if (miw != null && miw.IsVisible)
+                                await miw.SetMovieInfo();
                             return;
                         }
                     }
@@ -284,7 +286,7 @@ namespace Cometan2
                         AutoSave();
 
                 }
-                catch { }
+                catch (Exception ex) { ShowMessage(ex.Message, false); }
                 finally
                 {
                     // Runs even after an exception or the early return, so the buttons and

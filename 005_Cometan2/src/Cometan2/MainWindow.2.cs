@@ -225,8 +225,8 @@ namespace Cometan2
         {
             MainWindow self = this;
             double ratio = self.player.SpeedRatio;
-            // Steps by 0.1 with no bound here. The result goes straight to asSpeedChange.
-            self.asSpeedChange(ratio - 0.1);
+            // Steps by 0.1 and stops at 0.1 (10%), so the speed never reaches zero.
+            self.asSpeedChange(System.Math.Max(ratio - 0.1, 0.1));
         }
 
         private void SpeedUp()

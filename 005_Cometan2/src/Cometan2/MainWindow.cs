@@ -423,7 +423,7 @@ namespace Cometan2
                 ang = lbl_downstatus;
                 if (canVw != null)
                 {
-                    if (ane.IsVisible)
+                    if (canVw.IsVisible)
                     {
                         canVw.Close();
                     }
@@ -474,7 +474,7 @@ namespace Cometan2
                     {
                         left = screen.Bounds.Left;
                     }
-                    else if (screen.Bounds.Left + screen.Bounds.Width > right)
+                    if (screen.Bounds.Left + screen.Bounds.Width > right)
                     {
                         right = screen.Bounds.Left + screen.Bounds.Width;
                     }
@@ -483,7 +483,7 @@ namespace Cometan2
                     {
                         top = screen.Bounds.Top;
                     }
-                    else if (screen.Bounds.Top + screen.Bounds.Height > bottom)
+                    if (screen.Bounds.Top + screen.Bounds.Height > bottom)
                     {
                         bottom = screen.Bounds.Top + screen.Bounds.Height;
                     }
