@@ -296,7 +296,9 @@ namespace Cometan2
 			info.add_date = GetInfo(xml, "add_date");
 			info.view_count = GetInfo(xml, "total_view_cnt");
 			info.comment_count = GetInfo(xml, "comment_cnt");
-			info.author_comment = GetInfo(xml, "author_comment");
+			// The author comment is shown as HTML, so the remote text is decoded as the other fields
+			// are and then encoded, before himado's line breaks become <br/>.
+			info.author_comment = WebUtility.HtmlEncode(WebUtility.HtmlDecode(GetInfo(xml, "author_comment")));
 
 			string err_length = GetInfo(xml, "movie_time");
 			int movieLength;
@@ -370,7 +372,7 @@ namespace Cometan2
 			switch (server)
 			{
 				case 0:
-					return "http://himado.in/?keyword=" + tag + "&mode=search";
+					return "http://himado.in/?keyword=" + WebUtility.UrlEncode(tag) + "&mode=search";
 				default:
 					CommentPlugin.CommentIPlugin plugin = mainWin.plugins[server - 1];
 					return plugin.TagURL(tag);
@@ -389,7 +391,11 @@ namespace Cometan2
 			Hyperlink target_Hyperlink = (Hyperlink)sender;
 			try
 			{
-				System.Diagnostics.Process.Start(target_Hyperlink.NavigateUri.ToString());
+				// Only web links are handed to the shell.
+				if (target_Hyperlink.NavigateUri.Scheme == Uri.UriSchemeHttp || target_Hyperlink.NavigateUri.Scheme == Uri.UriSchemeHttps)
+				{
+					System.Diagnostics.Process.Start(target_Hyperlink.NavigateUri.ToString());
+				}
 			}
 			catch
 			{
@@ -414,7 +420,12 @@ namespace Cometan2
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(e.Uri.ToString());
+				// Only web links are handed to the shell; other links are cancelled unopened. The
+				// page set by NavigateToString comes with no Uri and goes on.
+				if (e.Uri.Scheme == Uri.UriSchemeHttp || e.Uri.Scheme == Uri.UriSchemeHttps)
+				{
+					System.Diagnostics.Process.Start(e.Uri.ToString());
+				}
 				e.Cancel = true;
 			}
 			catch
