@@ -831,9 +831,9 @@ namespace Cometan2
 			MenuItem mi = (MenuItem)sender;
             string zoomValue = mi.Header.ToString();
 			// The header text has the form "x1.25". The leading "x" is skipped and the remainder
-			// is parsed as the zoom. The checks in context_Control_Opened compare against exactly
-			// these values.
-			double d = double.Parse(zoomValue.Substring(1));
+			// is parsed as the zoom, with a point as the decimal separator whatever the culture. The
+			// checks in context_Control_Opened compare against exactly these values.
+			double d = double.Parse(zoomValue.Substring(1), System.Globalization.CultureInfo.InvariantCulture);
 			mw.status.comZoom = d;
             ReloadZoom();
         }

@@ -1156,13 +1156,18 @@ namespace Cometan2
 
                 // タスクバーを非表示にしないようにしたら、以下が必要になった
                 // ウインドウの位置とサイズを取得
+                // WPF works in device-independent units and the screen in pixels; the display's
+                // scale converts between them.
+                PresentationSource source = PresentationSource.FromVisual(this);
+                double dx = source != null ? source.CompositionTarget.TransformToDevice.M11 : 1;
+                double dy = source != null ? source.CompositionTarget.TransformToDevice.M22 : 1;
                 System.Windows.Forms.Form fm = new System.Windows.Forms.Form();
                 fm.Opacity = 0;
                 fm.Show();
-                fm.Left = (int)this.Left;
-                fm.Top = (int)this.Top;
-                fm.Width = (int)this.ActualWidth;
-                fm.Height = (int)this.ActualHeight;
+                fm.Left = (int)(this.Left * dx);
+                fm.Top = (int)(this.Top * dy);
+                fm.Width = (int)(this.ActualWidth * dx);
+                fm.Height = (int)(this.ActualHeight * dy);
 
                 // ウインドウが所属するスクリーンのワーキング領域（タスクバーを除いた領域）を取得
                 System.Drawing.Rectangle wa = System.Windows.Forms.Screen.GetWorkingArea(fm);
@@ -1175,10 +1180,10 @@ namespace Cometan2
                 int y = wa.Y;
                 int Wid = wa.Width;
                 int Hei = wa.Height;
-                Left = x;
-                Top = y;
-                Width = Wid;
-                Height = Hei;
+                Left = x / dx;
+                Top = y / dy;
+                Width = Wid / dx;
+                Height = Hei / dy;
                 btn_max.Content = "2";
                 isZooming = true;
             }

@@ -364,11 +364,14 @@ namespace Cometan2
 
 			ss.def_w = string.IsNullOrWhiteSpace(tb_defw.Text) ? oldSs.def_w : int.Parse(tb_defw.Text);
 			ss.def_h = string.IsNullOrWhiteSpace(tb_defh.Text) ? oldSs.def_h : int.Parse(tb_defh.Text);
-			ss.def_x = string.IsNullOrWhiteSpace(tb_defx.Text) ? oldSs.def_x : int.Parse(tb_defx.Text);
-			ss.def_y = string.IsNullOrWhiteSpace(tb_defy.Text) ? oldSs.def_y : int.Parse(tb_defy.Text);
+			// The minus-allowing boxes may hold a lone "-", which counts as blank.
+			ss.def_x = (string.IsNullOrWhiteSpace(tb_defx.Text) || tb_defx.Text == "-") ? oldSs.def_x : int.Parse(tb_defx.Text);
+			ss.def_y = (string.IsNullOrWhiteSpace(tb_defy.Text) || tb_defy.Text == "-") ? oldSs.def_y : int.Parse(tb_defy.Text);
 			ss.IsPreSize = chk_sizePos.IsChecked.Value;
 			ss.movie_player = comb_player.SelectedIndex;
-			ss.int_step = int.Parse(comb_step.Text);
+			// The step box is editable and unfiltered; text that is not a number counts as blank.
+			int step;
+			ss.int_step = int.TryParse(comb_step.Text, out step) ? step : oldSs.int_step;
 			ss.IsPause = chk_pause.IsChecked.Value;
 			ss.resume = chk_resume.IsChecked.Value;
 			ss.maxResume = comb_resume.SelectedIndex;
@@ -485,7 +488,7 @@ namespace Cometan2
 				ss.group_Mode = 3;
 			}
 			ss.isReplace = this.radio_name_replace.IsChecked.Value;
-			ss.NGConvertRate = string.IsNullOrWhiteSpace(tb_convertRate.Text) ? oldSs.NGConvertRate : int.Parse(tb_convertRate.Text);
+			ss.NGConvertRate = (string.IsNullOrWhiteSpace(tb_convertRate.Text) || tb_convertRate.Text == "-") ? oldSs.NGConvertRate : int.Parse(tb_convertRate.Text);
 			// The conversion rate is kept at zero or below; any positive entry saves as 0.
 			if (ss.NGConvertRate > 0)
 				ss.NGConvertRate = 0;
@@ -503,7 +506,7 @@ namespace Cometan2
 			if (ss.NG_mini < 2)
 				ss.NG_mini = 2;
 			ss.NG_click = chk_ClickNG.IsChecked.Value;
-			ss.NG_nicoScore = string.IsNullOrWhiteSpace(tb_ngScore.Text) ? oldSs.NG_nicoScore : int.Parse(tb_ngScore.Text);
+			ss.NG_nicoScore = (string.IsNullOrWhiteSpace(tb_ngScore.Text) || tb_ngScore.Text == "-") ? oldSs.NG_nicoScore : int.Parse(tb_ngScore.Text);
 
 			if (uaList.Count > 0)
 			{

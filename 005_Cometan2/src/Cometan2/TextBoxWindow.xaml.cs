@@ -112,8 +112,11 @@ namespace Cometan2{
 		private void DispOnScreenKeyborad(){
 			if(osk){
 				// Opens the touch keyboard each time the box gets focus, but only in on-screen
-				// keyboard mode.
-				System.Diagnostics.Process.Start(@"C:\Program Files\Common Files\microsoft shared\ink\TabTip.exe");
+				// keyboard mode. A failure to start it is ignored, as in the other windows.
+				try{
+					System.Diagnostics.Process.Start(@"C:\Program Files\Common Files\microsoft shared\ink\TabTip.exe");
+				}catch{
+				}
 			}
 		}
 
@@ -150,7 +153,7 @@ namespace Cometan2{
 		/// <summary>File version int-Check</summary>
 		public static int current_Number;
 		/// <summary>通信時のUserAgent</summary>
-		private static string userAgent = string.Concat("Cometan", current_Number.ToString());
+		private static string userAgent { get { return string.Concat("Cometan", current_Number.ToString()); } }
 		/// <summary>ビルド入力＆バージョン解析：設定</summary>
 		public Version(){
 			var info = System.Diagnostics.FileVersionInfo.GetVersionInfo(

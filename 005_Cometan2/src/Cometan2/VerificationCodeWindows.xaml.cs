@@ -43,14 +43,13 @@ namespace Cometan2
             try
             {
                 img.Source = _Bitmap.ToBitmapSource(await Parent.plugins[PluginPos].GetCaptchaAsync());
+                Title = "ログイン";
             }
             catch {
+                // The failure text stays in the title, so the user learns the captcha is missing.
                 Title = "認証コードをロードできませんでした。";
             }
             finally {
-                // The finally block always resets the title to the sign-in text, so the failure
-                // text set in the catch is replaced at once.
-                Title = "ログイン";
                 grid_main.IsEnabled = true;
             }
         }
