@@ -142,6 +142,10 @@ namespace Cometan2
             {
                cg.use = true;
             }
+            else
+            {
+               cg.use = false;
+            }
          }
          this.DataContext = null;
          this.DataContext = grps;
@@ -155,6 +159,10 @@ namespace Cometan2
             {
                cg.use = true;
             }
+            else
+            {
+               cg.use = false;
+            }
          }
          this.DataContext = null;
          this.DataContext = grps;
@@ -162,7 +170,8 @@ namespace Cometan2
 
       private void CheckBox_Click(object sender, RoutedEventArgs e)
       {
-         int number=datagrid_IDs.SelectedIndex;
+         //クリックされた行のグループ（選択中の行とは限らない）
+         int number=grps.IndexOf(((CheckBox)sender).DataContext as CommentGroup);
          if (number == -1 || number >= grps.Count)
          {
             return;

@@ -170,10 +170,11 @@ namespace Cometan2
         public void ReOpenFolder(string dir)
         {
             // Clears the selected list and its entries before reloading, so nothing points at
-            // playlists from the old folder.
+            // playlists from the old folder, and turns the update button off with them.
             playFolder = dir + "\\";
             selectedListCdc_ = null;
             selectedList_ = null;
+            this.isEdit_ = false;
             dg_playlist.DataContext = null;
 
             this.loadList();
@@ -346,7 +347,7 @@ namespace Cometan2
             if (System.IO.File.Exists(filepath))
             {
                 // The copy is made from the file on disk, not from unsaved edits in memory. Its
-                // row still shares the source's playlist object.
+                // row reads its own playlist object back from the copied file.
                 text = System.IO.File.ReadAllText(filepath);
             }
             else return;
@@ -357,7 +358,7 @@ namespace Cometan2
             item_str.filepath = filename;
             DateTime updateTime = System.IO.File.GetLastWriteTime(filename);
             item_str.date = updateTime.ToString("yy/MM/dd");
-            item_str.playlist = sel_list.playlist;
+            item_str.playlist = PlayListController.ReadPlayList(filename);
             item_str.isEdit = false;
             this.dataGridText_.Add(item_str);
             // DataGridを再度読み込みする。末尾が複製したリストになっているはず。
@@ -868,8 +869,8 @@ namespace Cometan2
         {
             DataGrid dg_playlist = this.dg_playlist;
 
-            // The entry changed is found from the selected row's index.
-            int index = dg_playlist.SelectedIndex;
+            // The entry changed is the clicked row's, which need not be the selected row.
+            int index = this.selectedList_.List.IndexOf(((CheckBox)sender).DataContext as PlayInfo);
 
             if (index < 0) return;
 
