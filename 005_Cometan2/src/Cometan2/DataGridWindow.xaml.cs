@@ -632,7 +632,7 @@ namespace Cometan2
                     listStr = ((CommentData)dgINfo.Item).id;
                 else
                     listStr = ((CommentData)dgINfo.Item).command;
-                if (listStr.Contains(srcStr))
+                if (listStr != null && listStr.Contains(srcStr))
                 {
                     dataGrid.Focus();
                     dataGrid.SelectedIndex = i;
@@ -661,7 +661,7 @@ namespace Cometan2
                         listStr = ((CommentData)dgINfo.Item).id;
                     else
                         listStr = ((CommentData)dgINfo.Item).command;
-                    if (listStr.Contains(srcStr))
+                    if (listStr != null && listStr.Contains(srcStr))
                     {
                         dataGrid.Focus();
                         dataGrid.SelectedIndex = i;

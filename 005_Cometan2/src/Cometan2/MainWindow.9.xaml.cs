@@ -303,65 +303,65 @@ namespace Cometan2
                 this.IsLoading = true;
                 try
                 {
-                // DataContext is detached before cd is replaced, so the grid does not render a
-                // list that is being swapped out.
-                this.DataContext = null;
-                this.cd = new List<CommentData>();
-                this.bulletStatus.InitCommentPos(true);
-                this.ring_Comm.Visibility = Visibility.Visible;
-                bool? isVisible = this.dgw != null && this.dgw.IsVisible;
-                bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
-                if (flag2)
-                {
-                    this.dgw.ring_Comm.Visibility = Visibility.Visible;
-                }
-                this.aog.Start();
-                if (this.com != null)
-                {
-                    this.com.btn_id.IsEnabled = false;
-                }
-                this.current_id = temp_id;
-                this.LoadComments(false, false);
-                this.current_server = 0;
-                // current_id is assigned again after Comment_OpenXML, so AutoSave and the labels
-                // use temp_id even if that call changes it.
-                this.current_id = temp_id;
-                this.AutoSave();
-                this.DataContext = this.cd;
-                int count;
-                int count2;
-                // A null cd after loading shows an empty ID and a count of 0.
-                if (this.cd != null)
-                {
-                    Label labelCount = this.label_commCount;
-                    string str = "ID:";
-                    string str2 = this.current_id;
-                    string text = "/コメント数:";
-                    count = this.cd.Count;
-                    labelCount.Content = str + str2 + text + count.ToString();
-                    Label labelOverlay = this.ang;
-                    string str3 = "comment:";
-                    count2 = this.cd.Count;
-                    labelOverlay.Content = str3 + count2.ToString();
-                }
-                else
-                {
-                    this.label_commCount.Content = "ID:/コメント数:";
-                    this.ang.Content = "comment:0";
-                }
-                if (this.com != null)
-                {
-                    this.com.btn_id.IsEnabled = true;
-                    this.com.comb_server.SelectedIndex = this.current_server;
-                    this.com.labelCount.Content = this.label_commCount.Content;
-                }
-                this.timer_messageOut.Start();
-                isVisible = (this.miw != null && this.miw.IsVisible);
-                bool flag3 = isVisible.GetValueOrDefault() && isVisible != null;
-                if (flag3)
-                {
-                    await this.miw.SetMovieInfo();
-                }
+                    // DataContext is detached before cd is replaced, so the grid does not render a
+                    // list that is being swapped out.
+                    this.DataContext = null;
+                    this.cd = new List<CommentData>();
+                    this.bulletStatus.InitCommentPos(true);
+                    this.ring_Comm.Visibility = Visibility.Visible;
+                    bool? isVisible = this.dgw != null && this.dgw.IsVisible;
+                    bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
+                    if (flag2)
+                    {
+                        this.dgw.ring_Comm.Visibility = Visibility.Visible;
+                    }
+                    this.aog.Start();
+                    if (this.com != null)
+                    {
+                        this.com.btn_id.IsEnabled = false;
+                    }
+                    this.current_id = temp_id;
+                    this.LoadComments(false, false);
+                    this.current_server = 0;
+                    // current_id is assigned again after Comment_OpenXML, so AutoSave and the labels
+                    // use temp_id even if that call changes it.
+                    this.current_id = temp_id;
+                    this.AutoSave();
+                    this.DataContext = this.cd;
+                    int count;
+                    int count2;
+                    // A null cd after loading shows an empty ID and a count of 0.
+                    if (this.cd != null)
+                    {
+                        Label labelCount = this.label_commCount;
+                        string str = "ID:";
+                        string str2 = this.current_id;
+                        string text = "/コメント数:";
+                        count = this.cd.Count;
+                        labelCount.Content = str + str2 + text + count.ToString();
+                        Label labelOverlay = this.ang;
+                        string str3 = "comment:";
+                        count2 = this.cd.Count;
+                        labelOverlay.Content = str3 + count2.ToString();
+                    }
+                    else
+                    {
+                        this.label_commCount.Content = "ID:/コメント数:";
+                        this.ang.Content = "comment:0";
+                    }
+                    if (this.com != null)
+                    {
+                        this.com.btn_id.IsEnabled = true;
+                        this.com.comb_server.SelectedIndex = this.current_server;
+                        this.com.labelCount.Content = this.label_commCount.Content;
+                    }
+                    this.timer_messageOut.Start();
+                    isVisible = (this.miw != null && this.miw.IsVisible);
+                    bool flag3 = isVisible.GetValueOrDefault() && isVisible != null;
+                    if (flag3)
+                    {
+                        await this.miw.SetMovieInfo();
+                    }
                 }
                 finally
                 {
