@@ -148,12 +148,13 @@ namespace Tests
             Assert.True(NGCommand.IsNG("red shita", cmd.command, cmd.regexs));
             Assert.False(NGCommand.IsNG("ue blue", cmd.command, cmd.regexs));
 
-            // IDs: nothing is written for an empty list; a missing file is created empty.
-            FileEdit.WriteNGID(dir + "NGID.xml", new List<string>());
+            // IDs: a missing file is created empty; an emptied list is saved empty.
             Assert.Empty(FileEdit.LoadNGID(dir + "NGID.xml"));
             Assert.Equal("<NG></NG>", File.ReadAllText(dir + "NGID.xml"));
             FileEdit.WriteNGID(dir + "NGID.xml", new List<string> { "id1", "id2" });
             Assert.Equal(new[] { "id1", "id2" }, FileEdit.LoadNGID(dir + "NGID.xml").OrderBy(s => s));
+            FileEdit.WriteNGID(dir + "NGID.xml", new List<string>());
+            Assert.Empty(FileEdit.LoadNGID(dir + "NGID.xml"));
         }
 
         [Fact]
@@ -209,9 +210,17 @@ namespace Tests
             Assert.Equal("300,400", mark.InnerText);
             Assert.Equal("a+b,c%2Cd", mark.GetAttribute("n"));
 
-            // Without comm the text is written as it is.
+            // Without comm, or with comm and text that is no XML, the text is written as it is.
             FileEdit.WriteText(file, "plain", 150, advs, marks, false);
             Assert.Equal("plain", File.ReadAllText(file));
+            FileEdit.WriteText(file, "<packet>", 150, advs, marks, true);
+            Assert.Equal("<packet>", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void NToLongReadsDigitsPast32Bits()
+        {
+            Assert.Equal(78364164095L, Cometan2.CommentTools.NToLong("zzzzzzz", 36));
         }
 
         [Fact]

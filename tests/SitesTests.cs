@@ -187,6 +187,11 @@ namespace Tests
             Assert.Equal(groups.Sum(g => int.Parse(g.last_res)), chats.Count);
             var p = chats.Single(c => c.InnerText == "hima post").GetAttribute("p").Split(',');
             Assert.Equal(new[] { "2bc", "101", "ue" }, new[] { p[0], p[5], p[6] });
+            // The program's load in group mode 3 takes every group; nicoMode asks for the nico format.
+            Assert.Equal(chats.Count, Xml(await new Cometan2.CommentTools().CommentGetAsync(5000, "500", true, 0, 3, false)).GetElementsByTagName("chat").Count);
+            Assert.Equal("101", Last(await Cometan.hima_GetCommentAsync(new[] { "101" }, new int[0], false, 5000, true)).GetAttribute("thread"));
+            // A post the site fails (movie 501 has no comment group) fails for the caller too.
+            await Assert.ThrowsAsync<WebException>(() => Cometan.hima_PostCommentAsync("501", 3000, "ue", "lost"));
 
             var info = Xml(await Cometan.hima_GetMovieInfoAsync("500"));
             Assert.Equal("Himado movie", Text(info, "title"));

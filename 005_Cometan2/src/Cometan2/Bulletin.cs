@@ -451,6 +451,10 @@ namespace Cometan2
                 fontSize = (fontSize < 1 ? 1 : fontSize);
                 this.textLabel.FontSize = fontSize;
                 this.shadowLabel.FontSize = fontSize;
+                if (this.borderLabel != null)
+                {
+                    this.borderLabel.FontSize = fontSize;
+                }
                 num1 = this.GetShadowOffset(this.textLabel.FontSize);
                 this.shadowLabel.Margin = new Thickness((double)num1, (double)num1, 0.0, 0.0);
                 this.container.UpdateLayout();

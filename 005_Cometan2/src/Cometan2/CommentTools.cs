@@ -127,8 +127,6 @@ namespace Cometan2
                         }
                         break;
                 }
-                // In groupMode 3 only the first group in the list is considered.
-                if (groupMode == 3) break;
             }
 
             // コメントを取得して返す
@@ -308,9 +306,8 @@ namespace Cometan2
 
 				f += j * (long)Math.Pow(e, h);
 			}
-			// The sum is truncated to 32 bits, and the returned array is always 4 bytes long.
-			uint value = (uint)(f);
-			byte[] o = BitConverter.GetBytes(value);
+			// The sum is returned as 8 bytes, low byte first; NToInt reads the low 4 of them.
+			byte[] o = BitConverter.GetBytes(f);
 			return o;
 		}
 

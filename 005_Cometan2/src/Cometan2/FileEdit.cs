@@ -26,11 +26,6 @@ namespace Cometan2
       public static void WriteNGID(string filename, List<string> ids)
       {
 
-         if (ids.Count == 0)
-         {
-            return;
-         }
-
          XmlDocument doc = new XmlDocument();
          XmlElement root = doc.CreateElement(root_tag);
 
@@ -214,6 +209,8 @@ namespace Cometan2
             }
             catch { }
 
+            //XMLでなければそのまま保存する
+            if (doc.DocumentElement != null)
             {
                var nd = doc.GetElementsByTagName(FileEdit.shift_tag);
                if (nd.Count == 0)

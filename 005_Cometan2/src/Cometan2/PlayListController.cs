@@ -64,7 +64,7 @@ namespace Cometan2
 
 		public static bool IsMovieFile(string path)
 		{
-			switch (System.IO.Path.GetExtension(path))
+			switch (System.IO.Path.GetExtension(path).ToLowerInvariant())
 			{
 				case ".avi":
 				case ".flv":
@@ -254,8 +254,8 @@ namespace Cometan2
 			}
 			catch
 			{
-				//設定XMLがなければ新しいXMLデータを作成
-				MakeSettingXml(dir, last_xml);
+				//設定XMLがなければ新しいXMLデータを作成、読めなければそのまま
+				if (!File.Exists(dir + SETTING_FILE)) MakeSettingXml(dir, last_xml);
 				return;
 			}
 			//読み込み成功なら設定XML編集

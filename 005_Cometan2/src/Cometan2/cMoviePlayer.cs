@@ -418,8 +418,8 @@ namespace Cometan2
             {
                 switch (playerType)
                 {
-                    // Throws NullReferenceException when the MediaElement has no source.
-                    case 0: return mediaElement.Source.ToString();
+                    // With no source, as after Source is set empty, this gives "".
+                    case 0: return mediaElement.Source == null ? "" : mediaElement.Source.ToString();
                     case 1: return aWMP.URL;
                     case 2: return aVLC.Source;
                     default: return "";

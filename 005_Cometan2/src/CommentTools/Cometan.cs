@@ -76,11 +76,11 @@ namespace CommentTools
         {
             // The two-array download path is taken only when the flag is set and there are at
             // least two groups; a single group, or the flag off, falls back to the plain download,
-            // which ignores last_res.
+            // which ignores last_res and takes nicoMode.
             if(is20141205 && groupIds.Length>=2)
               return await HimaUtl.GetCommentAsync2(groupIds, last_res, DownloadMax);
             else
-              return await HimaUtl.GetCommentAsync(groupIds, DownloadMax, false);
+              return await HimaUtl.GetCommentAsync(groupIds, DownloadMax, nicoMode);
         }
 
         /// <summary>

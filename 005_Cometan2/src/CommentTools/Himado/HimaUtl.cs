@@ -237,9 +237,9 @@ namespace CommentTools.Himado
             XmlDocument ret = new XmlDocument();
 
             string url = "";
-            // The key goes in unencoded, so a file name containing & or = would change the query.
-            if (isMovieId) url += "mode=commentList&" + "id=" + key;
-            else url += "mode=mySourceSearch&" + "filename=" + key;
+            // The key is URL-encoded, so a file name containing & or = stays one value.
+            if (isMovieId) url += "mode=commentList&" + "id=" + WebUtility.UrlEncode(key);
+            else url += "mode=mySourceSearch&" + "filename=" + WebUtility.UrlEncode(key);
             url += "&ver=" + "20100220";
 
             string result = await PostCPPlgPage(BaseUrl, url, false);
@@ -289,7 +289,8 @@ namespace CommentTools.Himado
             }
 
             // With returnUri set, the final URL after redirects comes back instead of the body.
-            // The comment post only waits on the call and does not use the URL.
+            // The comment post only waits on the call and does not use the URL; its failure
+            // throws.
             return await ReadResponseAsync(req, returnUri);
         }
 
@@ -371,6 +372,8 @@ namespace CommentTools.Himado
                 }
                 catch
                 {
+                    // A failed post reaches its caller; a failed read gives "".
+                    if (returnUri) throw;
                     return "";
                 }
             });
