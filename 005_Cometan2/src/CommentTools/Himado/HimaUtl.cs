@@ -27,7 +27,7 @@ namespace CommentTools.Himado
         /// <returns>取得したデータ</returns>
         public static async Task<string> GetMovieInfoAsync(string MovieId)
         {
-            return await GetCPPlgPage(BaseUrl + "?id=" + MovieId + "&mode=movie");
+            return await GetCPPlgPage(BaseUrl + "?id=" + WebUtility.UrlEncode(MovieId) + "&mode=movie");
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace CommentTools.Himado
         public static async Task PostCommentAsync(string MovieId, long Vpos, string Mail, string Comment)
         {
             string url = "mode=comment";
-            url += "&id=" + MovieId;
+            url += "&id=" + WebUtility.UrlEncode(MovieId);
             url += "&vpos=" + Vpos.ToString();
             url += "&adddate=" + (UnixTime() / 1000).ToString();
             url += "&mail=" + WebUtility.UrlEncode(Mail);
