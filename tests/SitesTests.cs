@@ -63,7 +63,7 @@ namespace Tests
             Assert.Equal("", await refused.GetCommentAsync("9", 1000));
 
             var nico = Plugin("nico");
-            foreach (var id in new[] { "9", "1340000000" })
+            foreach (var id in new[] { "9", "1340000000", "sm12345678" })
             {
                 var before = Xml(await nico.GetCommentAsync(id, 1000)).GetElementsByTagName("chat").Count;
                 await nico.PostCommentAsync(id, "nico " + id, "shita", 1234);
@@ -106,11 +106,11 @@ namespace Tests
             Assert.False(refused.isLogin);
 
             var nosub = Plugin("nosub");
-            await nosub.PostCommentAsync("101", "nosub <post> & 1+1", "big shita pink", 12345);
+            await nosub.PostCommentAsync("101", "nosub <post> & 1+1", "big shita blue", 12345);
             Assert.True(nosub.isLogin);
             var chat = Last(await nosub.GetCommentAsync("101", 1000));
             Assert.Equal("nosub <post> & 1+1", chat.InnerText);
-            Assert.Equal("big shita #ff8080", chat.GetAttribute("mail"));
+            Assert.Equal("big shita #0000ff", chat.GetAttribute("mail"));
             Assert.Equal("12340", chat.GetAttribute("vpos"));
             Assert.InRange(long.Parse(chat.GetAttribute("date")), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);
         }
@@ -145,7 +145,7 @@ namespace Tests
             Assert.Equal("400", chat.GetAttribute("vpos"));
             var info = await saymove.GetMovieInfoAsync("12345");
             Assert.Equal(Xml(packet).GetElementsByTagName("chat").Count.ToString(), Text(info, "comment_cnt"));
-            Assert.Equal("Saymove movie", Text(info, "title"));
+            Assert.Equal("Saymove movie +1", Text(info, "title"));
             Assert.Equal(new[] { "game", "talk" }, info.GetElementsByTagName("tag").Cast<XmlNode>().Select(n => n.InnerText));
         }
 
@@ -159,7 +159,8 @@ namespace Tests
             Assert.Equal("1300", chat.GetAttribute("vpos"));
             Assert.Equal("red", chat.GetAttribute("mail"));
             var info = momo.Momo.PageToXml(await momo.Momo.GetPageAsync("77", 10000));
-            Assert.Equal("Momo movie", Text(info, "title"));
+            Assert.Equal("Momo & movie", Text(info, "title"));
+            Assert.Equal("http://thumb.example/m77.jpg?w=156&h=96", Text(info, "img_small_url"));
             Assert.Equal(Xml(packet).GetElementsByTagName("chat").Count.ToString(), Text(info, "comment_cnt"));
             Assert.Equal("momouser", Text(info, "user_nickname"));
             Assert.Equal("A momo clip.", Text(info, "author_comment"));

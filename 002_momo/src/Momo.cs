@@ -64,7 +64,7 @@ namespace momo {
 
 			src = GetTagValue(page, "mediaTitle:     '", "',", 0);
 			if(!string.IsNullOrEmpty(src)) {
-				src = UnEscape(src);
+				src = WebUtility.HtmlDecode(src);
 				el = xdoc.CreateElement("title");
 				el.InnerText = src;
 				root.AppendChild(el);
@@ -138,7 +138,7 @@ namespace momo {
 
 			src = GetTagValue(page, "//thumbnailUrl:   '", "',", 0);
 			if(!string.IsNullOrEmpty(src)) {
-				src = UnEscape(src);
+				src = WebUtility.HtmlDecode(src);
 				el = xdoc.CreateElement("img_small_url");
 				el.InnerText = src;
 				root.AppendChild(el);

@@ -131,9 +131,9 @@ namespace nico {
           if(!isLogin){await LoginAsync();}
           if(!isLogin){return "";}
           try {
-            // IDs longer than nine characters take the channel path, shorter ones the regular
-            // video path; for example a seven-character ID takes the regular path.
-            if(MovieId.Length > 9){
+            // IDs longer than nine characters take the channel path, shorter ones and "sm" IDs the
+            // regular video path; for example a seven-character ID takes the regular path.
+            if(MovieId.Length > 9 && !MovieId.StartsWith("sm")){
               // The Limit argument is not used; the request always passes the fixed values 900,
               // 100 and 1000.
               return await Nico.GetChCommentAsync(MovieId, container, timeout, null, "900", "100", "1000");
@@ -150,7 +150,7 @@ namespace nico {
           if(!isLogin){await LoginAsync();}
           if(!isLogin){return "";}
           try{
-            if (MovieId.Length > 9) {
+            if (MovieId.Length > 9 && !MovieId.StartsWith("sm")) {
                 return await Nico.PostChCommentAsync(MovieId, vpos, mail, comment, container, timeout);
             } else {
                 return await Nico.PostSmCommentAsync(MovieId, vpos, mail, comment, container, timeout);

@@ -251,13 +251,12 @@ namespace nico
         #endregion
         #region ニコ動コメントの取得
         /// <summary>
-        /// MovieId is always prefixed with "sm" here, unlike GetMovieURL. Callers must pass the
-        /// bare number. On any failure this returns "". When dic is supplied, it is filled with the
-        /// getflv fields for the caller.
+        /// MovieId is prefixed with "sm" here unless it already starts with it. On any failure this
+        /// returns "". When dic is supplied, it is filled with the getflv fields for the caller.
         /// </summary>
         public static async Task<string> GetSmCommentAsync(string MovieId, CookieContainer cc,double TimeOut,Dictionary<string,string> dic=null, string minmax = "900", string max1 = "100",string max2="1000")
         {
-            var video_id = "sm" + MovieId;
+            var video_id = MovieId.StartsWith("sm") ? MovieId : "sm" + MovieId;
             var req ="v="+ video_id;
             if (dic == null)
             {

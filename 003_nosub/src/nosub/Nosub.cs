@@ -340,11 +340,11 @@ namespace nosub
                 case 5: command += "ue "; break;
             }
 
-            // 16777215 is the default white, so only other colours get a command. The hex is not
-            // zero-padded: 16744576 gives "#ff8080", but 255 gives "#ff".
+            // 16777215 is the default white, so only other colours get a command. The hex is
+            // zero-padded to six digits: 16744576 gives "#ff8080" and 255 gives "#0000ff".
             if (color != "16777215")
             {
-                color = "#" + Convert.ToString(int.Parse(color), 16);
+                color = "#" + int.Parse(color).ToString("x6");
                 command += color;
             }
 

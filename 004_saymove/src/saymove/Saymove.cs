@@ -315,9 +315,8 @@ namespace saymove
             if (String.IsNullOrWhiteSpace(right))
             {
                 // When no right marker is given, everything after the left marker is taken. Both
-                // branches URL-decode the slice, so '+' turns into a space and %XX sequences are
-                // decoded.
-                ret = WebUtility.UrlDecode(text.Substring(pos_start));
+                // branches take the page text as it is, '+' and %XX sequences included.
+                ret = text.Substring(pos_start);
             }
             else
             {
@@ -328,7 +327,7 @@ namespace saymove
                 }
                 else
                 {
-                    ret = WebUtility.UrlDecode(text.Substring(pos_start, pos_end - pos_start));
+                    ret = text.Substring(pos_start, pos_end - pos_start);
                 }
             }
             // The result is trimmed, so a value made only of whitespace arrives as an empty string
