@@ -22,12 +22,12 @@ namespace momo {
 
 		// タグ検索URL取得
 		public static string GetTagURL(string TagName) {
-			return "http://momovideo.net/lists/search/video/tagword/" + TagName + "&mode=tag&p=1";
+			return "http://momovideo.net/lists/search/video/tagword/" + Uri.EscapeDataString(TagName) + "&mode=tag&p=1";
 		}
 
 		// 検索ワードのURL取得
 		public static string GetSearchURL(string Keyword) {
-			return "http://say-move.org/comesearch.php?q=" + Keyword + "&sort=comedate&genre=&sitei=&mode=&p=1";
+			return "http://say-move.org/comesearch.php?q=" + WebUtility.UrlEncode(Keyword) + "&sort=comedate&genre=&sitei=&mode=&p=1";
 		}
 
 		// カレントページ取得
@@ -355,13 +355,12 @@ namespace momo {
 				int find_start = result + tag.Length;
 				string ret = "";
 				if(string.IsNullOrWhiteSpace(endS)) {
-					// The value is URL-decoded, so '+' and %xx sequences change, and then it is
-					// trimmed.
-					ret = System.Net.WebUtility.UrlDecode(str.Substring(find_start));
+					// The value is the page text as it is, '+' and %xx sequences included, trimmed.
+					ret = str.Substring(find_start);
 				} else {
 					int end = str.IndexOf(endS, result + tag.Length);
 					if(end > -1) {
-						ret = System.Net.WebUtility.UrlDecode(str.Substring(find_start, end - find_start));
+						ret = str.Substring(find_start, end - find_start);
 					} else {
 						return null;
 					}
@@ -393,18 +392,16 @@ namespace momo {
 				}
 				pos++;
 			}
-			if(sb.Length > 0) {
-				str = sb.ToString();
-			}
+			str = sb.ToString();
 			return str;
 		}
 
 		static string UnEscape(string str) {
-			// Escapes every '&' so the fragment can be loaded as XML. Any "&amp;" already in the
-			// text became "&amp;amp;" in that step and is turned back here. For example,
-			// "a&b&amp;c" becomes "a&amp;b&amp;c".
+			// Escapes every '&' so the fragment can be loaded as XML. An entity XML knows (&amp;,
+			// &lt;, &gt;, &quot;, &apos;, numeric) became "&amp;amp;" etc. in that step and is
+			// turned back here. For example, "a&b&amp;c&lt;" becomes "a&amp;b&amp;c&lt;".
 			string ret = str.Replace("&", "&amp;");
-			ret = ret.Replace("&amp;amp;", "&amp;");
+			ret = System.Text.RegularExpressions.Regex.Replace(ret, "&amp;(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);", "&$1;");
 			return ret;
 		}
 

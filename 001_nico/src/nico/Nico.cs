@@ -50,13 +50,13 @@ namespace nico
 
         public static string GetTagURL(string TagName)
         {
-            // TagName and Keyword are appended without URL encoding.
-            return "http://www.nicovideo.jp/tag/" + TagName;
+            // TagName and Keyword are URL-encoded into the path.
+            return "http://www.nicovideo.jp/tag/" + Uri.EscapeDataString(TagName);
         }
 
         public static string GetSearchURL(string Keyword)
         {
-            return "http://www.nicovideo.jp/search/" + Keyword;
+            return "http://www.nicovideo.jp/search/" + Uri.EscapeDataString(Keyword);
         }
         #endregion
 

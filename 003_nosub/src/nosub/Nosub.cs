@@ -29,12 +29,12 @@ namespace nosub
 
         public static string GetTagURL(string TagName)
         {
-            return TAG_URL + TagName;
+            return TAG_URL + Uri.EscapeDataString(TagName);
         }
 
         public static string GetSearchURL(string Keyword)
         {
-            return SEARCH_URL + Keyword;
+            return SEARCH_URL + WebUtility.UrlEncode(Keyword);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace nosub
 
         public static async Task<string> GetSearchListAsync(string MovieTitle, double TimeOut, CookieContainer cc = null)
         {
-            var url = "http://www.nosub.tv/?s=" + MovieTitle;
+            var url = "http://www.nosub.tv/?s=" + WebUtility.UrlEncode(MovieTitle);
             return await GetPageStringAsync(url, cc, TimeOut);
         }
 
@@ -394,14 +394,13 @@ namespace nosub
             var title = FirstLine(page, "<h1 class=\"title\">", "</h1>");
             if (!string.IsNullOrEmpty(title))
             {
-                var sl = await Nosub.GetSearchListAsync(title, TimeOut, cc);
+                var sl = await Nosub.GetSearchListAsync(WebUtility.HtmlDecode(title), TimeOut, cc);
                 var small = xml.CreateElement("img_small_url");
                 small.InnerText = GetSmallImage(sl, MovieId);
                 movie.AppendChild(small);
 
-                // Bare '&' is escaped without double-escaping an existing "&amp;". Tag fragments
-                // must load as XML below, where a bare '&' would fail.
-                title = Nosub.FixTags(title);
+                // The page's title is HTML text; decoded, it is the text the title element holds.
+                title = WebUtility.HtmlDecode(title);
                 var xml_title = xml.CreateElement("title");
                 xml_title.InnerText = title;
                 movie.AppendChild(xml_title);
@@ -511,7 +510,7 @@ namespace nosub
         }
 
         /// <summary>
-        /// Returns the trimmed, URL-decoded text between the first document1 and the next
+        /// Returns the trimmed page text between the first document1 and the next
         /// document2, or null if either marker is missing. An empty or blank document2 means "to
         /// the end of the string".
         /// </summary>
@@ -524,16 +523,15 @@ namespace nosub
             start = start + document1.Length;
 
             string ret = "";
-            // URL-decoding also turns '+' into a space in page text.
             if (string.IsNullOrWhiteSpace(document2))
             {
-                ret = WebUtility.UrlDecode(str.Substring(start));
+                ret = str.Substring(start);
             }
             else
             {
                 var last = str.IndexOf(document2, start);
                 if (last < 0) { return null; }
-                ret = WebUtility.UrlDecode(str.Substring(start, last - start));
+                ret = str.Substring(start, last - start);
             }
 
             return ret.Trim();
@@ -694,13 +692,14 @@ namespace nosub
         }
 
         /// <summary>
-        /// An entity such as "&amp;lt;" still becomes "&amp;amp;lt;". Only "&amp;amp;" is
-        /// protected.
+        /// Bare '&amp;' is escaped so the fragment loads as XML; the entities XML knows (&amp;amp;,
+        /// &amp;lt;, &amp;gt;, &amp;quot;, &amp;apos;, numeric) are kept. Others such as
+        /// "&amp;nbsp;" become "&amp;amp;nbsp;".
         /// </summary>
         private static string FixTags(string str)
         {
             var result = str.Replace("&", "&amp;");
-            result = result.Replace("&amp;amp;", "&amp;");
+            result = Regex.Replace(result, "&amp;(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);", "&$1;");
             return result;
         }
 

@@ -40,9 +40,8 @@ namespace saymove
         /// <returns></returns>
         public static string GetTagURL(String TagName)
         {
-            // The tag name is concatenated without encoding, so characters such as '&' or '#'
-            // change the query.
-            return "http://say-move.org/comesearch.php?q=" + TagName + "&mode=tag&p=1";
+            // The tag name is URL-encoded into the query.
+            return "http://say-move.org/comesearch.php?q=" + WebUtility.UrlEncode(TagName) + "&mode=tag&p=1";
         }
 
         /// <summary>
@@ -52,8 +51,8 @@ namespace saymove
         /// <returns></returns>
         public static string GetSearchURL(String Keyword)
         {
-            // The keyword is concatenated without encoding, just as the tag name is.
-            return "http://say-move.org/comesearch.php?q=" + Keyword + "&sort=comedate&genre=&sitei=&mode=&p=1";
+            // The keyword is URL-encoded, just as the tag name is.
+            return "http://say-move.org/comesearch.php?q=" + WebUtility.UrlEncode(Keyword) + "&sort=comedate&genre=&sitei=&mode=&p=1";
         }
 
         #endregion
@@ -184,7 +183,7 @@ namespace saymove
             string title = GetValueFromText(doc, "og:title\" content=\"", "\">");
             if (!string.IsNullOrEmpty(title))
             {
-                title = NumEntityToStr(title);
+                title = WebUtility.HtmlDecode(title);
                 XmlElement title_node = doc_out.CreateElement("title");
                 title_node.InnerText = title;
                 root.AppendChild(title_node);
@@ -249,7 +248,7 @@ namespace saymove
             string Thumb = GetValueFromText(doc, "og:image\" content=\"", "\">");
             if (!string.IsNullOrEmpty(Thumb))
             {
-                Thumb = NumEntityToStr(Thumb);
+                Thumb = WebUtility.HtmlDecode(Thumb);
                 XmlElement ThumbNode = doc_out.CreateElement("img_small_url");
                 ThumbNode.InnerText = Thumb;
                 root.AppendChild(ThumbNode);
@@ -477,12 +476,12 @@ namespace saymove
 
         private static string NumEntityToStr(string str)
         {
-            // Every '&' is escaped so the text can later be parsed as XML. The second replace
-            // undoes the double escaping of entities that were already "&amp;". For example,
-            // "a&b&amp;c" becomes "a&amp;b&amp;c". Other entities such as "&lt;" end up as
-            // "&amp;lt;".
+            // Every '&' is escaped so the text can later be parsed as XML. The second step
+            // undoes the double escaping of the entities XML knows (&amp;, &lt;, &gt;, &quot;,
+            // &apos;, numeric). For example, "a&b&amp;c&lt;" becomes "a&amp;b&amp;c&lt;". Others
+            // such as "&nbsp;" end up as "&amp;nbsp;".
             string ret = str.Replace("&", "&amp;");
-            ret = ret.Replace("&amp;amp;", "&amp;");
+            ret = Regex.Replace(ret, "&amp;(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);", "&$1;");
             return ret;
         }
 
