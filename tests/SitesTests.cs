@@ -75,6 +75,8 @@ namespace Tests
                 Assert.Equal("1001", chat.GetAttribute("user_id"));
             }
             Assert.True(nico.isLogin);
+            // A post to a movie the site does not have fails, and the caller learns of it.
+            await Assert.ThrowsAsync<System.Collections.Generic.KeyNotFoundException>(() => nico.PostCommentAsync("8", "lost", "", 0));
         }
 
         [Fact]

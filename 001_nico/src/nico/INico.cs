@@ -149,14 +149,12 @@ namespace nico {
         public async Task<string> PostCommentAsync(string MovieId, string comment, string mail, long vpos) {
           if(!isLogin){await LoginAsync();}
           if(!isLogin){return "";}
-          try{
-            if (MovieId.Length > 9 && !MovieId.StartsWith("sm")) {
-                return await Nico.PostChCommentAsync(MovieId, vpos, mail, comment, container, timeout);
-            } else {
-                return await Nico.PostSmCommentAsync(MovieId, vpos, mail, comment, container, timeout);
-            }
-          }catch{}
-          return "";
+          // A failed post throws to the caller.
+          if (MovieId.Length > 9 && !MovieId.StartsWith("sm")) {
+              return await Nico.PostChCommentAsync(MovieId, vpos, mail, comment, container, timeout);
+          } else {
+              return await Nico.PostSmCommentAsync(MovieId, vpos, mail, comment, container, timeout);
+          }
         }
 
         public async Task<XmlDocument> GetMovieInfoAsync(string MovieId) {

@@ -158,94 +158,82 @@ namespace nico
         #region ニコ生コメント投稿
         public static async Task<string> PostChCommentAsync(string MovieId,long Vpos, string Mail, string Comment,CookieContainer cc,double TimeOut)
         {
-            try
-            {
-                var dic = new Dictionary<string, string>();
-                // Fetches only a minimal thread ("0" minutes, 1 leaf, 1 result). This is just for
-                // ticket, last_res and the ms/user_id/threadkey values it writes into dic.
-                var oldcom = await GetChCommentAsync(MovieId, cc,TimeOut,dic,"0","1","1");
+            var dic = new Dictionary<string, string>();
+            // Fetches only a minimal thread ("0" minutes, 1 leaf, 1 result). This is just for
+            // ticket, last_res and the ms/user_id/threadkey values it writes into dic.
+            var oldcom = await GetChCommentAsync(MovieId, cc,TimeOut,dic,"0","1","1");
 
-                var ms = dic["ms"];
+            var ms = dic["ms"];
 
-                var user = dic["user_id"];
+            var user = dic["user_id"];
 
-                var threadkey = dic["threadkey"];
-                var force184 = dic["force_184"];
+            var threadkey = dic["threadkey"];
+            var force184 = dic["force_184"];
 
-                var thread = MovieId;
-                var lastres = GetRegex("last_res", oldcom);
-                var ticket = GetRegex("ticket", oldcom);
+            var thread = MovieId;
+            var lastres = GetRegex("last_res", oldcom);
+            var ticket = GetRegex("ticket", oldcom);
 
-                // int.Parse throws when GetRegex found no last_res and returned "". The catch
-                // below then swallows it and nothing is posted.
-                int lr = int.Parse(lastres);
-                var postkeyreq = "version_sub=2&version=1&device=1&thread="+thread;
-                
-                // Block number is (last_res + 1) / 100 in integer division, e.g. last_res 199
-                // gives block 2 and last_res 198 gives block 1.
-                postkeyreq += "&yugi=&block_no=" + (((lr+1)/100));
-                var res_r = await GetAsync(m_flURL+"getpostkey/?"+postkeyreq, TimeOut,cc);
-                
-                var res = WebUtility.UrlDecode(res_r);
-                
-                // SplitQuery uses Dictionary.Add, so a postkey response that repeats a key already
-                // in dic throws. The catch turns that into a silent no-op.
-                SplitQuery(dic, res);
-                var postkey = dic["postkey"];
-                // thread, ticket, user_id and postkey go into attributes unescaped. Only Mail and
-                // Comment pass through SecurityElement.Escape.
-                var comPostXml = "<chat thread=\"{0}\" vpos=\"{1}\" mail=\"{2}\" ticket=\"{3}\" user_id=\"{4}\" postkey=\"{5}\">{6}</chat>";
-                comPostXml=String.Format(comPostXml,thread,Vpos.ToString() , SecurityElement.Escape(Mail), ticket, user, postkey, SecurityElement.Escape(Comment));
+            // int.Parse throws when GetRegex found no last_res and returned "", so nothing is
+            // posted and the caller gets the exception.
+            int lr = int.Parse(lastres);
+            var postkeyreq = "version_sub=2&version=1&device=1&thread="+thread;
+            
+            // Block number is (last_res + 1) / 100 in integer division, e.g. last_res 199
+            // gives block 2 and last_res 198 gives block 1.
+            postkeyreq += "&yugi=&block_no=" + (((lr+1)/100));
+            var res_r = await GetAsync(m_flURL+"getpostkey/?"+postkeyreq, TimeOut,cc);
+            
+            var res = WebUtility.UrlDecode(res_r);
+            
+            // SplitQuery uses Dictionary.Add, so a postkey response that repeats a key already
+            // in dic throws, and the caller gets the exception.
+            SplitQuery(dic, res);
+            var postkey = dic["postkey"];
+            // thread, ticket, user_id and postkey go into attributes unescaped. Only Mail and
+            // Comment pass through SecurityElement.Escape.
+            var comPostXml = "<chat thread=\"{0}\" vpos=\"{1}\" mail=\"{2}\" ticket=\"{3}\" user_id=\"{4}\" postkey=\"{5}\">{6}</chat>";
+            comPostXml=String.Format(comPostXml,thread,Vpos.ToString() , SecurityElement.Escape(Mail), ticket, user, postkey, SecurityElement.Escape(Comment));
 
 
 
-                // follow is true, so PostAsync returns the final response URI, not the body. The
-                // result is discarded and the method always returns "".
-                await PostAsync(ms, comPostXml, TimeOut,true,cc,null,"text/xml");
+            // follow is true, so PostAsync returns the final response URI, not the body. The
+            // result is discarded and the method returns "" once the post is sent.
+            await PostAsync(ms, comPostXml, TimeOut,true,cc,null,"text/xml");
 
-            }
-            catch
-            {
-            }
             return "";
         }
         #endregion
         #region ニコニコ動画コメント投稿
         public static async Task<string> PostSmCommentAsync(string MovieId, long Vpos, string Mail, string Comment, CookieContainer cc,double TimeOut)
         {
-            try
-            {
-                var dic = new Dictionary<string, string>();
-                var oldcom = await GetSmCommentAsync(MovieId, cc, TimeOut, dic, "0", "1", "1");
+            var dic = new Dictionary<string, string>();
+            var oldcom = await GetSmCommentAsync(MovieId, cc, TimeOut, dic, "0", "1", "1");
 
-                var ms = dic["ms"];
+            var ms = dic["ms"];
 
-                var user = dic["user_id"];
+            var user = dic["user_id"];
 
-                var thread = dic["thread_id"];
-                // last_res and ticket are read with a regex rather than parsed as XML. Only
-                // alphanumeric values match (see GetRegex).
-                var lastres = GetRegex("last_res", oldcom);
-                var ticket = GetRegex("ticket", oldcom);
+            var thread = dic["thread_id"];
+            // last_res and ticket are read with a regex rather than parsed as XML. Only
+            // alphanumeric values match (see GetRegex).
+            var lastres = GetRegex("last_res", oldcom);
+            var ticket = GetRegex("ticket", oldcom);
 
-                int lr = int.Parse(lastres);
-                var postkeyreq = "version_sub=2&version=1&device=1&thread=" + thread;
+            int lr = int.Parse(lastres);
+            var postkeyreq = "version_sub=2&version=1&device=1&thread=" + thread;
 
-                postkeyreq += "&yugi=&block_no=" + (((lr + 1) / 100));
-                var res_r = await GetAsync(m_flURL + "getpostkey/?" + postkeyreq, TimeOut,cc);
+            postkeyreq += "&yugi=&block_no=" + (((lr + 1) / 100));
+            var res_r = await GetAsync(m_flURL + "getpostkey/?" + postkeyreq, TimeOut,cc);
 
-                var res = WebUtility.UrlDecode(res_r);
+            var res = WebUtility.UrlDecode(res_r);
 
-                SplitQuery(dic, res);
-                var postkey = dic["postkey"];
-                var comPostXml = "<chat thread=\"{0}\" vpos=\"{1}\" mail=\"{2}\" ticket=\"{3}\" user_id=\"{4}\" postkey=\"{5}\">{6}</chat>";
-                comPostXml = String.Format(comPostXml, thread,Vpos.ToString() , SecurityElement.Escape(Mail), ticket, user, postkey, SecurityElement.Escape(Comment));
+            SplitQuery(dic, res);
+            var postkey = dic["postkey"];
+            var comPostXml = "<chat thread=\"{0}\" vpos=\"{1}\" mail=\"{2}\" ticket=\"{3}\" user_id=\"{4}\" postkey=\"{5}\">{6}</chat>";
+            comPostXml = String.Format(comPostXml, thread,Vpos.ToString() , SecurityElement.Escape(Mail), ticket, user, postkey, SecurityElement.Escape(Comment));
 
-                await PostAsync(ms, comPostXml, TimeOut,true,cc,null,"text/xml");
-            }
-            catch
-            {
-            }
+            await PostAsync(ms, comPostXml, TimeOut,true,cc,null,"text/xml");
             return "";
         }
         #endregion

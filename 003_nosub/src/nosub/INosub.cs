@@ -131,11 +131,8 @@ namespace nosub
             {
                 await this.LoginAsync();
             }
-            try
-            {
-                await Nosub.PostCommentAsync(MovieId, vpos, mail, comment, this.container, this.timeout);
-            }
-            catch { }
+            // A failed post throws to the caller.
+            await Nosub.PostCommentAsync(MovieId, vpos, mail, comment, this.container, this.timeout);
             return "";
         }
 

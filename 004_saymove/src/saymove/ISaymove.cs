@@ -60,13 +60,9 @@ namespace saymove
 
         public async Task<string> PostCommentAsync(string MovieId, string comment, string mail, long vpos)
         {
-            try
-            {
-                // Saymove takes vpos before mail and comment, unlike this method's own parameter
-                // order. Failures are swallowed and the result is always empty.
-                await Saymove.PostCommentAsync(MovieId, vpos, mail, comment, ((CommentPlugin.CommentIPlugin)this).timeout);
-            }
-            catch { }
+            // Saymove takes vpos before mail and comment, unlike this method's own parameter
+            // order. A failed post throws to the caller.
+            await Saymove.PostCommentAsync(MovieId, vpos, mail, comment, ((CommentPlugin.CommentIPlugin)this).timeout);
             return "";
         }
 

@@ -195,15 +195,12 @@ namespace Cometan2
 		}
 
 		/// <summary>
-		/// async void means callers cannot await the post or see its failure, and every exception
-		/// is swallowed here. Note that command is passed before comment.
+		/// Callers await the post, and a failure reaches them. Note that command is passed before
+		/// comment.
 		/// </summary>
-		public static async void SendCommentAsync(string id, long vpos, string comment, string command)
+		public static async Task SendCommentAsync(string id, long vpos, string comment, string command)
 		{
-            try {
-                await global::CommentTools.Cometan.hima_PostCommentAsync(id, vpos, command, comment);
-            } catch {
-            }
+            await global::CommentTools.Cometan.hima_PostCommentAsync(id, vpos, command, comment);
 		}
 
 		/// <summary>

@@ -470,7 +470,7 @@ namespace Cometan2
 
 				if (comb_server.SelectedIndex == 0)
 				{
-					CommentTools.SendCommentAsync(
+					await CommentTools.SendCommentAsync(
 					   id,
 					   msl,
 					   comment,
@@ -485,9 +485,14 @@ namespace Cometan2
 						msl);
 				}
 			}
+			catch (Exception ex)
+			{
+				// A post that fails is told to the user, not taken for a success.
+				MessageBox.Show(ex.Message);
+			}
 			finally
             {
-                // IsPosting stays set until the awaited plugin post completes.
+                // IsPosting stays set until the awaited post completes.
                 mw.IsPosting = false;
             }
         }
