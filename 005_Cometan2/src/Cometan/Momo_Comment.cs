@@ -32,8 +32,8 @@ namespace Cometan
         string url_post=    "http://comment.momovideo.net/COMMENT/";
 
         /// <summary>
-        /// Posts one comment. Any network or server error is swallowed, so the caller never learns
-        /// whether the post failed.
+        /// Posts one comment. A network or server error is passed on to the caller, as getURL's
+        /// are.
         /// </summary>
         private void sendComment(string url,string id,double vpos,string opt,string comm)
         {
@@ -82,7 +82,7 @@ namespace Cometan
             }
             catch
             {
-                return;
+                throw;
             }
             finally
             {
@@ -207,9 +207,9 @@ namespace Cometan
         }
 
         /// <summary>
-        /// Splits a line on "&lt;&gt;" into user, date, vpos, comment and mail. Fields missing
-        /// after the last separator stay empty, and the text after the final separator is never
-        /// kept.
+        /// Splits a line on "&lt;&gt;" into user, date, vpos, comment and mail. The text after the
+        /// last separator is the next field, and fields missing after it stay empty. A line
+        /// without a quoted comment gives no chat element.
         /// </summary>
         private string LineToXml(string line)
         {
@@ -217,27 +217,37 @@ namespace Cometan
             for (int i = 0; i < 5; i++)
             {
                 int k = line.IndexOf("<>");
-                // A separator at position 0 is not counted, so an empty leading field shifts
-                // nothing and leaves that slot empty.
-                if (k > 0)
+                // A separator at position 0 ends an empty field.
+                if (k >= 0)
                 {
                     ss[i] = line.Substring(0, k);
                     line = line.Substring(k + 2);
                 }
+                else
+                {
+                    ss[i] = line;
+                    line = "";
+                }
+            }
+
+            // A blank line or one with too few fields has no comment to keep.
+            if (ss[3].Length < 2)
+            {
+                return "";
             }
 
             //file_lineからXml用に1行コピーを抽出
-            string str = "<chat mail=\"" + ss[4]+"\" ";//mail
+            string str = "<chat mail=\"" + System.Security.SecurityElement.Escape(ss[4])+"\" ";//mail
 
             str += "vpos=\"" + double_JtoC(ss[2]).ToString() + "\" ";//vpos
 
             str += "date=\"" + DateToS(ss[1]) + "\" ";//date
 
-            str += "user_id=\"" + ss[0] + "\">";//ユーザー名
+            str += "user_id=\"" + System.Security.SecurityElement.Escape(ss[0]) + "\">";//ユーザー名
 
             // Strips the first and last characters of the comment field, which are assumed to be
-            // quotes. Fewer than two characters throws.
-            str += ss[3].Substring(1, ss[3].Length - 2);
+            // quotes; the text is escaped for XML.
+            str += System.Security.SecurityElement.Escape(ss[3].Substring(1, ss[3].Length - 2));
 
             str += "</chat>";
 

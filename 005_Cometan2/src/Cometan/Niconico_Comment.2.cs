@@ -232,12 +232,13 @@ namespace Cometan
             }
 
             // Return the response
-            WebResponse res = req.GetResponse();
+            using (WebResponse res = req.GetResponse())
+            {
+                Stream resStream = res.GetResponseStream();
+                StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
 
-            Stream resStream = res.GetResponseStream();
-            StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
-
-            return sr.ReadToEnd();
+                return sr.ReadToEnd();
+            }
         }
 
         /// <summary>
@@ -272,12 +273,13 @@ namespace Cometan
             }
 
             // Return the response
-            WebResponse res = req.GetResponse();
+            using (WebResponse res = req.GetResponse())
+            {
+                Stream resStream = res.GetResponseStream();
+                StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
 
-            Stream resStream = res.GetResponseStream();
-            StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
-
-            return sr.ReadToEnd();
+                return sr.ReadToEnd();
+            }
         }
 
         /// <summary>
