@@ -400,6 +400,11 @@ namespace Cometan
 				case (3):
 					break;
 			}
+			// A comment created while paused starts paused.
+			if (pauseCheck.IsChecked == true)
+			{
+				PauseCheck_Changed(pauseCheck, null);
+			}
 			return 1;
 		}
 
@@ -480,8 +485,8 @@ namespace Cometan
 		}
 		public void refcanvas_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			// The handler stays attached after the label is removed, so late resize events have to
-			// be ignored.
+			// The handler is detached when the label is removed; a label already gone is
+			// ignored.
 			if (commentLabel == null)
 				return;
 			if (!commentCanvas.Children.Contains(commentLabel))
@@ -575,6 +580,9 @@ return;
 				commentCanvas.Children.Remove(shadowLabel);
 				shadowLabel = null;
 			}
+			commentCanvas.SizeChanged -= new SizeChangedEventHandler(refcanvas_SizeChanged);
+			pauseCheck.Unchecked -= new RoutedEventHandler(PauseCheck_Changed);
+			pauseCheck.Checked -= new RoutedEventHandler(PauseCheck_Changed);
 		}
 
 		/// <summary>
@@ -603,6 +611,9 @@ return;
 			{
 				commentCanvas.Children.Remove(shadowLabel);
 			}
+			commentCanvas.SizeChanged -= new SizeChangedEventHandler(refcanvas_SizeChanged);
+			pauseCheck.Unchecked -= new RoutedEventHandler(PauseCheck_Changed);
+			pauseCheck.Checked -= new RoutedEventHandler(PauseCheck_Changed);
 		}
 	}
 
