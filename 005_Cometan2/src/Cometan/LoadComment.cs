@@ -63,10 +63,9 @@ namespace Cometan
             inde = AmazonSearch.IndexOf("[", 0);
             if (inde > -1)
             {
-                // The closing bracket is searched from index 1, not from the opening one, so only
-                // the first bracketed span is removed and only when its "]" comes after the "[";
-                // "a]b[c]" is left as it is.
-                end = AmazonSearch.IndexOf("]", 1);
+                // The closing bracket is searched from the opening one, so only the first
+                // bracketed span is removed; "a]b[c]" becomes "a]b".
+                end = AmazonSearch.IndexOf("]", inde);
                 if (end > inde)
                 {
                     AmazonSearch = AmazonSearch.Remove(inde, end - inde + 1);
@@ -77,7 +76,7 @@ namespace Cometan
             inde = AmazonSearch.IndexOf("【", 0);
             if (inde > -1)
             {
-                end = AmazonSearch.IndexOf("】", 1);
+                end = AmazonSearch.IndexOf("】", inde);
                 if (end > inde)
                 {
                     AmazonSearch = AmazonSearch.Remove(inde, end - inde + 1);
@@ -88,7 +87,7 @@ namespace Cometan
             inde = AmazonSearch.IndexOf("(", 0);
             if (inde > -1)
             {
-                end = AmazonSearch.IndexOf(")", 1);
+                end = AmazonSearch.IndexOf(")", inde);
                 if (end > inde)
                 {
                     AmazonSearch = AmazonSearch.Remove(inde, end - inde + 1);
@@ -99,7 +98,7 @@ namespace Cometan
             inde = AmazonSearch.IndexOf("（", 0);
             if (inde > -1)
             {
-                end = AmazonSearch.IndexOf("）", 1);
+                end = AmazonSearch.IndexOf("）", inde);
                 if (end > inde)
                 {
                     AmazonSearch = AmazonSearch.Remove(inde, end - inde + 1);
@@ -538,7 +537,14 @@ namespace Cometan
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            xmlDoc.LoadXml(response);
+            try
+            {
+                xmlDoc.LoadXml(response);
+            }
+            catch (XmlException)
+            {
+                return null;
+            }
 
             foreach (XmlElement data in xmlDoc.DocumentElement)
             {

@@ -11,7 +11,7 @@ namespace Cometan
             // 00:01:05.5 becomes "0:01:05".
             TimeSpan t = (TimeSpan)value;
             String str = t.ToString();
-            int a = str.IndexOf(".", 0);
+            int a = str.IndexOf(".", str.LastIndexOf(":"));
             str = a != -1 ? str.Substring(0, a) : str;
             // Only one zero is removed, so an hour value of 10 or more keeps all its digits.
             string str2 = str.Substring(0, 1) != "0" ? str : str.Substring(1);

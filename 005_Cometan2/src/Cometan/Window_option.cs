@@ -145,7 +145,7 @@ namespace Cometan
             //テロップサイズ
             tbe_size.Text = status.telop_size.ToString();
             //不透明度
-            tbe_opacity.Text = ((int)(status.comment_opacity * 100)).ToString();
+            tbe_opacity.Text = ((int)Math.Round(status.comment_opacity * 100)).ToString();
             //調節値
             tbe_shift.Text = Math.Abs(status.shift).ToString();
             //表示位置制御
@@ -290,6 +290,7 @@ namespace Cometan
                     }
                 }
             }
+            fm.Dispose();
             fm = null;
         }
 
