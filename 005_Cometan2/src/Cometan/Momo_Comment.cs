@@ -80,10 +80,6 @@ namespace Cometan
                 System.Net.HttpWebResponse objWRes = (System.Net.HttpWebResponse)objHttp.GetResponse();
                 objWRes.Close();
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 if (reqStream != null) reqStream.Close();
