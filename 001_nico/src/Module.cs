@@ -3,7 +3,7 @@ class Module
   /// <summary>
   /// Returns its argument unchanged.
   /// </summary>
-  public static int t(int i){
-    return i;
+  public static int Identity(int value){
+    return value;
   }
 }

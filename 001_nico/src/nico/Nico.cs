@@ -118,14 +118,14 @@ namespace nico
         }
 
         //コミュニティページを取得し直す
-        public static async Task<XmlDocument> GetNicoMovieInfoAsync(string MovieId,bool ignore, double TimeOut)
+        public static async Task<XmlDocument> GetNicoMovieInfoAsync(string MovieId,bool community, double TimeOut)
         {
            
-            // ignore selects the i.nicovideo.jp array API, whose description feeds author_comment.
+            // community selects the i.nicovideo.jp array API, whose description feeds author_comment.
             // Otherwise the getthumbinfo API is used. ID prefixing matches GetMovieURL.
             var api = "";
 		
-            if(ignore) {
+            if(community) {
                 api =  m_apiCommunity;
 		}else{
 			api =  m_apiF;
