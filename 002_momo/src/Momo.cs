@@ -209,15 +209,15 @@ namespace momo {
 		}
 
 		// ★リクエスト送信後応答を受信する流れは共通。それを担当
-		static async Task<string> CommonRequestAsync(HttpWebRequest req, bool cuz) {
+		static async Task<string> CommonRequestAsync(HttpWebRequest req, bool returnUrl) {
 			// GetResponse is synchronous, so it runs on a pool thread to keep the caller from
 			// blocking.
 			return await Task.Run(() => {
 				using(HttpWebResponse res = (HttpWebResponse)req.GetResponse()) {
 
-					// When cuz is true, only the final URL after redirects is returned, and the
+					// When returnUrl is true, only the final URL after redirects is returned, and the
 					// body is not read.
-					if(cuz) {
+					if(returnUrl) {
 						return res.ResponseUri.ToString();
 					}
 
@@ -271,7 +271,7 @@ namespace momo {
 					 var cm = xdoc.CreateElement("chat");
 
 					string buf = await sr.ReadLineAsync();
-					addCommitXml(cm, buf);
+					addCommentXml(cm, buf);
 
 					root.AppendChild(cm);
 				}
@@ -281,7 +281,7 @@ namespace momo {
 		}
 
 		// コメント追加
-		static void addCommitXml(XmlElement el, string line) {
+		static void addCommentXml(XmlElement el, string line) {
 			// Each line has the fields user_id<>date<>vpos<>"comment"<>mail. A line with fewer
 			// than five fields throws here.
 			string[] p = line.Split(new string[] { "<>" }, StringSplitOptions.None);
@@ -307,7 +307,7 @@ namespace momo {
 
 		// XMLをStringに変換
 		static string ConvertToString(XmlDocument doc) {
-			var sw = new NonUtf8StringWriter();
+			var sw = new Utf8StringWriter();
 			doc.Save(sw);
 			string txt = sw.ToString();
 			sw.Close();
@@ -406,7 +406,7 @@ namespace momo {
 		}
 
 		// ★EncodeのUTF-8を強制
-		class NonUtf8StringWriter : StringWriter {
+		class Utf8StringWriter : StringWriter {
 			public override Encoding Encoding {
 				get { return Encoding.UTF8; }
 			}
