@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using NetComment = System.Net.CookieContainer;
 using System.Drawing;
 using System.Net;
 using System.Threading.Tasks;
@@ -39,11 +38,11 @@ namespace nosub
             get { return m_Timeout; }
             set { m_Timeout = value; }
         }
-        private NetComment m_NetComment = new NetComment();
-        public NetComment container
+        private CookieContainer m_Container = new CookieContainer();
+        public CookieContainer container
         {
-            get { return m_NetComment; }
-            set { m_NetComment = value; }
+            get { return m_Container; }
+            set { m_Container = value; }
         }
         private bool m_isLogin;
         public bool isLogin { get { return m_isLogin; } set { m_isLogin = value; } }

@@ -72,8 +72,8 @@ namespace nosub
             string vid = vids[0];
             foreach (var v in vids)
             {
-                var tt = await Nosub.GetJsonAsync(v, TimeOut);
-                if (tt.Contains("data"))
+                var reply = await Nosub.GetJsonAsync(v, TimeOut);
+                if (reply.Contains("data"))
                 {
                     vid = v;
                     break;
@@ -92,14 +92,14 @@ namespace nosub
             // The integer division drops the last digit first, so 12345 becomes 1234 and then
             // 123.4.
             Vpos = Vpos / 10;
-            double tt1 = Vpos / 10.0;
+            double playTime = Vpos / 10.0;
 
             var postData = "action=mukio_submit";
             postData = postData + "&playerID=" + vid;
             postData = postData + "&mode=" + mode;
             postData = postData + "&color=" + color;
             postData = postData + "&message=" + WebUtility.UrlEncode(Comment);
-            postData = postData + "&playTime=" + tt1.ToString();
+            postData = postData + "&playTime=" + playTime.ToString();
             postData = postData + "&fontsize=" + fontsize;
             postData = postData + "&date=" + nowdatetime;
 
@@ -510,26 +510,26 @@ namespace nosub
         }
 
         /// <summary>
-        /// Returns the trimmed page text between the first document1 and the next
-        /// document2, or null if either marker is missing. An empty or blank document2 means "to
+        /// Returns the trimmed page text between the first startMarker and the next
+        /// endMarker, or null if either marker is missing. An empty or blank endMarker means "to
         /// the end of the string".
         /// </summary>
-        private static string FirstLine(string str, string document1, string document2, int startIndex = 0)
+        private static string FirstLine(string str, string startMarker, string endMarker, int startIndex = 0)
         {
             if (string.IsNullOrEmpty(str)) { return null; }
 
-            int start = str.IndexOf(document1, startIndex);
+            int start = str.IndexOf(startMarker, startIndex);
             if (start < 0) { return null; }
-            start = start + document1.Length;
+            start = start + startMarker.Length;
 
             string ret = "";
-            if (string.IsNullOrWhiteSpace(document2))
+            if (string.IsNullOrWhiteSpace(endMarker))
             {
                 ret = str.Substring(start);
             }
             else
             {
-                var last = str.IndexOf(document2, start);
+                var last = str.IndexOf(endMarker, start);
                 if (last < 0) { return null; }
                 ret = str.Substring(start, last - start);
             }
@@ -572,7 +572,7 @@ namespace nosub
         private static async Task<string> PostDataAsync(string uri, string postData, double TimeOut, bool showResponseUri = false, CookieContainer cc = null, string referer = null, string contentType = "application/x-www-form-urlencoded")
         {
             byte[] _postData = Encoding.UTF8.GetBytes(postData);
-            var req = (HttpWebRequest)WebRequest.Create((string)uri);
+            var req = (HttpWebRequest)WebRequest.Create(uri);
             // TimeOut is in milliseconds and truncated to int. The read/write timeout is set to
             // double that.
             req.Timeout = (int)TimeOut;
@@ -619,8 +619,7 @@ namespace nosub
         /// </summary>
         private static async Task<string> GetResponseStringAsync(HttpWebRequest req, bool showResponseUri)
         {
-            Func<string> getFunc = null;
-            getFunc = delegate
+            Func<string> getFunc = delegate
             {
                 using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
                 {
@@ -684,8 +683,8 @@ namespace nosub
             for (int n = 0; n < str.Length; n++)
             {
                 string word = str.Substring(n, 1);
-                char threeNum = word[0];
-                if ((threeNum > 31 && threeNum != 127) || threeNum == 0x0A) { ts.Append(word); }
+                char c = word[0];
+                if ((c > 31 && c != 127) || c == 0x0A) { ts.Append(word); }
             }
             if (ts.Length > 0) { str = ts.ToString(); }
             return str;
@@ -712,7 +711,7 @@ namespace nosub
 
         private static string ToString(XmlDocument doc)
         {
-            using (var sw = new __Utf8StringWriter())
+            using (var sw = new Utf8StringWriter())
             {
                 doc.Save(sw);
                 var ret = sw.ToString();
@@ -725,7 +724,7 @@ namespace nosub
         /// StringWriter reports UTF-16 by default. Overriding Encoding makes XmlDocument.Save write
         /// encoding="utf-8" in the declaration.
         /// </summary>
-        private class __Utf8StringWriter : StringWriter
+        private class Utf8StringWriter : StringWriter
         {
             public override Encoding Encoding => Encoding.UTF8;
         }
