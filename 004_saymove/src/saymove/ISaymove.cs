@@ -52,7 +52,7 @@ namespace saymove
             {
                 // Any exception from the fetch is swallowed, so callers get an empty string on
                 // failure, never an exception.
-                return await Saymove.GetCommentAsync(MovieId, ((CommentPlugin.CommentIPlugin)this).timeout);
+                return await Saymove.GetCommentAsync(MovieId, timeout);
             }
             catch {}
             return "";
@@ -62,7 +62,7 @@ namespace saymove
         {
             // Saymove takes vpos before mail and comment, unlike this method's own parameter
             // order. A failed post throws to the caller.
-            await Saymove.PostCommentAsync(MovieId, vpos, mail, comment, ((CommentPlugin.CommentIPlugin)this).timeout);
+            await Saymove.PostCommentAsync(MovieId, vpos, mail, comment, timeout);
             return "";
         }
 
@@ -76,7 +76,7 @@ namespace saymove
             try
             {
                 // On failure an empty XmlDocument is returned instead of an exception.
-                return await Saymove.GetMovieInfoAsync(MovieId, ((CommentPlugin.CommentIPlugin)this).timeout);
+                return await Saymove.GetMovieInfoAsync(MovieId, timeout);
             }
             catch {}
             return new XmlDocument();

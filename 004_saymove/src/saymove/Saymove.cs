@@ -62,19 +62,19 @@ namespace saymove
         public static async Task<string> GetCommentAsync(string MovieId, double TimeOut)
         {
             string ret;
-            int vpos;
+            int id;
             int pos;
             int pos_rounded;
             string res;
             string cgi;
 
-            if (Int32.TryParse(MovieId, out vpos))
+            if (Int32.TryParse(MovieId, out id))
             {
-                pos = vpos;
+                pos = id;
                 // Integer division truncates, so the path segment is the id rounded down to a
                 // multiple of 1000. For example, 12345 becomes 12000, and the request goes to
                 // "12000/12345.xml?...".
-                pos_rounded = (int)(pos / 1000) * 1000;
+                pos_rounded = (pos / 1000) * 1000;
             }
             else
             {
@@ -348,7 +348,7 @@ namespace saymove
                 char ch = st[0];
                 // Every character below 32 and DEL (127) is dropped, except line feed (10). Tabs
                 // and carriage returns are removed too, so CRLF collapses to LF.
-                if ((ch < (char)32 || ch == (char)127) && ch != (char)10)
+                if ((ch < 32 || ch == 127) && ch != 10)
                     continue;
                 sb.Append(st);
             }
@@ -382,14 +382,14 @@ namespace saymove
             // The timeout is in milliseconds and truncated to int. Reads and writes get twice that
             // value.
             req.Timeout = (int)TimeOut;
-            req.ReadWriteTimeout = (int)req.Timeout * 2;
+            req.ReadWriteTimeout = req.Timeout * 2;
             req.UserAgent = UserAgent;
             req.Method = "GET";
 
             return await GetResponseBodyAsync(req, false);
         }
 
-        private static async Task<string> PostPageAsync(string Url, string Params, double TimeOut, bool KeepConnection = false, CookieContainer Cjar = null, string Referer = null, string ContentType = "application/x-www-form-urlencoded")
+        private static async Task<string> PostPageAsync(string Url, string Params, double TimeOut, bool returnUrl = false, CookieContainer Cjar = null, string Referer = null, string ContentType = "application/x-www-form-urlencoded")
         {
             string ret;
             byte[] send_data;
@@ -401,7 +401,7 @@ namespace saymove
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
 
             req.Timeout = (int)TimeOut;
-            req.ReadWriteTimeout = (int)req.Timeout * 2;
+            req.ReadWriteTimeout = req.Timeout * 2;
             req.UserAgent = UserAgent;
 
             if (Cjar != null)
@@ -422,9 +422,9 @@ namespace saymove
             {
                 //書込み処理
                 await writer.WriteAsync(send_data,0,send_data.Length);
-                // The response is read while the request stream is still open. When KeepConnection
+                // The response is read while the request stream is still open. When returnUrl
                 // is true, only the final response URI is returned, not the body.
-                ret = await GetResponseBodyAsync(req, KeepConnection);
+                ret = await GetResponseBodyAsync(req, returnUrl);
             }
 
             return ret;
@@ -487,13 +487,13 @@ namespace saymove
 
         static long GetMTime()
         {
-            long jstBaseTicks = 621355968000000000L;
+            long epochTicks = 621355968000000000L;
             DateTime dt = DateTime.Now;
             DateTime utc = dt.ToUniversalTime();
             // The constant is the tick count of 1970-01-01 UTC, so this gives milliseconds since
             // the Unix epoch. For example, 1.5 s after the epoch is 15,000,000 ticks, which
             // becomes 1500.
-            return (utc.Ticks - jstBaseTicks) / 10000;
+            return (utc.Ticks - epochTicks) / 10000;
         }
         #endregion
     }
