@@ -33,9 +33,9 @@ public class NG
     // ファイル読み
     private StreamReader sr;
     /// <summary>
-    /// NG files are read as Shift_JIS, despite the field name.
+    /// NG files are read as Shift_JIS.
     /// </summary>
-    private Encoding utf8 = Encoding.GetEncoding("shift_jis");
+    private Encoding shiftJis = Encoding.GetEncoding("shift_jis");
 
     // NG系の関数をクラス化する
     public Boolean SameCharLength(string word, int limit)
@@ -313,7 +313,7 @@ public class NG
             return null;
         }
 
-        sr = new StreamReader(filename, utf8);
+        sr = new StreamReader(filename, shiftJis);
 
         List<NG_ID> ids = new List<NG_ID>();
 
@@ -354,7 +354,7 @@ public class NG
             return null;
         }
 
-        sr = new StreamReader(filename, utf8);
+        sr = new StreamReader(filename, shiftJis);
 
         List<NG_Word> words = new List<NG_Word>();
 
