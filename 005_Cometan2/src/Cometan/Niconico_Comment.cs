@@ -52,7 +52,7 @@ namespace Cometan
                 tr.XmlResolver = null;
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
                 doc.Load(tr);
-                string last_thread = "";
+                string last_res = "";
                 string ticket = "";
                 // Only direct children of the root are checked. If several thread elements appear,
                 // the last one's last_res and ticket win.
@@ -60,21 +60,21 @@ namespace Cometan
                 {
                     if (tagname.LocalName == "thread")
                     {
-                        last_thread = tagname.GetAttribute("last_res");
+                        last_res = tagname.GetAttribute("last_res");
                         ticket = tagname.GetAttribute("ticket");
                     }
                 }
 
-                string block_no = "";
+                string postkey = "";
                 // Without last_res no post key can be requested, so the comment is not sent.
-                if (string.IsNullOrWhiteSpace(last_thread)) return;
-                block_no = GetPostKey(data["thread_id"].ToString(), last_thread);
+                if (string.IsNullOrWhiteSpace(last_res)) return;
+                postkey = GetPostKey(data["thread_id"].ToString(), last_res);
                 // The reply has the form "postkey=<value>". Only the value goes into the chat
                 // element.
-                if (!string.IsNullOrWhiteSpace(block_no))
-                    block_no = block_no.Replace("postkey=", "");
-                if (!string.IsNullOrWhiteSpace(block_no))
-                    SendMessage(ms, premium, block_no, user_id, ticket, opt, vpos, data["thread_id"].ToString(), comment);
+                if (!string.IsNullOrWhiteSpace(postkey))
+                    postkey = postkey.Replace("postkey=", "");
+                if (!string.IsNullOrWhiteSpace(postkey))
+                    SendMessage(ms, premium, postkey, user_id, ticket, opt, vpos, data["thread_id"].ToString(), comment);
             }
             catch
             {
@@ -98,13 +98,12 @@ namespace Cometan
             return true;
         }
 
-        private string GetPostKey(string threadMsg, string lastmsg)
+        private string GetPostKey(string thread_id, string lastmsg)
         {
             int last_res = int.Parse(lastmsg);
-            int res_from = last_res;
             // The block number is the comment count after this post, divided by 100 with integer
             // division. For example, last_res 199 gives (199+1)/100 = 2, and last_res 198 gives 1.
-            string posturl = threadMsg + "&block_no=" + ((res_from + 1) / 100);
+            string posturl = thread_id + "&block_no=" + ((last_res + 1) / 100);
             string url = POSTKEY + posturl;
             string body = HttpGet(url, cookie_login);
             if (body == null) return "";
@@ -150,9 +149,7 @@ namespace Cometan
                 doc.Load(tr);
                 // The result is the whole packet re-serialised. The caller parses the chat
                 // elements itself.
-                string result = doc.InnerXml;
-
-                return result;
+                return doc.InnerXml;
             }
             catch
             {
@@ -292,8 +289,7 @@ namespace Cometan
             req.CookieContainer = cc;
 
             // Return the response
-            WebResponse res = null;
-            res = req.GetResponse();
+            WebResponse res = req.GetResponse();
             Stream resStream = res.GetResponseStream();
 
             // StreamReader without an encoding reads the reply as UTF-8.
@@ -306,7 +302,7 @@ namespace Cometan
             return body;
         }
 
-        public Hashtable GetVideoInfo(string url)
+        public Hashtable GetVideoInfo(string movieId)
         {
 
             // Returning null makes callers fail on the first lookup, and their catch blocks end
@@ -315,7 +311,7 @@ namespace Cometan
             if (cookie_login == null) return null;
 
             //http://www.nicovideo.jp/api/getflv?v=sm8628149 APIのURLを作成
-            string apiUrl = API_BASE + url;
+            string apiUrl = API_BASE + movieId;
 
             //動画のAPIからデータを取得する
             string apiResultQS = HttpGet(apiUrl, cookie_login);
