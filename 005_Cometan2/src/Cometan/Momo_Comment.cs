@@ -62,23 +62,23 @@ namespace Cometan
                 /////////////////////////////////////////////
                 // HttpWebRequest 準備
                 /////////////////////////////////////////////
-                System.Net.HttpWebRequest objHttp = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url_post);
-                objHttp.CookieContainer = cookies;
-                objHttp.Method = "POST";
-                objHttp.Timeout = 5000;
-                objHttp.ContentType = "application/x-www-form-urlencoded";
-                objHttp.ContentLength = val.Length;
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url_post);
+                req.CookieContainer = cookies;
+                req.Method = "POST";
+                req.Timeout = 5000;
+                req.ContentType = "application/x-www-form-urlencoded";
+                req.ContentLength = val.Length;
 
                 //リクエストストリームを取得して書き込む
-                reqStream = objHttp.GetRequestStream();
+                reqStream = req.GetRequestStream();
                 reqStream.Write(val, 0, val.Length);
                 reqStream.Close();
 
                 /////////////////////////////////////////////
                 // HttpWebResponse 取得
                 /////////////////////////////////////////////
-                System.Net.HttpWebResponse objWRes = (System.Net.HttpWebResponse)objHttp.GetResponse();
-                objWRes.Close();
+                HttpWebResponse res = (HttpWebResponse)req.GetResponse();
+                res.Close();
             }
             finally
             {
@@ -101,14 +101,13 @@ namespace Cometan
             Stream st = res_url.GetResponseStream();
 
             StreamReader sr = new StreamReader(st);
-            string jbody = "";
 
             sr.Close();
 
             //レスポンスを閉じる
             st.Close();
 
-            return jbody;
+            return "";
         }
 
 
@@ -128,22 +127,22 @@ namespace Cometan
                 string toUrl = "commentId=" + id
                            + "&service=getCommentData";
                 byte[] val = System.Text.Encoding.ASCII.GetBytes(toUrl);
-                System.Net.HttpWebRequest objHttp = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url_post_ref);
-                objHttp.CookieContainer = cookies;
-                objHttp.Method = "POST";
-                objHttp.Timeout = 5000;
-                objHttp.ContentType = "application/x-www-form-urlencoded";
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url_post_ref);
+                req.CookieContainer = cookies;
+                req.Method = "POST";
+                req.Timeout = 5000;
+                req.ContentType = "application/x-www-form-urlencoded";
                 //配列の長さをContent-Lengthヘッダの値に設定
-                objHttp.ContentLength = val.Length;
+                req.ContentLength = val.Length;
 
                 //reqStreamにストリームを取得
-                reqStream = objHttp.GetRequestStream();
+                reqStream = req.GetRequestStream();
                 reqStream.Write(val, 0, val.Length);
                 //開いたストリームを閉じる
                 reqStream.Close();
 
                 //WebResponseオブジェクトの設定
-                System.Net.WebResponse res = objHttp.GetResponse();
+                WebResponse res = req.GetResponse();
 
                 //サーバーからの応答を受信するためのStreamReaderを作成
                 System.IO.Stream resStream = res.GetResponseStream();
@@ -309,7 +308,7 @@ namespace Cometan
             {
                 // Ticks are 100-ns units, so dividing by 10000 gives milliseconds since the Unix
                 // epoch in UTC.
-                return (value.ToUniversalTime().Ticks - JavaScriptEPOCHTicks) / (long)10000;//millisecond
+                return (value.ToUniversalTime().Ticks - JavaScriptEPOCHTicks) / 10000;//millisecond
             }
         }
 
