@@ -25,10 +25,10 @@ namespace Cometan
             var enc = Encoding.GetEncoding("UTF-8");
             // Only the file name without directory or extension is searched, so "C:\v\Show #3
             // [HD].mp4" becomes "Show #3 [HD]".
-            string ferrite = System.IO.Path.GetFileNameWithoutExtension(keyword);
+            string fileName = System.IO.Path.GetFileNameWithoutExtension(keyword);
             //文字検索
             int end;
-            string AmazonSearch = ferrite;
+            string AmazonSearch = fileName;
 
             //#
             int inde = AmazonSearch.IndexOf("#", 0);
@@ -121,14 +121,14 @@ namespace Cometan
         public void SortKeyword(string server, string keyword)
         {
             var enc = Encoding.GetEncoding("UTF-8");
-            string ferrite = System.IO.Path.GetFileNameWithoutExtension(keyword);
+            string fileName = System.IO.Path.GetFileNameWithoutExtension(keyword);
             // The file name is URL-encoded as UTF-8 before being appended to the server address as
             // the keyword parameter.
-            ferrite = HttpUtility.UrlEncode(ferrite, enc);
+            fileName = HttpUtility.UrlEncode(fileName, enc);
 
             try
             {
-                System.Diagnostics.Process.Start(server + "?sort=&keyword=" + ferrite);
+                System.Diagnostics.Process.Start(server + "?sort=&keyword=" + fileName);
             }
             catch { }
         }
@@ -143,21 +143,18 @@ namespace Cometan
         {
             string response = CommentSearch(server, name, Isid);
             string IDs = GetCommentID(ref get_id, response);
-            string Sort = DownloadComment(server, limit, IDs);
-            return Sort;
+            return DownloadComment(server, limit, IDs);
         }
 
         public string CommentGet2(string server, int limit, string IDs)
         {
-            string Sort = DownloadComment(server, limit, IDs);
-            return Sort;
+            return DownloadComment(server, limit, IDs);
         }
 
         public string CommentGroupIDGet(string server, string name, bool Isid)
         {
             string response = CommentSearch(server, name, Isid);
-            string ID = GetCommentGroupID(response);
-            return ID;
+            return GetCommentGroupID(response);
         }
 
         /// <summary>
@@ -191,12 +188,10 @@ namespace Cometan
 
             if (!(string.IsNullOrEmpty(str)))
             {
-                string All_data;
                 XmlDocument xmlDoc = new XmlDocument();
                 // Null resolver stops the parser from fetching external DTDs or entities.
                 xmlDoc.XmlResolver = null;
-                All_data = eraseCntrlChars(str);
-                xmlDoc.LoadXml(All_data);
+                xmlDoc.LoadXml(eraseCntrlChars(str));
 
                 // Only direct children of the root are visited; chat elements nested deeper are
                 // ignored.
@@ -260,10 +255,9 @@ namespace Cometan
 
         public void SortList(ref List<CommentData> res)
         {
-            List<CommentData> comments = res;
             // Sorts in place by playback time. The difference is cast to int milliseconds, which
             // is enough because ConvertVpos caps times near 24 hours (about 86.4 million ms).
-            comments.Sort((a, e) =>
+            res.Sort((a, e) =>
             (int)((a.vpos) - (e.vpos)).TotalMilliseconds);
         }
 
@@ -280,9 +274,7 @@ namespace Cometan
                 raw = 0;
             }
 
-            TimeSpan vspan = new TimeSpan(0, 0, 0, 0, (int)raw * 10);
-
-            return vspan;
+            return new TimeSpan(0, 0, 0, 0, (int)raw * 10);
         }
 
         /// <summary>
