@@ -170,39 +170,39 @@ namespace Cometan
             //ハングル文字
             chk_hangle.IsChecked = status.ng_hangeul;
             //上部固定
-            checkBox1.IsChecked = (bool)status.ng_comm.ue;
+            checkBox1.IsChecked = status.ng_comm.ue;
             //下部固定
-            checkBox2.IsChecked = (bool)status.ng_comm.shita;
+            checkBox2.IsChecked = status.ng_comm.shita;
             //大きい
-            checkBox3.IsChecked = (bool)status.ng_comm.big;
+            checkBox3.IsChecked = status.ng_comm.big;
             //小さい
-            checkBox4.IsChecked = (bool)status.ng_comm.small;
+            checkBox4.IsChecked = status.ng_comm.small;
             //赤
-            checkBox5.IsChecked = (bool)status.ng_comm.red;
+            checkBox5.IsChecked = status.ng_comm.red;
             //ピンク
-            checkBox6.IsChecked = (bool)status.ng_comm.pink;
+            checkBox6.IsChecked = status.ng_comm.pink;
             //オレンジ
-            checkBox7.IsChecked = (bool)status.ng_comm.orange;
+            checkBox7.IsChecked = status.ng_comm.orange;
             //黄
-            checkBox8.IsChecked = (bool)status.ng_comm.yellow;
+            checkBox8.IsChecked = status.ng_comm.yellow;
             //緑
-            checkBox9.IsChecked = (bool)status.ng_comm.green;
+            checkBox9.IsChecked = status.ng_comm.green;
             //水色
-            checkBox10.IsChecked = (bool)status.ng_comm.cyan;
+            checkBox10.IsChecked = status.ng_comm.cyan;
             //青
-            checkBox11.IsChecked = (bool)status.ng_comm.blue;
+            checkBox11.IsChecked = status.ng_comm.blue;
             //紫
-            checkBox12.IsChecked = (bool)status.ng_comm.purple;
+            checkBox12.IsChecked = status.ng_comm.purple;
             //黒
-            checkBox13.IsChecked = (bool)status.ng_comm.black;
+            checkBox13.IsChecked = status.ng_comm.black;
             //中央
-            checkBox14.IsChecked = (bool)status.ng_comm.naka;
+            checkBox14.IsChecked = status.ng_comm.naka;
             //左
-            checkBox15.IsChecked = (bool)status.ng_comm.hidari;
+            checkBox15.IsChecked = status.ng_comm.hidari;
             //右
-            checkBox16.IsChecked = (bool)status.ng_comm.migi;
+            checkBox16.IsChecked = status.ng_comm.migi;
             //中
-            checkBox17.IsChecked = (bool)status.ng_comm.chu;
+            checkBox17.IsChecked = status.ng_comm.chu;
             //とにかく赤以外のカラーコードを無視する
             checkBox18.IsChecked = !status.ng_colorcode;
 
