@@ -15,8 +15,8 @@ namespace Cometan
     /// 
     public partial class Window_option : Window
     {
-        private static System.Reflection.Assembly aSembly = System.Reflection.Assembly.GetEntryAssembly();
-        private string dir_path = System.IO.Path.GetDirectoryName(aSembly.Location);
+        private static System.Reflection.Assembly assembly = System.Reflection.Assembly.GetEntryAssembly();
+        private string dir_path = System.IO.Path.GetDirectoryName(assembly.Location);
         private string path;
 
         //NGファイル
@@ -62,7 +62,7 @@ namespace Cometan
                 dir_path += "\\";
             }
             //パス作成
-            path = dir_path + System.IO.Path.GetFileNameWithoutExtension(aSembly.Location) + ".cfg";
+            path = dir_path + System.IO.Path.GetFileNameWithoutExtension(assembly.Location) + ".cfg";
             ng_word_path = dir_path + ng_word_path;
             ng_id_path = dir_path + ng_id_path;
 
@@ -617,8 +617,7 @@ namespace Cometan
             string shadow_col = "";
             for (int i = 0; i < pick.Length; i++)
             {
-                int str = pick[i].SelectedIndex;
-                string tmp = str.ToString();
+                string tmp = pick[i].SelectedIndex.ToString();
                 // Pads each index to three digits, so 7 becomes "007" and 45 becomes "045",
                 // matching the fixed width LoadColorDef expects. An index of 1000 or more, or -1
                 // for no selection, breaks the 30-character length, and the whole set then reverts
