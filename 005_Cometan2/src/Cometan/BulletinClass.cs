@@ -21,7 +21,7 @@ namespace Cometan
 {
 	public class Bulletin
 	{
-		private Binding shadow_visib;
+		private Binding fontSizeBinding;
 		private Binding sizing;
 		private Binding shadow_sizing;
 		private readonly FontConverter fontConverter = new FontConverter();
@@ -167,15 +167,15 @@ namespace Cometan
 			// The label has to be in the canvas and laid out before ActualWidth and ActualHeight
 			// give real values.
 			commentLabel.UpdateLayout();
-			shadow_visib = new Binding();
-			shadow_visib.Mode = BindingMode.OneWay;
-			shadow_visib.ConverterParameter = old_fontsize;
+			fontSizeBinding = new Binding();
+			fontSizeBinding.Mode = BindingMode.OneWay;
+			fontSizeBinding.ConverterParameter = old_fontsize;
 			// Binds by element name, so this works only when the canvas in the visual tree is
 			// named canvas_comment.
-			shadow_visib.ElementName = "canvas_comment";
-			shadow_visib.Path = new PropertyPath(Panel.ActualHeightProperty);
-			shadow_visib.Converter = fontConverter;
-			commentLabel.SetBinding(Control.FontSizeProperty, shadow_visib);
+			fontSizeBinding.ElementName = "canvas_comment";
+			fontSizeBinding.Path = new PropertyPath(Panel.ActualHeightProperty);
+			fontSizeBinding.Converter = fontConverter;
+			commentLabel.SetBinding(Control.FontSizeProperty, fontSizeBinding);
 			commentLabel.Content = text;
 			commentLabel.Height = double.NaN;
 			commentLabel.Width = double.NaN;
@@ -206,13 +206,13 @@ namespace Cometan
 					if (commentLabel.ActualWidth > refcanvas_w)
 					{
 						old_fontsize = old_fontsize * (refcanvas_w / commentLabel.ActualWidth);
-						shadow_visib = new Binding();
-						shadow_visib.Mode = BindingMode.OneWay;
-						shadow_visib.ConverterParameter = old_fontsize;
-						shadow_visib.ElementName = "canvas_comment";
-						shadow_visib.Path = new PropertyPath(Panel.ActualHeightProperty);
-						shadow_visib.Converter = fontConverter;
-						commentLabel.SetBinding(Control.FontSizeProperty, shadow_visib);
+						fontSizeBinding = new Binding();
+						fontSizeBinding.Mode = BindingMode.OneWay;
+						fontSizeBinding.ConverterParameter = old_fontsize;
+						fontSizeBinding.ElementName = "canvas_comment";
+						fontSizeBinding.Path = new PropertyPath(Panel.ActualHeightProperty);
+						fontSizeBinding.Converter = fontConverter;
+						commentLabel.SetBinding(Control.FontSizeProperty, fontSizeBinding);
                      
 						commentLabel.Height = double.NaN;
 						commentLabel.Width = double.NaN;
@@ -442,7 +442,7 @@ namespace Cometan
 			label.FontWeight = commentLabel.FontWeight;
 			// Shares the main label's font-size binding, so the shadow always has the same size as
 			// the text.
-			label.SetBinding(Control.FontSizeProperty, shadow_visib);
+			label.SetBinding(Control.FontSizeProperty, fontSizeBinding);
 			label.Content = text;
 			label.Foreground = brush;
 			label.Opacity = opacity;
