@@ -21,11 +21,9 @@ namespace Cometan
 
         private void AppStartup(object sender, StartupEventArgs e)
         {
-            int argLength = AppDir.Length;
-
             // A drive root such as "C:\" already ends with a backslash and is shorter than 4
             // characters. Longer paths need one added before the file name.
-            if (argLength >= 4)
+            if (AppDir.Length >= 4)
             {
                 AppDir = AppDir + "\\";
             }
@@ -48,10 +46,10 @@ namespace Cometan
 
         void loadStatus()
         {
-            FileEdit us = new FileEdit();
+            FileEdit fileEdit = new FileEdit();
             // If no settings file exists, OurStatus keeps the values it was constructed with.
             if (File.Exists(CfgFile))
-                OurStatus.Copy(us.ReadStatus(CfgFile));
+                OurStatus.Copy(fileEdit.ReadStatus(CfgFile));
         }
     }
 }

@@ -77,8 +77,7 @@ namespace Cometan
                 CheckBox check = (CheckBox)datagrid.SelectedCells[0].Column.GetCellContent(dgrow);
                 if (check.IsChecked.Value)
                 {
-                    string b = ((TextBlock)datagrid.SelectedCells[1].Column.GetCellContent(dgrow)).Text;
-                    reslt += b;
+                    reslt += ((TextBlock)datagrid.SelectedCells[1].Column.GetCellContent(dgrow)).Text;
                     reslt += ",";
                 }
             }

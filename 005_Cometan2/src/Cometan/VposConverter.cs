@@ -14,9 +14,7 @@ namespace Cometan
             int a = str.IndexOf(".", str.LastIndexOf(":"));
             str = a != -1 ? str.Substring(0, a) : str;
             // Only one zero is removed, so an hour value of 10 or more keeps all its digits.
-            string str2 = str.Substring(0, 1) != "0" ? str : str.Substring(1);
-
-            return str2;
+            return str.Substring(0, 1) != "0" ? str : str.Substring(1);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
