@@ -100,7 +100,7 @@ namespace CommentTools.Himado
             if (groupIds.Length == 0) return "";
 
 
-            string[] tmp = new string[groupIds.Length];
+            string[] answers = new string[groupIds.Length];
             int limit = DownloadMax;
             for (int i = 0; i < groupIds.Length; i++)
             {
@@ -120,17 +120,17 @@ namespace CommentTools.Himado
                 // This always adds the space before u=, because this overload never asks for the
                 // nico format.
                 result = result.Replace("\"u=", "\" u=");
-                tmp[i] = result;
+                answers[i] = result;
                 // The next group's limit is the budget minus this group's last_res count. Example:
                 // with 5000, 3000 and 2500, the second group asks for 2000 and then the loop
                 // stops. last_res must have at least as many entries as groupIds.
                 limit -= last_res[i];
-                // After a break, the later slots of tmp stay null, and they are handed to UnitFile
+                // After a break, the later answers stay null, and they are handed to UnitFile
                 // that way.
                 if (limit < 1) break;
             }
 
-            return await HimaUnit.UnitFile(tmp);
+            return await HimaUnit.UnitFile(answers);
         }
 
 
