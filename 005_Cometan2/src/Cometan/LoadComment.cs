@@ -836,9 +836,7 @@ namespace Cometan2
     {
         public static long now()
         {
-            DateTime now = DateTime.Now;
-            DateTime utcnow = now.ToUniversalTime();
-            return (utcnow.Ticks - EPOCH) / TimeSpan.TicksPerMillisecond;
+            return (DateTime.Now.ToUniversalTime().Ticks - EPOCH) / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
