@@ -1,381 +1,338 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
+using System.Collections;
 using System.Text;
-using System.Text.RegularExpressions;
+using System.IO;
+using System.Web;
+using System.Net;
+using System.Xml;
 
 namespace Cometan
 {
-// NGID
-public class NG_ID
-{
-    public string id;
-    public NG_ID()
+    public class Niconico_Comment
     {
-        id = "";
-    }
-}
+        private const string LOGIN_URL = @"https://secure.nicovideo.jp/secure/login?site=niconico";
+        private const string MOVIE_PATTERN = @"^http://www.nicovideo.jp/watch/sm(?<videoid>[0-9]+)$";
+        private const string API_BASE = @"http://www.nicovideo.jp/api/getflv?v=";
+        private const string POSTKEY = @"http://www.nicovideo.jp/api/getpostkey?thread=";
+        private bool login;
+        public CookieContainer cookie_login;
 
-// NG単語
-public class NG_Word
-{
-    public string word;
-
-    public NG_Word()
-    {
-        word = "";
-    }
-}
-
-// NG
-public class NG
-{
-    // ファイル読み
-    private StreamReader sr;
-    /// <summary>
-    /// NG files are read as Shift_JIS, despite the field name.
-    /// </summary>
-    private Encoding utf8 = Encoding.GetEncoding("shift_jis");
-
-    // NG系の関数をクラス化する
-    public Boolean SameCharLength(string word, int limit)
-    {
-        // A word shorter than limit cannot contain a run of limit characters.
-        if (word.Length < limit)
+        /// <summary>
+        /// コメントを送信する
+        /// </summary>
+        public void SendComment(string mail, string pass, string movie_id, string comment, string opt, string vpos)
         {
-            // 文字数が指定数より少なければ判定しない
-            return false;
-        }
-        // 同じ文字が何回続いたかカウントする
-        for (int i = 0; i < word.Length - 1; )
-        {
-            int count = 0;
-            int j;
-            // For example, with "aaab" and limit 3, i=0 matches j=1 and j=2, count reaches 2
-            // (limit-1), and the method returns true.
-            for (j = i + 1; j < word.Length; j++)
+            try
             {
-                if (word[i] != word[j])
+                // A fresh login runs on every send, replacing cookie_login. Any exception from the
+                // login is treated as a failure and ends the send silently.
+                if (!Login(mail, pass))
+                    return;
+            }
+            catch { return; }
+            string movie = "sm" + movie_id;
+            // Every failure from here on, including a null video-info table, is swallowed, so the
+            // caller cannot tell whether the comment was posted.
+            try
+            {
+                Hashtable data = GetVideoInfo(movie);
+                string ms = data["ms"].ToString();
+                string user_id = data["user_id"].ToString();
+                string premium = data["is_premium"].ToString();
+                // A res_from of -1 asks for just the newest comment. The reply is only needed for
+                // the thread element's last_res and ticket attributes.
+                string xml = string.Format("<thread res_from=\"-{0}\" version=\"20061206\" thread=\"{1}\" />", 1, data["thread_id"]);
+                string movie_xml = HttpPosts(ms, xml, cookie_login);
+
+                //データが無ければ終了
+                if (string.IsNullOrEmpty(movie_xml)) return;
+
+                MemoryStream ms2 = new MemoryStream(Encoding.UTF8.GetBytes(movie_xml), false);
+                System.Xml.XmlTextReader tr = new System.Xml.XmlTextReader(ms2);
+                tr.XmlResolver = null;
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.Load(tr);
+                string last_res = "";
+                string ticket = "";
+                // Only direct children of the root are checked. If several thread elements appear,
+                // the last one's last_res and ticket win.
+                foreach (XmlElement tagname in doc.DocumentElement)
                 {
-                    break;
+                    if (tagname.LocalName == "thread")
+                    {
+                        last_res = tagname.GetAttribute("last_res");
+                        ticket = tagname.GetAttribute("ticket");
+                    }
                 }
-                // 同じ文字
-                count++;
-                if (count >= limit - 1)
-                {
-                    // 同じ文字が指定数続いたら終了
-                    return true;
-                }
-            }
-            // This jumps to the first character that differs from the run, so each character is
-            // visited once. The last character is never a run start because a run needs a
-            // following match.
-            i = j;
-        }
-        // カウントしても、この中に同じ文字が〇文字続いた文字列がなかったら、
-        // falseを返す
-        return false;
-    }
 
-    // 単語単位の処理
-    public Boolean Contain_NGWord(ref List<NG_Word> words, string comment)
-    {
-        foreach (var w in words)
-        {
-            if (comment.Length < w.word.Length)
-            {
-                // NG単語より短い場合はスルー
-                continue;
+                string postkey = "";
+                // Without last_res no post key can be requested, so the comment is not sent.
+                if (string.IsNullOrWhiteSpace(last_res)) return;
+                postkey = GetPostKey(data["thread_id"].ToString(), last_res);
+                // The reply has the form "postkey=<value>". Only the value goes into the chat
+                // element.
+                if (!string.IsNullOrWhiteSpace(postkey))
+                    postkey = postkey.Replace("postkey=", "");
+                if (!string.IsNullOrWhiteSpace(postkey))
+                    SendMessage(ms, premium, postkey, user_id, ticket, opt, vpos, data["thread_id"].ToString(), comment);
             }
-
-            // The match is an ordinary case-sensitive substring search, so a blocked word also
-            // matches inside longer text.
-            if (comment.Contains(w.word))
+            catch
             {
-                return true;
             }
         }
-        return false;
-    }
 
-    // ハングル文字
-    public Boolean Contain_hangeul(string comment)
-    {
-        // The ranges cover Hangul Jamo, Hangul Compatibility Jamo and precomposed Hangul
-        // syllables.
-        Regex regex = new Regex("[ᄀ-ᇹㄱ-ㆎ가-힣]");
-        if (regex.IsMatch(comment))
+        private bool SendMessage(string url, string premium, string postkey, string user_id, string ticket, string mail, string vpos, string thread_id, string mes)
         {
+            try
+            {
+                string chat = "<chat premium=\"{0}\" postkey=\"{1}\" user_id=\"{2}\" ticket=\"{3}\" mail=\"{4}\" vpos=\"{5}\" thread=\"{6}\" >{7}</chat>";
+                // Only the comment text is escaped, so characters such as < and & in it cannot
+                // break the chat element. The opt argument lands in the mail attribute as given.
+                string chat2 = string.Format(chat, premium, postkey, user_id, ticket, mail, vpos, thread_id, System.Security.SecurityElement.Escape(mes));
+                HttpPosts(url, chat2, cookie_login);
+            }
+            catch
+            {
+                return false;
+            }
             return true;
         }
-        return false;
+
+        private string GetPostKey(string thread_id, string lastmsg)
+        {
+            int last_res = int.Parse(lastmsg);
+            // The block number is the comment count after this post, divided by 100 with integer
+            // division. For example, last_res 199 gives (199+1)/100 = 2, and last_res 198 gives 1.
+            string posturl = thread_id + "&block_no=" + ((last_res + 1) / 100);
+            string url = POSTKEY + posturl;
+            string body = HttpGet(url, cookie_login);
+            if (body == null) return "";
+            // The server answers with this text instead of a key when the session is not accepted.
+            // An empty string tells the caller not to send.
+            if (body.IndexOf("ログインエラー") != -1) return "";
+            return body;
+        }
+
+        /// <summary>
+        /// コメントを取得する
+        /// </summary>
+        public string GetComment(string mail, string pass, string movie_id, int comment_max)
+        {
+            try
+            {
+                if (!Login(mail, pass))
+                    return null;
+            }
+            catch
+            {
+                return null;
+            }
+            try
+            {
+                //動画IDから動画情報を取得
+                string movie = "sm" + movie_id;
+                Hashtable data = GetVideoInfo(movie);
+
+                string ms = data["ms"].ToString();
+
+                //コメント受取XMLがとれなかったら終了
+                string xml = string.Format("<thread res_from=\"-{0}\" version=\"20061206\" thread=\"{1}\" />", 1000, data["thread_id"]);
+                string movie_xml = HttpPosts(ms, xml, cookie_login);
+
+                //データが無ければ終了
+                if (string.IsNullOrEmpty(movie_xml)) return null;
+
+                MemoryStream ms2 = new MemoryStream(Encoding.UTF8.GetBytes(movie_xml), false);
+                System.Xml.XmlTextReader tr = new System.Xml.XmlTextReader(ms2);
+                tr.XmlResolver = null;
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.Load(tr);
+                // The result is the whole packet re-serialised. The caller parses the chat
+                // elements itself.
+                return doc.InnerXml;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// ログイン済みか
+        /// </summary>
+        public bool isLogin { get { return login; } }
+
+        /// <summary>
+        /// ニコニコ動画にログインする
+        /// </summary>
+        public bool Login(string username, string password)
+        {
+            Hashtable vals = new Hashtable(3);
+            vals["mail"] = username;
+            vals["password"] = password;
+            // Convert.ToString turns the null into an empty string, so the field is sent as
+            // "next_url=".
+            vals["next_url"] = null;
+
+            // Each login starts with an empty cookie container, so cookies from an earlier session
+            // are never reused.
+            cookie_login = new CookieContainer();
+            string result = HttpPost(LOGIN_URL, vals, cookie_login);
+            //ログイン失敗でnullが返る
+            if (result == null || result.IndexOf("ログインエラー") != -1)
+            {
+                // On failure the cookie is cleared as well, so GetVideoInfo refuses to run until a
+                // later login succeeds.
+                cookie_login = null;
+                login = false;
+                return false;
+            }
+            login = true;
+            return true;
+        }
+
+        /// <summary>
+        /// HTTP POST メソッド（認証付き） */
+        /// </summary>
+        public string HttpPost(string url, Hashtable vals, CookieContainer cc)
+        {
+            string str = "";
+            foreach (string key in vals.Keys)
+            {
+                // Every pair ends with '&', so the body carries a trailing separator. Keys and
+                // values are URL-encoded, so the ASCII conversion below loses nothing.
+                str += string.Format("{0}={1}&", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(Convert.ToString(vals[key])));
+            }
+
+            byte[] data = Encoding.ASCII.GetBytes(str);
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.CookieContainer = cc;
+            req.ContentType = "application/x-www-form-urlencoded";
+            req.ContentLength = data.Length;
+            req.Method = "Post";
+
+            try
+            {
+                Stream reqStream = req.GetRequestStream();
+
+                // Write the request parameters
+                reqStream.Write(data, 0, data.Length);
+                reqStream.Close();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Status == WebExceptionStatus.NameResolutionFailure)
+                {
+                    return null;
+                }
+                return null;
+            }
+
+            // Return the response
+            using (WebResponse res = req.GetResponse())
+            {
+                Stream resStream = res.GetResponseStream();
+                StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
+
+                return sr.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// HTTP POST メソッド（認証付き・値が１つの場合のみ） */
+        /// </summary>
+        public string HttpPosts(string url, string vals, CookieContainer cc)
+        {
+            // The body is raw XML, not form pairs, and it is sent as UTF-8 so the Japanese comment
+            // text survives.
+            byte[] data = Encoding.UTF8.GetBytes(vals);
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.CookieContainer = cc;
+            req.ContentType = "application/x-www-form-urlencoded";
+            req.ContentLength = data.Length;
+            req.Method = "Post";
+
+            try
+            {
+                Stream reqStream = req.GetRequestStream();
+
+                // Write the request parameters
+                reqStream.Write(data, 0, data.Length);
+                reqStream.Close();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Status == WebExceptionStatus.NameResolutionFailure)
+                {
+                    return null;
+                }
+                return null;
+            }
+
+            // Return the response
+            using (WebResponse res = req.GetResponse())
+            {
+                Stream resStream = res.GetResponseStream();
+                StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
+
+                return sr.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// HTTP GET メソッド （認証付き）
+        /// </summary>
+        public string HttpGet(string url, CookieContainer cc)
+        {
+            // Request
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.CookieContainer = cc;
+
+            // Return the response
+            WebResponse res = req.GetResponse();
+            Stream resStream = res.GetResponseStream();
+
+            // StreamReader without an encoding reads the reply as UTF-8.
+            StreamReader sr = new StreamReader(resStream);
+            string body = sr.ReadToEnd();
+            sr.Close();
+
+            resStream.Close();
+
+            return body;
+        }
+
+        public Hashtable GetVideoInfo(string movieId)
+        {
+
+            // Returning null makes callers fail on the first lookup, and their catch blocks end
+            // the operation.
+            if (!isLogin) return null;
+            if (cookie_login == null) return null;
+
+            //http://www.nicovideo.jp/api/getflv?v=sm8628149 APIのURLを作成
+            string apiUrl = API_BASE + movieId;
+
+            //動画のAPIからデータを取得する
+            string apiResultQS = HttpGet(apiUrl, cookie_login);
+
+            //URLデコード
+            string apiResultQS2 = HttpUtility.UrlDecode(apiResultQS, Encoding.UTF8);
+
+            //URLクエリデータをパースする
+            Hashtable ht = new Hashtable();
+            foreach (string attr in apiResultQS2.Split('&'))
+            {
+                string[] temp = attr.Split('=');
+
+                // Only pairs with exactly one '=' are kept. A value that contains '=' after
+                // decoding is dropped.
+                if (temp.Length == 2)
+                {
+                    ht[temp[0]] = temp[1];
+                }
+            }
+            return ht;
+        }
     }
-
-    // NGID
-    public Boolean Contain_NGID(ref List<NG_ID> ids, string current_id)
-    {
-        foreach (var id in ids)
-        {
-            // IDs must match exactly, including case and any surrounding whitespace kept from the
-            // file.
-            if (current_id == id.id)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
-    // NGコマンド
-    public Boolean Contain_NGCommand(ref NG_Command ng_comm, 
-        int num_brush, int pos, int yoko_pos, int size)
-    { // 呼び出し元は汚くなるが使いまわせるし、わかりやすいのでOKでしょ。
-        // numbrush 0:default 1:Red 2:pink 3:orange 4:yellow 5:green 6:cyan 
-        //          7:blue 8:purple 9:black
-        // pos      1:ue 2:shita 3:naka
-        // yoko_pos 2:migi 1:hidari 3:chu
-        // size     2:small 1:big
-        if (pos > 0)
-        {
-            // 上
-            if (!ng_comm.ue)
-            {
-                // An ng_comm flag set to false means that style is blocked. A value of 0 for any
-                // parameter means it is not specified and is never blocked. Checks run in the
-                // order vertical position, horizontal position, size, then colour, and the first
-                // blocked style returns true.
-                if (pos == 1)
-                {
-                    return true;
-                }
-            }
-            // 下
-            if (!ng_comm.shita)
-            {
-                if (pos == 2)
-                {
-                    return true;
-                }
-            }
-            // 中
-            if (!ng_comm.naka)
-            {
-                if (pos == 3)
-                {
-                    return true;
-                }
-            }
-        }
-
-        // 横位置指定
-        if (yoko_pos > 0)
-        {
-            // 左
-            if (!ng_comm.hidari)
-            {
-                if (yoko_pos == 1)
-                {
-                    return true;
-                }
-            }
-            // 右
-            if (!ng_comm.migi)
-            {
-                if (yoko_pos == 2)
-                {
-                    return true;
-                }
-            }
-            // 中央揃え
-            if (!ng_comm.chu)
-            {
-                if (yoko_pos == 3)
-                {
-                    return true;
-                }
-            }
-        }
-
-        // サイズ指定
-        if (size > 0)
-        {
-            // big
-            if (!ng_comm.big)
-            {
-                if (size == 1)
-                {
-                    return true;
-                }
-            }
-            // small
-            if(!ng_comm.small)
-            {
-                if (size == 2)
-                {
-                    return true;
-                }
-            }
-        }
-
-        // num_brush 0 is the default colour and can never be blocked. Values above 9 match no
-        // flag.
-        if (num_brush != 0)
-        {
-            // red
-            if (!ng_comm.red)
-            {
-                if (num_brush == 1)
-                {
-                    return true;
-                }
-            }
-            // pink
-            if (!ng_comm.pink)
-            {
-                if (num_brush == 2)
-                {
-                    return true;
-                }
-            }
-            // orange
-            if (!ng_comm.orange)
-            {
-                if (num_brush == 3)
-                {
-                    return true;
-                }
-            }
-            // yellow
-            if (!ng_comm.yellow)
-            {
-                if (num_brush == 4)
-                {
-                    return true;
-                }
-            }
-            // green
-            if (!ng_comm.green)
-            {
-                if (num_brush == 5)
-                {
-                    return true;
-                }
-            }
-            // cyan
-            if (!ng_comm.cyan)
-            {
-                if (num_brush == 6)
-                {
-                    return true;
-                }
-            }
-            // blue
-            if (!ng_comm.blue)
-            {
-                if (num_brush == 7)
-                {
-                    return true;
-                }
-            }
-            // purple
-            if (!ng_comm.purple)
-            {
-                if (num_brush == 8)
-                {
-                    return true;
-                }
-            }
-            // black
-            if (!ng_comm.black)
-            {
-                if (num_brush == 9)
-                {
-                    return true;
-                }
-            }
-        }
-        return false;
-    }
-
-    public List<NG_ID> Load_NG_ID(string filename)
-    {
-        /*
-         * 初めてプログラムを起動した時、NGIDが空欄だとエラーが発生するため
-         * NGIDに空欄であった場合は空のファイルを作っとく。
-         */
-        if (!File.Exists(filename))
-        {
-            // ファイルが存在しなかったら・・・
-            FileStream fs = File.Create(filename);
-            fs.Close();
-            // When the file is missing, the method creates an empty file and returns null rather
-            // than an empty list, so callers must handle null on first run.
-            return null;
-        }
-
-        sr = new StreamReader(filename, utf8);
-
-        List<NG_ID> ids = new List<NG_ID>();
-
-        int num = 0;
-        while (sr.Peek() >= 0)
-        {
-            string temp = sr.ReadLine();
-            // Blank lines are skipped, so num always equals ids.Count and indexes the entry just
-            // added.
-            if (string.IsNullOrEmpty(temp))
-            {
-                continue;
-            }
-            ids.Add(new NG_ID());
-            ids[num].id = temp;
-            num++;
-        }
-
-        // The reader is not in a using block, so an exception while reading leaves the file open.
-        sr.Close();
-
-        return ids;
-    }
-
-    // NG_WORD
-    public List<NG_Word> Load_NG_Word(string filename)
-    {
-        /*
-         * 初めてプログラムを起動した時、NGWORDが空欄だとエラーが発生するため
-         * NGWORDに空欄であった場合は空のファイルを作っとく。
-         */
-        if (!File.Exists(filename))
-        {
-            // ファイルが存在しなかったら・・・
-            FileStream fs = File.Create(filename);
-            fs.Close();
-            // This returns null, not an empty list, when the file had to be created.
-            return null;
-        }
-
-        sr = new StreamReader(filename, utf8);
-
-        List<NG_Word> words = new List<NG_Word>();
-
-        int num = 0;
-        while (sr.Peek() >= 0)
-        {
-            string temp = sr.ReadLine();
-            // Blank lines are skipped, so every stored word is non-empty and num stays equal to
-            // words.Count.
-            if (string.IsNullOrEmpty(temp))
-            {
-                continue;
-            }
-            words.Add(new NG_Word());
-            words[num].word = temp;
-            num++;
-        }
-
-        sr.Close();
-
-        return words;
-    }
-}
 }
