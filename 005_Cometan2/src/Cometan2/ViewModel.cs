@@ -8,13 +8,13 @@ namespace Cometan2
         /// <summary>
         /// Starts null until the setter runs; callers must handle null.
         /// </summary>
-        private DataTable mr;
+        private DataTable dataTable;
 
         public DataTable DataTable
         {
-            get { return mr; }
+            get { return dataTable; }
             // Stores the reference as given, without copying the table.
-            set { mr = value; }
+            set { dataTable = value; }
         }
         public ViewModel()
         {
