@@ -41,8 +41,8 @@ namespace Cometan2
 		{
 			System.IntPtr handle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 			const uint WM_NCLBUTTONDOWN = 0xA1;
-			const int HTBotToottom = 15;
-			PostMessage(handle, WM_NCLBUTTONDOWN, (IntPtr)HTBotToottom, IntPtr.Zero);
+			const int HTBOTTOM = 15;
+			PostMessage(handle, WM_NCLBUTTONDOWN, (IntPtr)HTBOTTOM, IntPtr.Zero);
 		} //マウスドラッグでウインドウリサイズの対応処理
 
 		private void border_left_MouseDown(object b, MouseButtonEventArgs e)
@@ -378,7 +378,7 @@ namespace Cometan2
             {
                 var _with1 = dataGrid;
                 _with1.FontSize = mt.comm_size;
-                _with1.FontFamily = new FontFamily(ob(mt.commFontName));
+                _with1.FontFamily = new FontFamily(GetFontName(mt.commFontName));
                 if (mt.comm_Bold)
                     _with1.FontWeight = FontWeights.Bold;
                 else
@@ -435,7 +435,7 @@ namespace Cometan2
             return dc;
         }
 
-        private static string ob(string b)
+        private static string GetFontName(string b)
         {
             // A null or empty font name falls back to Meiryo.
             if (string.IsNullOrEmpty(b))
