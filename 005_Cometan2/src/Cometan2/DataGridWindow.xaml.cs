@@ -128,22 +128,20 @@ namespace Cometan2
 			if (screens.Length > 0)
 			{
 				{
-					var withBlock = screens[0];
 					double minX = 0;
-					double maxX = withBlock.Bounds.Width;
+					double maxX = screens[0].Bounds.Width;
 					double minY = 0;
-					double maxY = withBlock.Bounds.Height;
+					double maxY = screens[0].Bounds.Height;
 					foreach (System.Windows.Forms.Screen s in screens)
 					{
-						var withBlock1 = s;
-						if (withBlock1.Bounds.Left < minX)
-							minX = withBlock1.Bounds.Left; // マイナス値である
-						else if (withBlock1.Bounds.Left + withBlock1.Bounds.Width > maxX)
-							maxX = withBlock1.Bounds.Left + withBlock1.Bounds.Width;
-						if (withBlock1.Bounds.Top < minY)
-							minY = withBlock1.Bounds.Top;
-						else if (withBlock1.Bounds.Top + withBlock1.Bounds.Height > maxY)
-							maxY = withBlock1.Bounds.Top + withBlock1.Bounds.Height;
+						if (s.Bounds.Left < minX)
+							minX = s.Bounds.Left; // マイナス値である
+						else if (s.Bounds.Left + s.Bounds.Width > maxX)
+							maxX = s.Bounds.Left + s.Bounds.Width;
+						if (s.Bounds.Top < minY)
+							minY = s.Bounds.Top;
+						else if (s.Bounds.Top + s.Bounds.Height > maxY)
+							maxY = s.Bounds.Top + s.Bounds.Height;
 					}
 
 					// A window lying wholly off the desktop is pulled back to the nearest edge so
@@ -376,18 +374,17 @@ namespace Cometan2
         {
             var b = new BrushColor();
             {
-                var _with1 = dataGrid;
-                _with1.FontSize = mt.comm_size;
-                _with1.FontFamily = new FontFamily(GetFontName(mt.commFontName));
+                dataGrid.FontSize = mt.comm_size;
+                dataGrid.FontFamily = new FontFamily(GetFontName(mt.commFontName));
                 if (mt.comm_Bold)
-                    _with1.FontWeight = FontWeights.Bold;
+                    dataGrid.FontWeight = FontWeights.Bold;
                 else
-                    _with1.FontWeight = FontWeights.Normal;
+                    dataGrid.FontWeight = FontWeights.Normal;
                 // The colour settings are indexes into the BrushColor tables, and an index outside
                 // a table throws here.
                 byte[] c = b.ForeColors[mt.comm_ForeColor];
                 var frcolor = new Color { R = c[0], G = c[1], B = c[2], A = 255 };
-                _with1.Foreground = new SolidColorBrush(frcolor);
+                dataGrid.Foreground = new SolidColorBrush(frcolor);
                 byte alpha, alpha2;
                 // Transparent mode zeroes the alpha of grid lines and row backgrounds so only the
                 // text stays drawn over whatever lies behind the window.
@@ -402,13 +399,13 @@ namespace Cometan2
                     alpha2 = 255;
                 }
                 c = b.ForeColors[mt.comm_LineColor];
-                _with1.VerticalGridLinesBrush = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha });
-                _with1.HorizontalGridLinesBrush = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha });
+                dataGrid.VerticalGridLinesBrush = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha });
+                dataGrid.HorizontalGridLinesBrush = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha });
                 c = b.BackColors[mt.comm_BackColor1];
-                _with1.Background = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha2 });
-                _with1.RowBackground = _with1.Background;
+                dataGrid.Background = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha2 });
+                dataGrid.RowBackground = dataGrid.Background;
                 c = b.BackColors[mt.comm_BackColor2];
-                _with1.AlternatingRowBackground = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha2 });
+                dataGrid.AlternatingRowBackground = new SolidColorBrush(new Color { R = c[0], G = c[1], B = c[2], A = alpha2 });
             }
 
             // モード設定
@@ -831,9 +828,8 @@ namespace Cometan2
                     // Auto-scroll depends on the source order, so sorting is turned off and the
                     // selection cleared. The DataContext is rebound to drop any sort already
                     // applied to the view.
-                    System.Windows.Controls.DataGrid withBlock = dataGrid;
-                    withBlock.SelectedIndex = -1;
-                    withBlock.CanUserSortColumns = false;
+                    dataGrid.SelectedIndex = -1;
+                    dataGrid.CanUserSortColumns = false;
                 }
                 DataContext = null;
                 DataContext = ms.DataContext;
@@ -1253,10 +1249,9 @@ namespace Cometan2
         private void DG_SortingHandler(object b, DataGridSortingEventArgs e)
         {
             // 最初に選択されているものをクリアする
-            var withBlock = dataGrid;
             // Clearing the selection before a sort stops the previously selected item from being
             // scrolled to or acted on at its new position.
-            withBlock.SelectedIndex = -1;
+            dataGrid.SelectedIndex = -1;
         } // end DG_SortingHandler
     }
 }
