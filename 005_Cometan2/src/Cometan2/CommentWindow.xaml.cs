@@ -184,14 +184,14 @@ namespace Cometan2
                 tb.Visibility = Visibility.Visible;
         }
 
-        private void tb_shift_TextChanged(object sender, TextChangedEventArgs e)
+        private void tb_id_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
             // This handler is wired to the ID box: digits only, at most 12 characters, no sign.
             InputOnlyNum(tb, false, 12);    //数値のみ全桁
 		}
 
-        private void tb_time_TextChanged(object sender, TextChangedEventArgs e)
+        private void tb_shift_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
             // This handler is wired to the shift box: an optional leading minus, at most 7
@@ -821,7 +821,7 @@ namespace Cometan2
         }
 
 		//濃淡切り替え
-		private void tb_time_TextChanged_1(object sender, TextChangedEventArgs e)
+		private void tb_time_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			TextBox tb = (TextBox)sender;
 			// A dim, empty time box lets the 0:00:00 watermark beneath it show through.
