@@ -211,12 +211,12 @@ namespace Cometan2
         /// <summary>
         /// At or above this width the output stays at possibleMax.
         /// </summary>
-        private const double Red = 683.0;
+        private const double threshold = 683.0;
         private const double possibleMax = 140.0;
         /// <summary>
         /// The lower clamp is half of possibleMax, which is 70.
         /// </summary>
-        private const double max = possibleMax / 2;
+        private const double min = possibleMax / 2;
         /// <summary>
         /// 値から別の値に変換するのに、WPF バインディングエンジンより呼び出されます。
         /// </summary>
@@ -231,13 +231,13 @@ namespace Cometan2
         {
             double Range = (double)value;
 
-            if (Range < Red)
+            if (Range < threshold)
             {
                 // Below the threshold the output falls one-for-one with the distance from 683. For
                 // example, 650 gives 140 − 33 = 107, and 600 gives 57, which is clamped up to 70.
                 // Every input at or below 613 yields 70.
-                var sub = possibleMax - (Red - Range);
-                return sub < max ? max : sub;
+                var sub = possibleMax - (threshold - Range);
+                return sub < min ? min : sub;
             }
             return possibleMax;
         }
@@ -261,12 +261,9 @@ namespace Cometan2
         /// Same threshold as VolumeSeekConverter, but here the output scales proportionally instead
         /// of linearly offset.
         /// </summary>
-        private const double Red = 683.0;
+        private const double threshold = 683.0;
         private const double possibleMax = 28;
-        /// <summary>
-        /// Despite its name, this is the lower bound of the result.
-        /// </summary>
-        private const double max = 12;
+        private const double min = 12;
         /// <summary>
         /// 値から別の値に変換するのに、WPF バインディングエンジンより呼び出されます。
         /// </summary>
@@ -281,13 +278,13 @@ namespace Cometan2
         {
             double Range = (double)value;
 
-            if (Range < Red)
+            if (Range < threshold)
             {
                 // The output grows in proportion to the width. For example, 341.5 gives 28 × 0.5 =
                 // 14, and 200 gives about 8.2, which is clamped up to 12. Every input below about
                 // 293 yields 12.
-                var sub = possibleMax * (Range / Red);
-                return sub < max ? max : sub;
+                var sub = possibleMax * (Range / threshold);
+                return sub < min ? min : sub;
             }
             return possibleMax;
         }
