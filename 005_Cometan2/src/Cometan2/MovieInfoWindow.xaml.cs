@@ -286,12 +286,12 @@ namespace Cometan2
 
 		private static void SetMI(XmlDocument xml, MovieInfo info)
 		{
-			string err_title = GetInfo(xml, "title");
-			string err_number = GetInfo(xml, "number");
-			string err_sub = GetInfo(xml, "sub_title");
-			info.movie_title = err_title;
-			if (!string.IsNullOrWhiteSpace(err_number)) { info.movie_title += " " + err_number; }
-			if (!string.IsNullOrWhiteSpace(err_sub)) { info.movie_title += " " + err_sub; }
+			string title = GetInfo(xml, "title");
+			string number = GetInfo(xml, "number");
+			string subTitle = GetInfo(xml, "sub_title");
+			info.movie_title = title;
+			if (!string.IsNullOrWhiteSpace(number)) { info.movie_title += " " + number; }
+			if (!string.IsNullOrWhiteSpace(subTitle)) { info.movie_title += " " + subTitle; }
 			info.thumnail_url = GetInfo(xml, "img_small_url");
 			info.add_date = GetInfo(xml, "add_date");
 			info.view_count = GetInfo(xml, "total_view_cnt");
@@ -300,16 +300,16 @@ namespace Cometan2
 			// are and then encoded, before himado's line breaks become <br/>.
 			info.author_comment = WebUtility.HtmlEncode(WebUtility.HtmlDecode(GetInfo(xml, "author_comment")));
 
-			string err_length = GetInfo(xml, "movie_time");
+			string movieTime = GetInfo(xml, "movie_time");
 			int movieLength;
-			if (int.TryParse(err_length, out movieLength))
+			if (int.TryParse(movieTime, out movieLength))
 			{
 				TimeSpan tse = new TimeSpan(0, 0, movieLength);
 				info.movie_length = tse.ToString(@"hh\:mm\:ss");
 			}
 			else
 			{
-				info.movie_length = err_length;
+				info.movie_length = movieTime;
 			}
 			info.delete_reson = GetInfo(xml, "delete_reson");
 			info.author_nickName = GetInfo(xml, "user_nickname");
@@ -318,10 +318,10 @@ namespace Cometan2
 
 		private static string GetInfo(XmlDocument xml, string tag)
 		{
-			XmlNodeList errorNode = xml.GetElementsByTagName(tag);
-			if (errorNode.Count > 0)
+			XmlNodeList nodes = xml.GetElementsByTagName(tag);
+			if (nodes.Count > 0)
 			{
-				return errorNode[0].InnerText;
+				return nodes[0].InnerText;
 			}
 			else
 			{
