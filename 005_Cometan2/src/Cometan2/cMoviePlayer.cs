@@ -67,9 +67,8 @@ namespace Cometan2
                     aWMP.settings.autoStart = false;
                     aWMP.enableContextMenu = false;
                     aWMP.stretchToFit = true;
-                    IWMPControls controls = aWMP.Ctlcontrols;
                     // The cast to IWMPControls3 is needed for the audio language members.
-                    wmpControls = (IWMPControls3)controls;
+                    wmpControls = (IWMPControls3)aWMP.Ctlcontrols;
                 } else if (host.Child is cAxVLC) {
                     playerType = 2;
                     aVLC = (cAxVLC)(host.Child);
@@ -250,7 +249,7 @@ namespace Cometan2
             }
             set
             {
-                nVolume = (double)value;
+                nVolume = value;
                 switch (playerType)
                 {
                     case 0: mediaElement.Volume = nVolume;
@@ -429,11 +428,10 @@ namespace Cometan2
             {
                 string m_path = value;
 
-                int kbType = playerType;
                 bool m_mute;
                 bool m_empty;
 
-                switch (kbType)
+                switch (playerType)
                 {
                     case 0:
                         m_empty = String.IsNullOrEmpty(m_path);
