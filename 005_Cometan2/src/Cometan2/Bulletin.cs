@@ -81,8 +81,7 @@ namespace Cometan2
         /// </summary>
         private void FixedTimer_Tick(object sender, object e)
         {
-            bool? flag = pauseCheck.IsChecked;
-            if (flag.Value)
+            if (pauseCheck.IsChecked.Value)
             {
                 return;
             }
@@ -101,12 +100,9 @@ namespace Cometan2
         /// </summary>
         private void Cleanup()
         {
-            Canvas canvas = this.container;
-            if (canvas != null)
+            if (this.container != null)
             {
-                UIElementCollection children = this.commentCanvas.Children;
-                Canvas canvas1 = this.container;
-                children.Remove(canvas1);
+                this.commentCanvas.Children.Remove(this.container);
             }
             this.commentCanvas.SizeChanged -= new SizeChangedEventHandler(this.CommentCanvas_SizeChanged);
             this.pauseCheck.Checked -= new RoutedEventHandler(this.PauseCheck_Checked);
@@ -144,12 +140,12 @@ namespace Cometan2
             while (i < text.Length - 1)
             {
                 char chr = text[i];
-                int num1 = 1;
+                int runLength = 1;
                 int j = i + 1;
                 while (j < text.Length && chr == text[j])
                 {
-                    num1++;
-                    if (num1 >= count)
+                    runLength++;
+                    if (runLength >= count)
                     {
                         return true;
                     }
@@ -166,15 +162,13 @@ namespace Cometan2
         /// </summary>
         private double GetScrollDuration()
         {
-            double single = 0.0;
-            double single1 = 0.0;
-            single = 28.0;
-            single1 = this.main.status.telop_speed;
-            if (single1 < 5.0)
+            double baseValue = 28.0;
+            double speed = this.main.status.telop_speed;
+            if (speed < 5.0)
             {
-                single = 38.0 - 2.0 * single1;
+                baseValue = 38.0 - 2.0 * speed;
             }
-            return (single - single1) * 250.0;
+            return (baseValue - speed) * 250.0;
         }
 
         /// <summary>
@@ -183,15 +177,13 @@ namespace Cometan2
         /// </summary>
         private double GetFixedInterval()
         {
-            double single = 0.0;
-            double single1 = 0.0;
-            single = 28.0;
-            single1 = this.main.status.telop_speed;
-            if (single1 < 5.0)
+            double baseValue = 28.0;
+            double speed = this.main.status.telop_speed;
+            if (speed < 5.0)
             {
-                single = 38.0 - 2.0 * single1;
+                baseValue = 38.0 - 2.0 * speed;
             }
-            return (single - single1) * (17.0 / this.main.speed_ratio);
+            return (baseValue - speed) * (17.0 / this.main.speed_ratio);
         }
 
         /// <summary>
@@ -201,10 +193,9 @@ namespace Cometan2
         /// </summary>
         public int Bullet(int row, int max_row, int Pos, bool Post, bool blt)
         {
-            bool flag = false;
-            bool flag1 = Post;
+            bool forceSmall = false;
             bool disable = this.main.status.NG_disable;
-            if (!flag1 && !disable)
+            if (!Post && !disable)
             {
                 if (this.commentData.comment.Length >= this.main.status.NG_length)
                 {
@@ -248,7 +239,7 @@ namespace Cometan2
                 }
                 // Comments at or above NG_mini length are not dropped; they are drawn at the small
                 // size ratio instead.
-                flag = (this.commentData.comment.Length >= this.main.status.NG_mini ? true : false);
+                forceSmall = this.commentData.comment.Length >= this.main.status.NG_mini;
             }
             this.position = Pos;
             if (blt)
@@ -260,29 +251,28 @@ namespace Cometan2
                 this.mode = 1;
             }
 
-            double single = this.commentCanvas.RenderSize.Width;
+            double canvasWidth = this.commentCanvas.RenderSize.Width;
             double height = this.commentCanvas.RenderSize.Height;
-            double single1 = 0.0;
-            int num = this.commentData.size;
-            if (num == 1)
+            double sizeRatio = 0.0;
+            if (this.commentData.size == 1)
             {
-                single1 = this.main.status.telop_ratio_big;
+                sizeRatio = this.main.status.telop_ratio_big;
             }
-            else if (num != 2)
+            else if (this.commentData.size != 2)
             {
-                single1 = 1.0;
+                sizeRatio = 1.0;
             }
             else
             {
-                single1 = this.main.status.telop_ratio_small;
+                sizeRatio = this.main.status.telop_ratio_small;
             }
-            if (flag)
+            if (forceSmall)
             {
-                single1 = this.main.status.telop_ratio_small;
+                sizeRatio = this.main.status.telop_ratio_small;
             }
             // With telop_size 8 and ratio 1, fontScale is 50; font size is fontScale per mille of
             // canvas height, so 50 on a 600 px canvas gives 30 px.
-            this.fontScale = 5.0 * ((this.main.status.telop_size + 2.0) * single1);
+            this.fontScale = 5.0 * ((this.main.status.telop_size + 2.0) * sizeRatio);
             this.textLabel = new Label();
             // The "_" plus backspace prefix is put in front of every comment; CopyLabelStyle
             // copies it into the shadow and border labels too, so all layers measure the same
@@ -333,8 +323,8 @@ namespace Cometan2
                 color1.B = 0;
             }
             this.shadowLabel.Foreground = new SolidColorBrush(color1);
-            int num1 = this.GetShadowOffset(this.textLabel.FontSize);
-            this.shadowLabel.Margin = new Thickness((double)num1, (double)num1, 0.0, 0.0);
+            int shadowOffset = this.GetShadowOffset(this.textLabel.FontSize);
+            this.shadowLabel.Margin = new Thickness(shadowOffset, shadowOffset, 0.0, 0.0);
             this.container = new Canvas();
             this.container.Opacity = this.main.status.telop_opacity / 100.0;
             // Own posts get a translucent red backing so they stand out; they ignore IsBackGround.
@@ -409,19 +399,19 @@ namespace Cometan2
             if (this.mode == 0)
             {
                 // Own posts start scrolling at 90% of the width rather than off the right edge.
-                double single2 = (Post ? single * 0.9 : single);
+                double startLeft = (Post ? canvasWidth * 0.9 : canvasWidth);
                 this.scrollAnimation = new DoubleAnimation();
-                this.scrollAnimation.From = new double?(single2);
+                this.scrollAnimation.From = new double?(startLeft);
                 // Ends at minus its own width so the caption leaves the screen fully before
                 // completion removes it.
                 this.scrollAnimation.To = new double?(-actualWidth);
                 this.scrollAnimation.Duration = new TimeSpan(0, 0, 0, 0, (int)this.GetScrollDuration());
                 // Rows are slices of height/(max_row+0.5); with max_row 10 on 630 px each row is
                 // 60 px, and a positive Pos shifts down half a row (30 px).
-                double single3 = height * ((double)row / ((double)max_row + 0.5));
-                double single4 = height * (0.5 / ((double)max_row + 0.5));
-                single4 = (this.position <= 0 ? 0 : single4);
-                Canvas.SetTop(this.container, single3 + single4);
+                double rowTop = height * ((double)row / ((double)max_row + 0.5));
+                double halfRow = height * (0.5 / ((double)max_row + 0.5));
+                halfRow = (this.position <= 0 ? 0 : halfRow);
+                Canvas.SetTop(this.container, rowTop + halfRow);
                 this.scrollStoryboard = new Storyboard();
                 this.scrollStoryboard.Completed += new EventHandler(this.ScrollStoryboard_Completed);
                 Storyboard.SetTarget(this.scrollAnimation, this.container);
@@ -444,9 +434,9 @@ namespace Cometan2
             double single5 = 0.0;
             // Fixed captions wider than the canvas are shrunk by the width ratio and measured
             // again, so they fit on one line.
-            if (actualWidth > single)
+            if (actualWidth > canvasWidth)
             {
-                this.fontScale = this.fontScale * (single / actualWidth);
+                this.fontScale = this.fontScale * (canvasWidth / actualWidth);
                 fontSize = height / 1000.0 * this.fontScale;
                 fontSize = (fontSize < 1 ? 1 : fontSize);
                 this.textLabel.FontSize = fontSize;
@@ -455,31 +445,29 @@ namespace Cometan2
                 {
                     this.borderLabel.FontSize = fontSize;
                 }
-                num1 = this.GetShadowOffset(this.textLabel.FontSize);
-                this.shadowLabel.Margin = new Thickness((double)num1, (double)num1, 0.0, 0.0);
+                shadowOffset = this.GetShadowOffset(this.textLabel.FontSize);
+                this.shadowLabel.Margin = new Thickness(shadowOffset, shadowOffset, 0.0, 0.0);
                 this.container.UpdateLayout();
                 actualWidth = this.textLabel.ActualWidth;
                 actualHeight = this.textLabel.ActualHeight;
             }
             // yoko_pos 1 is left, 2 is right, any other value centres.
-            int num2 = this.commentData.yoko_pos;
-            if (num2 == 1)
+            if (this.commentData.yoko_pos == 1)
             {
                 single5 = 0.0;
             }
-            else if (num2 != 2)
+            else if (this.commentData.yoko_pos != 2)
             {
-                single5 = (single - actualWidth) * 0.5;
+                single5 = (canvasWidth - actualWidth) * 0.5;
             }
             else
             {
-                single5 = single - actualWidth;
+                single5 = canvasWidth - actualWidth;
             }
             Canvas.SetLeft(this.container, single5);
             // tate_pos 1 stacks from the top, 2 from the bottom, other values around the middle;
             // position picks a stacking slot and values outside 1 to 8 keep the base spot.
-            int num3 = this.commentData.tate_pos;
-            if (num3 == 1)
+            if (this.commentData.tate_pos == 1)
             {
                 single5 = actualHeight * 0.7;
                 switch (this.position)
@@ -526,7 +514,7 @@ namespace Cometan2
                         }
                 }
             }
-            else if (num3 != 2)
+            else if (this.commentData.tate_pos != 2)
             {
                 single5 = (height - actualHeight) * 0.5;
                 switch (this.position)
@@ -636,11 +624,9 @@ namespace Cometan2
 
         private void Container_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Canvas canva = this.container;
-            if (canva != null)
+            if (this.container != null)
             {
-                bool nGClick = this.main.status.NG_click;
-                if (nGClick)
+                if (this.main.status.NG_click)
                 {
                     // Clicks toggle the mark; the sender id is only blocked in Cleanup, so a
                     // second click before the caption ends undoes it.
@@ -696,26 +682,25 @@ namespace Cometan2
         {
             if (this.container != null && this.commentCanvas.Children.Contains(this.container))
             {
-                double actualWidth = e.NewSize.Width;
+                double width = e.NewSize.Width;
                 double height = e.NewSize.Height;
-                SizeChangedEventArgs sizeChangedEventArg = e;
-                double actualWidth1 = 0.0;
+                double textWidth = 0.0;
                 // Font size follows the new height through fontScale, so captions keep their share
                 // of the screen.
-                double height1 = height / 1000.0 * this.fontScale;
-                height1 = (height1 < 1 ? 1 : height1);
-                this.textLabel.FontSize = height1;
-                this.shadowLabel.FontSize = height1;
+                double fontSize = height / 1000.0 * this.fontScale;
+                fontSize = (fontSize < 1 ? 1 : fontSize);
+                this.textLabel.FontSize = fontSize;
+                this.shadowLabel.FontSize = fontSize;
                 if (this.borderLabel != null)
                 {
-                    this.borderLabel.FontSize = height1;
+                    this.borderLabel.FontSize = fontSize;
                 }
-                int num = this.GetShadowOffset(this.textLabel.FontSize);
-                this.shadowLabel.Margin = new Thickness((double)num, (double)num, 0.0, 0.0);
+                int shadowOffset = this.GetShadowOffset(this.textLabel.FontSize);
+                this.shadowLabel.Margin = new Thickness(shadowOffset, shadowOffset, 0.0, 0.0);
                 this.container.UpdateLayout();
                 try
                 {
-                    actualWidth1 = this.textLabel.ActualWidth;
+                    textWidth = this.textLabel.ActualWidth;
                 }
                 catch
                 {
@@ -726,25 +711,23 @@ namespace Cometan2
                     {
                         double top = Canvas.GetTop(this.container);
                         double left = Canvas.GetLeft(this.container);
-                        Canvas objs = this.container;
                         // A zero previous height or width gives infinity or NaN here.
-                        double actualHeight = height / sizeChangedEventArg.PreviousSize.Height;
-                        Canvas.SetTop(objs, actualHeight * top);
-                        actualHeight = actualWidth / sizeChangedEventArg.PreviousSize.Width;
-                        double single2 = actualHeight * left;
+                        double scale = height / e.PreviousSize.Height;
+                        Canvas.SetTop(this.container, scale * top);
+                        scale = width / e.PreviousSize.Width;
+                        double newLeft = scale * left;
                         // Restarts from the scaled left edge with time in proportion to the
                         // distance left, keeping the original speed; at least 1 ms.
-                        double single3 = this.GetScrollDuration() * ((single2 + actualWidth1) / (actualWidth + actualWidth1));
-                        single3 = ((double)single3 <= 1 ? 1 : single3);
-                        this.scrollAnimation.From = new double?(single2);
-                        this.scrollAnimation.To = new double?(-actualWidth1);
+                        double duration = this.GetScrollDuration() * ((newLeft + textWidth) / (width + textWidth));
+                        duration = (duration <= 1 ? 1 : duration);
+                        this.scrollAnimation.From = new double?(newLeft);
+                        this.scrollAnimation.To = new double?(-textWidth);
                         // Begin restarts the storyboard from From, so pause state has to be
                         // reapplied after it.
                         this.scrollAnimation.BeginTime = new TimeSpan?(new TimeSpan(0, 0, 0));
-                        this.scrollAnimation.Duration = new TimeSpan(0, 0, 0, 0, (int)single3);
+                        this.scrollAnimation.Duration = new TimeSpan(0, 0, 0, 0, (int)duration);
                         this.scrollStoryboard.Begin();
-                        System.Nullable<System.Boolean> flag = pauseCheck.IsChecked;
-                        if (flag.Value)
+                        if (pauseCheck.IsChecked.Value)
                         {
                             this.scrollStoryboard.Pause();
                         }
@@ -752,14 +735,12 @@ namespace Cometan2
                 }
                 else if (this.fixedTimer != null)
                 {
-                    double top1 = Canvas.GetTop(this.container);
-                    double left1 = Canvas.GetLeft(this.container);
-                    Canvas objs3 = this.container;
-                    double actualHeight1 = height / sizeChangedEventArg.PreviousSize.Height;
-                    Canvas.SetTop(objs3, actualHeight1 * top1);
-                    Canvas objs4 = this.container;
-                    actualHeight1 = actualWidth / sizeChangedEventArg.PreviousSize.Width;
-                    Canvas.SetLeft(objs4, actualHeight1 * left1);
+                    double top = Canvas.GetTop(this.container);
+                    double left = Canvas.GetLeft(this.container);
+                    double scale = height / e.PreviousSize.Height;
+                    Canvas.SetTop(this.container, scale * top);
+                    scale = width / e.PreviousSize.Width;
+                    Canvas.SetLeft(this.container, scale * left);
                 }
             }
         }
