@@ -40,7 +40,7 @@ namespace Cometan2
 		private ControlButtonMenu ctrlMenu = new ControlButtonMenu();
 		private CenterButtonMenu center = new CenterButtonMenu();
 		private MoviePlayers players = new MoviePlayers();
-		private System.Windows.Markup.XmlLanguage xml = System.Windows.Markup.XmlLanguage.GetLanguage("ja-jp");
+		private System.Windows.Markup.XmlLanguage japanese = System.Windows.Markup.XmlLanguage.GetLanguage("ja-jp");
 		private List<UserAccount> uaList = new List<UserAccount>();
 		private List<UserAppend> appendList = new List<UserAppend>();
 
@@ -97,9 +97,9 @@ namespace Cometan2
 				var familyNames = item.FamilyNames;
 				var font = new System.Windows.Media.FontFamily();
 				var value = "";
-				if (familyNames.ContainsKey(xml))
+				if (familyNames.ContainsKey(japanese))
 				{
-					value = familyNames[xml];
+					value = familyNames[japanese];
 					if (value != null && value.Length > 0)
 					{
 						font = item;
@@ -263,7 +263,7 @@ namespace Cometan2
 			chk_telopNaka.IsChecked = ss.telop_opNaka;
 			chk_telopShita.IsChecked = ss.telop_opShita;
 			// Ratios are stored as fractions and shown as whole percents. 0.75 shows as 75, and
-			// line 373 turns 75 back into 0.75.
+			// btn_OK_Click turns 75 back into 0.75.
 			scroll_big.Value = (int)(ss.telop_ratio_big * 100);
 			scroll_small.Value = (int)(ss.telop_ratio_small * 100);
 			chk_clipboard.IsChecked = ss.IsClipBoard;
@@ -291,7 +291,7 @@ namespace Cometan2
 			chk_saveShfit.IsChecked = ss.saveShift;
 			chk_AutoSave.IsChecked = ss.auto_Save;
 			// Any save mode other than 1 is shown as the first option, and the same holds for
-			// bookNameMode at line 273.
+			// bookNameMode below.
 			if (ss.save_mode == 1)
 			{
 				radio_Save2.IsChecked = true;
@@ -341,8 +341,8 @@ namespace Cometan2
 					break;
 			}
 			tb_convertRate.Text = ss.NGConvertRate.ToString();
-			// The rate group is editable only in download mode 0. Line 744 applies the same rule
-			// when the mode changes.
+			// The rate group is editable only in download mode 0. comb_downMode_SelectionChanged
+			// applies the same rule when the mode changes.
 			group_NGrate.IsEnabled = (ss.down_mode != 0) ? false : true;
 			chk_disableNG.IsChecked = ss.NG_disable;
 			slider_NGshare.Value = ss.NG_share;
@@ -385,7 +385,7 @@ namespace Cometan2
 			ss.btn_step = ctrlMenu.items[comb_btnStep.SelectedIndex].number;
 			ss.btn_speed = ctrlMenu.items[comb_btnSpeed.SelectedIndex].number;
 			// Compares the checkbox with the value still held in `ss`, so this must run before
-			// line 350 overwrites it. The message appears only when the option was actually
+			// the assignment below overwrites it. The message appears only when the option was actually
 			// toggled.
 			if ((this.chk_manyBoot.IsChecked.Value == true && ss.IsManyBoot == false)
 				|| this.chk_manyBoot.IsChecked.Value == false && ss.IsManyBoot == true)
