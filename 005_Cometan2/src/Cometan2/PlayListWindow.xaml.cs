@@ -341,7 +341,7 @@ namespace Cometan2
             string filepath = sel_list.filepath;
 
             // リスト複製 (リスト名は被らないようにする - 参照 : newListBtn_Click(object sender, RoutedEventArgs e))
-            string thousname = this.checkSameName(System.IO.Path.GetFileNameWithoutExtension(filepath));
+            string copyName = this.checkSameName(System.IO.Path.GetFileNameWithoutExtension(filepath));
             string text = "";
             // 外部で消された場合は 複製できない
             if (System.IO.File.Exists(filepath))
@@ -351,16 +351,16 @@ namespace Cometan2
                 text = System.IO.File.ReadAllText(filepath);
             }
             else return;
-            string filename = playFolder + thousname + EXT_XML_;
+            string filename = playFolder + copyName + EXT_XML_;
             FileEdit.WriteText(filename, text, 0, null, null, false);
 
-            ListList item_str = new ListList();
-            item_str.filepath = filename;
+            ListList copied = new ListList();
+            copied.filepath = filename;
             DateTime updateTime = System.IO.File.GetLastWriteTime(filename);
-            item_str.date = updateTime.ToString("yy/MM/dd");
-            item_str.playlist = PlayListController.ReadPlayList(filename);
-            item_str.isEdit = false;
-            this.dataGridText_.Add(item_str);
+            copied.date = updateTime.ToString("yy/MM/dd");
+            copied.playlist = PlayListController.ReadPlayList(filename);
+            copied.isEdit = false;
+            this.dataGridText_.Add(copied);
             // DataGridを再度読み込みする。末尾が複製したリストになっているはず。
             this.refreshList(false);
             this.dg_list.SelectedIndex = this.dg_list.Items.Count - 1;
