@@ -42,8 +42,7 @@ namespace Cometan2
 			for (int i = 0; i < str.Length; i++)
 			{
 				int num;
-				bool b = Int32.TryParse(str.Substring(i, 1), out num);
-				if (b)
+				if (Int32.TryParse(str.Substring(i, 1), out num))
 					st += str.Substring(i, 1);
 				else if (i == 0 && minus && str.Substring(i, 1) == "-")
 					st += str.Substring(i, 1);
@@ -62,8 +61,7 @@ namespace Cometan2
 			{
 				string str = tb_shift.Text;
 				int num;
-				bool b = Int32.TryParse(str, out num);
-				if(!b)
+				if(!Int32.TryParse(str, out num))
 					num = 0;
 
 				// The scroll bar acts as a spinner: each step adds its delta to the text box, and
@@ -85,8 +83,7 @@ namespace Cometan2
 		private void btn_shift_Click(object sender, RoutedEventArgs e)
 		{
 			int num;
-			bool b = Int32.TryParse(tb_shift.Text, out num);
-			if (b)
+			if (Int32.TryParse(tb_shift.Text, out num))
 			{
 				// The value goes to the owner before DialogResult is set, so it is ready when
 				// ShowDialog returns; text that does not parse, such as a lone "-", leaves the

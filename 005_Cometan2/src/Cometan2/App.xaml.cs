@@ -22,10 +22,8 @@ namespace Cometan2 {
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
 			string[] dllList = { "AxInterop.WMPLib.dll", "Interop.WMPLib.dll","AxInterop.AXVLC.dll", "Interop.AXVLC.dll" };
-			bool b;
 			foreach(string str in dllList) {
-				b = File.Exists(dirPath + str);
-				if (!b) {
+				if (!File.Exists(dirPath + str)) {
 					MessageBox.Show(str + "がありません。");
 					Environment.Exit(0);
 				}
@@ -50,7 +48,6 @@ namespace Cometan2 {
 
 		private void readFile()
 		{
-			FileEdit fe = new FileEdit();
 			if (File.Exists(iniFilePath))
 			{
 				saveStatus.CopyIsManyBoot(FileEdit.ReadStatus(iniFilePath));

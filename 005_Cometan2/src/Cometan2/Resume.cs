@@ -274,8 +274,7 @@ namespace Cometan2
 
 		private static XmlDocument xmlRead(string dir)
 		{
-			bool b = System.IO.File.Exists(dir + SETTING_FILE);
-			if (!b)
+			if (!System.IO.File.Exists(dir + SETTING_FILE))
 			{
 				// A missing file is created as an empty root, and no history is loaded.
 				FileEdit.WriteText(dir + SETTING_FILE, "<root></root>", 0);

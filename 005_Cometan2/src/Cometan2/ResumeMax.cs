@@ -7,28 +7,26 @@ namespace Cometan2
         /// </summary>
         public static int nums(int sel)
         {
-            int b = 0;
-            int a = sel;
-            int c = ResumeMax.list.Length;
+            int index = 0;
 
-            if (a < c)
+            if (sel < ResumeMax.list.Length)
             {
                 if (sel < 0)
                 {
-                    b = 0;
+                    index = 0;
                 }
                 else
                 {
-                    b = sel;
+                    index = sel;
                 }
             }
             else
             {
                 // Any position at or past the end maps to the last entry.
-                b = ResumeMax.list.Length - 1;
+                index = ResumeMax.list.Length - 1;
             }
 
-            return ResumeMax.list[b];
+            return ResumeMax.list[index];
         }
         /// <summary>
         /// Public and mutable, so an empty array here makes nums throw.
