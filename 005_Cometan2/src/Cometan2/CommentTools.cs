@@ -281,10 +281,8 @@ namespace Cometan2
 			// Input is lowercased first because the digit table only holds lowercase letters, so
 			// "1Z" is read like "1z".
 			b = b.ToLower();
-			var c = CharAt(e);
-			long r = 0;
-			var a = c;
-			long f = r;
+			var a = CharAt(e);
+			long f = 0;
 			int length = b.Length;
 			int h = 0;
 			for (int i = length - 1; i >= 0; i = i - 1)
@@ -763,10 +761,9 @@ namespace Cometan2
         private static string Get_RawString(XmlDocument dom)
         {
             Utf8StringWriter sw = new Utf8StringWriter();
-            TextWriter tr = sw;
             var s = "";
 
-            dom.Save(tr);
+            dom.Save(sw);
             s = sw.ToString();
             sw.Close();
 
