@@ -129,12 +129,12 @@ namespace Cometan2{
 		// リンクを押されたときの動作
 		private void navigate(object sender, System.Windows.RoutedEventArgs e){
 			// 押されたHyperTextオブジェクトを取得
-			System.Windows.Documents.Hyperlink httparse = (System.Windows.Documents.Hyperlink)sender;
+			System.Windows.Documents.Hyperlink hyperlink = (System.Windows.Documents.Hyperlink)sender;
 			// Launching the link is best effort; a failure to start the browser is silently
 			// ignored.
 			try{
 				// HyperTextオブジェクトからリンクを取得してブラウザを開く
-				System.Diagnostics.Process.Start(httparse.NavigateUri.ToString());
+				System.Diagnostics.Process.Start(hyperlink.NavigateUri.ToString());
 			}catch{
 			}
 		}
