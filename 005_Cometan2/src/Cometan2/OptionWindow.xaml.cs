@@ -583,14 +583,14 @@ namespace Cometan2
 		/// </summary>
 		private static void limitNumber(TextBox tb, bool IsMinus, int maxlength = 11)
 		{
-			string text = tb.Text, text2 = "";
+			string text = tb.Text, result = "";
 			for (int i = 0; i < text.Length; ++i)
 			{
 				int j;
 				if (int.TryParse(text.Substring(i, 1), out j))
 				{
-					text2 += text.Substring(i, 1);
-					if (text2.Length == maxlength)
+					result += text.Substring(i, 1);
+					if (result.Length == maxlength)
 					{
 						break;
 					}
@@ -599,18 +599,18 @@ namespace Cometan2
 				{
 					if (i == 0 && IsMinus != false && text.Substring(i, 1) == "-")
 					{
-						text2 += text.Substring(i, 1);
+						result += text.Substring(i, 1);
 					}
 					else
 					{
-						if (text2.Length > 0)
+						if (result.Length > 0)
 							break;
 					}
 				}
 			}
 			// The result passes through the filter unchanged, so the TextChanged raised by this
 			// assignment settles after one extra pass.
-			tb.Text = text2;
+			tb.Text = result;
 		}
 
 		private static void tb_number2_TextChanged(object sender, TextChangedEventArgs e)
