@@ -81,7 +81,7 @@ namespace Cometan2
         async void Click_login(object b, RoutedEventArgs e)
         {
             string Login, Pass, VdCode;
-            string tr;
+            string error;
             Login = tb_login.Text;
             Pass = pb_pass.Password;
             VdCode = tb_vdcode.Text;
@@ -92,7 +92,7 @@ namespace Cometan2
                 MessageBox.Show("入力項目が足りません");
                 return;
             }
-            tr = "";
+            error = "";
 
             grid_main.IsEnabled = false;
             try
@@ -104,24 +104,24 @@ namespace Cometan2
 
                 // A null result means success; any other string is shown to the user as the error
                 // message.
-                tr = await Parent.plugins[PluginPos].LoginAsync(VdCode);
+                error = await Parent.plugins[PluginPos].LoginAsync(VdCode);
 
             }
             catch
             {
-                tr = "ログインできません";
+                error = "ログインできません";
             }
             finally
             {
                 grid_main.IsEnabled = true;
             }
-            if (tr == null)
+            if (error == null)
             {
                 MessageBox.Show("ログイン成功");
             }
             else
             {
-                MessageBox.Show(tr);
+                MessageBox.Show(error);
                 // After a failed attempt a fresh captcha is loaded before the user tries again.
                 load();
                 return;
