@@ -29,7 +29,7 @@ namespace Cometan2
 		/// <summary>
 		/// 大百科方式で取得できるコメントの数
 		/// </summary>
-		private const int hy = 5000;
+		private const int hyakkaMax = 5000;
 
 		#endregion
 
