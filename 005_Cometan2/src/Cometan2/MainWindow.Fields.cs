@@ -485,8 +485,8 @@ namespace Cometan2
 
 		/// <summary>
 		/// WMP reports the open, the end and the stops through its play state (1 stopped, 3
-		/// playing, 8 ended, 10 ready); each runs the step of the chain in MainWindow.2.cs that
-		/// waits for it.
+		/// playing, 8 ended, 10 ready); each runs the step of the chain in MainWindow.Playback.cs
+		/// that waits for it.
 		/// </summary>
 		private void axWindowsMediaPlayer1_PlayStateChange(object sender, AxWMPLib._WMPOCXEvents_PlayStateChangeEvent e)
 		{
