@@ -459,14 +459,15 @@ namespace Cometan2
 				{
 					// This estimates the header row height with the font size capped at 13. For
 					// example, size 12 gives 12 + 13 + 1 = 26, and size 13 gives 27.5. Clicks on
-					// the header, or to the right of the visible columns, do not trigger awt.
+					// the header, or to the right of the visible columns, do not trigger
+					// JumpToSelectedComment.
 					double size = dataGrid.FontSize > 13 ? 13 : dataGrid.FontSize;
 					// With headers hidden, h stays 0, so any click inside the columns counts.
 					h = size + 13 + (size - 10) * 0.5;
 				}
 				if (P.X < w && P.Y > h)
 				{
-					awt();
+					JumpToSelectedComment();
 				}
 			}
 		}

@@ -90,12 +90,12 @@ namespace Cometan2 {
         /// Searches the list from the row after the selected one, as Enter in the search box does.
         /// </summary>
         private void btn_sortF_Click(object sender, RoutedEventArgs e) {
-            axe(dataGrid.SelectedIndex + 1);
+            ListSearch(dataGrid.SelectedIndex + 1);
         }
 
         private void tb_sortList_KeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Enter) {
-                axe(dataGrid.SelectedIndex + 1, true);
+                ListSearch(dataGrid.SelectedIndex + 1, true);
             }
         }
 
@@ -103,7 +103,7 @@ namespace Cometan2 {
         /// Bookmarks every comment of the selected comment's user, as the comment window does.
         /// </summary>
         private async void menu_addBookCommAll_Click(object sender, RoutedEventArgs e) {
-            CommentData data = awp();
+            CommentData data = GetSelectedComment();
             // Comments without an ID are skipped, since a blank ID would match unrelated users.
             if (data == null || string.IsNullOrWhiteSpace(data.id)) {
                 return;
@@ -139,9 +139,9 @@ namespace Cometan2 {
                 mainWindow.Closed += new EventHandler(MainWdw_Close);
                 // DragEnter and Drop both have to be handled. DragEnter sets the allowed drop
                 // effect that Drop later relies on.
-                mainWindow.DragEnter += new System.Windows.DragEventHandler(awj);
-                mainWindow.Drop += new System.Windows.DragEventHandler(awk);
-                mainWindow.Loaded += new RoutedEventHandler(awl);
+                mainWindow.DragEnter += new System.Windows.DragEventHandler(Window_DragEnter);
+                mainWindow.Drop += new System.Windows.DragEventHandler(Window_Drop);
+                mainWindow.Loaded += new RoutedEventHandler(Window_Loaded);
                 mainWindow.MouseWheel += new MouseWheelEventHandler(Window_MouseWheel);
                 mainWindow.KeyUp += new KeyEventHandler(Window_KeyUp);
                 mainWindow.DataContextChanged += new DependencyPropertyChangedEventHandler(dg_cd_changed);
@@ -278,7 +278,7 @@ namespace Cometan2 {
                 return;
             case 30:
                 menu_NoFrame = (MenuItem)target;
-                menu_NoFrame.Click += new RoutedEventHandler(avq);
+                menu_NoFrame.Click += new RoutedEventHandler(menu_NoFrame_Click);
                 return;
             case 31:
                 menu_viewAuto = (MenuItem)target;
@@ -421,15 +421,15 @@ namespace Cometan2 {
                 return;
             case 69:
                 menu_mediaMidPos = (MenuItem)target;
-                menu_mediaMidPos.Click += new RoutedEventHandler(awx);
+                menu_mediaMidPos.Click += new RoutedEventHandler(menu_mediaMidPos_Click);
                 return;
             case 70:
                 menu_mediaTopPos = (MenuItem)target;
-                menu_mediaTopPos.Click += new RoutedEventHandler(awy);
+                menu_mediaTopPos.Click += new RoutedEventHandler(menu_mediaTopPos_Click);
                 return;
             case 71:
                 menu_mediaUnderPos = (MenuItem)target;
-                menu_mediaUnderPos.Click += new RoutedEventHandler(awz);
+                menu_mediaUnderPos.Click += new RoutedEventHandler(menu_mediaUnderPos_Click);
                 return;
             case 72:
                 menu_aspectAuto = (MenuItem)target;
@@ -457,33 +457,33 @@ namespace Cometan2 {
                 return;
             case 78:
                 menu_AutoplayStep = (MenuItem)target;
-                menu_AutoplayStep.Click += new RoutedEventHandler(awc);
+                menu_AutoplayStep.Click += new RoutedEventHandler(menu_AutoplayStep_Click);
                 return;
             case 79:
                 menu_Loop = (MenuItem)target;
-                menu_Loop.Click += new RoutedEventHandler(awb);
+                menu_Loop.Click += new RoutedEventHandler(menu_Loop_Click);
                 return;
             case 80:
                 menu_Random = (MenuItem)target;
-                menu_Random.Click += new RoutedEventHandler(awa);
+                menu_Random.Click += new RoutedEventHandler(menu_Random_Click);
                 return;
             case 81:
                 menu_Stop = (MenuItem)target;
-                menu_Stop.Click += new RoutedEventHandler(awd);
+                menu_Stop.Click += new RoutedEventHandler(menu_Stop_Click);
                 return;
             case 82:
                 menu_playStep = (MenuItem)target;
-                menu_playStep.Click += new RoutedEventHandler(awe);
+                menu_playStep.Click += new RoutedEventHandler(menu_playStep_Click);
                 return;
             case 83:
                 menu_playBack = (MenuItem)target;
-                menu_playBack.Click += new RoutedEventHandler(awf);
+                menu_playBack.Click += new RoutedEventHandler(menu_playBack_Click);
                 return;
             case 84:
                 menu_saveComment = (MenuItem)target;
                 // Saving comments is reachable from two menus. Both menu_saveComment and
-                // menu_saveComm use awg.
-                menu_saveComment.Click += new RoutedEventHandler(awg);
+                // menu_saveComm use menu_saveComment_Click.
+                menu_saveComment.Click += new RoutedEventHandler(menu_saveComment_Click);
                 return;
             case 85:
                 menu_overSaveComment = (MenuItem)target;
@@ -491,11 +491,11 @@ namespace Cometan2 {
                 return;
             case 86:
                 menu_savePic = (MenuItem)target;
-                menu_savePic.Click += new RoutedEventHandler(avx);
+                menu_savePic.Click += new RoutedEventHandler(menu_savePic_Click);
                 return;
             case 87:
                 menu_savePicWith = (MenuItem)target;
-                menu_savePicWith.Click += new RoutedEventHandler(avy);
+                menu_savePicWith.Click += new RoutedEventHandler(menu_savePicWith_Click);
                 return;
             case 88:
                 ((MenuItem)target).Click += new RoutedEventHandler(OnSettingsClick);
@@ -838,10 +838,10 @@ namespace Cometan2 {
                 dataGrid = (System.Windows.Controls.DataGrid)target;
                 // Sorting fires before the DataGrid applies its own sort. Marking the event
                 // handled stops the default sort, so the handler can sort the list itself.
-                dataGrid.Sorting += new DataGridSortingEventHandler(awh);
+                dataGrid.Sorting += new DataGridSortingEventHandler(dataGrid_Sorting);
                 // SelectedCellsChanged fires for every selection change, including changes made
                 // from code. It is not limited to clicks.
-                dataGrid.SelectedCellsChanged += new SelectedCellsChangedEventHandler(awi);
+                dataGrid.SelectedCellsChanged += new SelectedCellsChangedEventHandler(dataGrid_SelectedCellsChanged);
                 dataGrid.MouseDoubleClick += new MouseButtonEventHandler(Comm_Head_MouseDblClick);
                 return;
             case 173:
@@ -875,23 +875,23 @@ namespace Cometan2 {
                 return;
             case 181:
                 menu_JumpComm = (MenuItem)target;
-                menu_JumpComm.Click += new RoutedEventHandler(awq);
+                menu_JumpComm.Click += new RoutedEventHandler(menu_JumpComm_Click);
                 return;
             case 182:
                 menu_copyComm = (MenuItem)target;
-                menu_copyComm.Click += new RoutedEventHandler(awm);
+                menu_copyComm.Click += new RoutedEventHandler(menu_copyComm_Click);
                 return;
             case 183:
                 menu_copyID = (MenuItem)target;
-                menu_copyID.Click += new RoutedEventHandler(awn);
+                menu_copyID.Click += new RoutedEventHandler(menu_copyID_Click);
                 return;
             case 184:
                 menu_copyOpt = (MenuItem)target;
-                menu_copyOpt.Click += new RoutedEventHandler(awo);
+                menu_copyOpt.Click += new RoutedEventHandler(menu_copyOpt_Click);
                 return;
             case 185:
                 menu_addBookComm = (MenuItem)target;
-                menu_addBookComm.Click += new RoutedEventHandler(awr);
+                menu_addBookComm.Click += new RoutedEventHandler(menu_addBookComm_Click);
                 return;
             case 186:
                 menu_addBookCommAll = (MenuItem)target;
@@ -899,7 +899,7 @@ namespace Cometan2 {
                 return;
             case 187:
                 menu_NGID = (MenuItem)target;
-                menu_NGID.Click += new RoutedEventHandler(awu);
+                menu_NGID.Click += new RoutedEventHandler(menu_NGID_Click);
                 return;
             case 188:
                 menu_viewHeader = (MenuItem)target;
@@ -907,55 +907,55 @@ namespace Cometan2 {
                 return;
             case 189:
                 menu_viewTime = (MenuItem)target;
-                menu_viewTime.Click += new RoutedEventHandler(avr);
+                menu_viewTime.Click += new RoutedEventHandler(menu_viewTime_Click);
                 return;
             case 190:
                 menu_viewOpt = (MenuItem)target;
-                menu_viewOpt.Click += new RoutedEventHandler(avs);
+                menu_viewOpt.Click += new RoutedEventHandler(menu_viewOpt_Click);
                 return;
             case 191:
                 menu_viewID = (MenuItem)target;
-                menu_viewID.Click += new RoutedEventHandler(avt);
+                menu_viewID.Click += new RoutedEventHandler(menu_viewID_Click);
                 return;
             case 192:
                 menu_viewNG = (MenuItem)target;
-                menu_viewNG.Click += new RoutedEventHandler(avu);
+                menu_viewNG.Click += new RoutedEventHandler(menu_viewNG_Click);
                 return;
             case 193:
                 menu_viewdate = (MenuItem)target;
-                menu_viewdate.Click += new RoutedEventHandler(avv);
+                menu_viewdate.Click += new RoutedEventHandler(menu_viewdate_Click);
                 return;
             case 194:
                 menu_viewNum = (MenuItem)target;
-                menu_viewNum.Click += new RoutedEventHandler(avw);
+                menu_viewNum.Click += new RoutedEventHandler(menu_viewNum_Click);
                 return;
             case 195:
                 menu_vposLeft = (MenuItem)target;
-                menu_vposLeft.Click += new RoutedEventHandler(axb);
+                menu_vposLeft.Click += new RoutedEventHandler(menu_vposLeft_Click);
                 return;
             case 196:
                 menu_vposRight = (MenuItem)target;
-                menu_vposRight.Click += new RoutedEventHandler(axa);
+                menu_vposRight.Click += new RoutedEventHandler(menu_vposRight_Click);
                 return;
             case 197:
                 menu_dateLeft = (MenuItem)target;
-                menu_dateLeft.Click += new RoutedEventHandler(axd);
+                menu_dateLeft.Click += new RoutedEventHandler(menu_dateLeft_Click);
                 return;
             case 198:
                 menu_dateRight = (MenuItem)target;
-                menu_dateRight.Click += new RoutedEventHandler(axc);
+                menu_dateRight.Click += new RoutedEventHandler(menu_dateRight_Click);
                 return;
             case 199:
                 menu_AutoScroll = (MenuItem)target;
-                menu_AutoScroll.Click += new RoutedEventHandler(awv);
+                menu_AutoScroll.Click += new RoutedEventHandler(menu_AutoScroll_Click);
                 return;
             case 200:
                 menu_viewSort = (MenuItem)target;
-                menu_viewSort.Click += new RoutedEventHandler(axf);
+                menu_viewSort.Click += new RoutedEventHandler(menu_viewSort_Click);
                 return;
             case 201:
                 menu_saveComm = (MenuItem)target;
-                menu_saveComm.Click += new RoutedEventHandler(awg);
+                menu_saveComm.Click += new RoutedEventHandler(menu_saveComment_Click);
                 return;
             case 202:
                 menu_dataWindow = (MenuItem)target;

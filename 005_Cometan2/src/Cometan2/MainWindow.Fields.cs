@@ -553,7 +553,8 @@ namespace Cometan2
 		}
 
 		/// <summary>
-		/// Bookmarks every comment of one ID, named as a single comment's bookmark is (awr).
+		/// Bookmarks every comment of one ID, named as a single comment's bookmark is
+		/// (menu_addBookComm_Click).
 		/// </summary>
 		public async Task addBookUsersComments(string id)
 		{

@@ -1,12 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
 namespace Cometan2
 {
     public partial class MainWindow
     {
         /// <summary>
-        /// Toggles the title bar setting. The window style changes only while amm is false;
-        /// otherwise only the saved flag flips.
+        /// Toggles the title bar setting. The window style changes only while IsFullScreen is
+        /// false; otherwise only the saved flag flips.
         /// </summary>
-        private void avq(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_NoFrame_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             bool isTitleBar = !status.IsTitleBar;
@@ -24,27 +28,27 @@ namespace Cometan2
                 }
             }
         }
-        private void avr(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewTime_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn1.Visibility = ChangeVisble(dataGridColumn1.Visibility);
         }
-        private void avs(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewOpt_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn3.Visibility = ChangeVisble(dataGridColumn3.Visibility);
         }
-        private void avt(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewID_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn4.Visibility = ChangeVisble(dataGridColumn4.Visibility);
         }
-        private void avu(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewNG_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn5.Visibility = ChangeVisble(dataGridColumn5.Visibility);
         }
-        private void avv(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewdate_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn6.Visibility = ChangeVisble(dataGridColumn6.Visibility);
         }
-        private void avw(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewNum_Click(object sender, RoutedEventArgs e)
         {
             dataGridColumn7.Visibility = ChangeVisble(dataGridColumn7.Visibility);
         }
@@ -108,38 +112,38 @@ namespace Cometan2
                 FileEdit.WriteText(dialog.FileName, xml, shift_time, advShifts, bookMarks, status.saveShift);
                 current_commPath = dialog.FileName;
             }
-            // asi runs whether the save happened or was cancelled.
+            // RefreshSortList runs whether the save happened or was cancelled.
             RefreshSortList();
         }
-        private void avx(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_savePic_Click(object sender, RoutedEventArgs e)
         {
             // Player type 1 renders the hosted control at the player size. Type 2 takes no
             // snapshot. Any other type renders the media element.
             switch (player.playerType)
             {
                 case 1:
-                    avz(host1, (int)player.ActualWidth, (int)player.ActualHeight);
+                    SaveVisualAsJpeg(host1, (int)player.ActualWidth, (int)player.ActualHeight);
                     break;
                 case 2:
                     break;
                 default:
-                    avz(mediaElement1, (int)grid_media.ActualWidth, (int)grid_media.ActualHeight);
+                    SaveVisualAsJpeg(mediaElement1, (int)grid_media.ActualWidth, (int)grid_media.ActualHeight);
                     break;
             }
         }
-        private void avy(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_savePicWith_Click(object sender, RoutedEventArgs e)
         {
             switch (player.playerType)
             {
                 case 1:
-                    avz(host1, (int)player.ActualWidth, (int)player.ActualHeight);
+                    SaveVisualAsJpeg(host1, (int)player.ActualWidth, (int)player.ActualHeight);
                     break;
                 case 2:
                     break;
                 default:
                     // Unlike the other snapshot handler, this one renders the whole grid_media
                     // container, so overlaid elements inside it end up in the image as well.
-                    avz(grid_media, (int)grid_media.ActualWidth, (int)grid_media.ActualHeight);
+                    SaveVisualAsJpeg(grid_media, (int)grid_media.ActualWidth, (int)grid_media.ActualHeight);
                     break;
             }
         }
@@ -147,7 +151,7 @@ namespace Cometan2
         /// Renders the visual into a 96 DPI bitmap of the given pixel size and saves it as JPEG at
         /// the chosen path. The width and height are truncated from ActualWidth and ActualHeight.
         /// </summary>
-        private void avz(global::System.Windows.Media.Visual visual, int width, int height)
+        private void SaveVisualAsJpeg(Visual visual, int width, int height)
         {
             string fileName = global::System.IO.Path.GetFileNameWithoutExtension(current_source);
             new FileEdit();
@@ -172,7 +176,7 @@ namespace Cometan2
         /// The four play-end modes (random, repeat, auto-next, stop-at-end) exclude each other.
         /// Turning one on clears the other three. Turning one off leaves all four off.
         /// </summary>
-        private void awa(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_Random_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             bool value = !status.IsRandom;
@@ -185,7 +189,7 @@ namespace Cometan2
                 status.IsStopEnd = false;
             }
         }
-        private void awb(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_Loop_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             bool value = !status.IsRepeat;
@@ -198,7 +202,7 @@ namespace Cometan2
                 status.IsStopEnd = false;
             }
         }
-        private void awc(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_AutoplayStep_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             bool value = !status.IsAutoNext;
@@ -211,7 +215,7 @@ namespace Cometan2
                 status.IsStopEnd = false;
             }
         }
-        private void awd(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_Stop_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             bool value = !status.IsStopEnd;
@@ -374,7 +378,7 @@ namespace Cometan2
         /// <summary>
         /// In random mode both next and previous pick a random file.
         /// </summary>
-        private void awe(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_playStep_Click(object sender, RoutedEventArgs e)
         {
             if (status.IsRandom)
             {
@@ -385,7 +389,7 @@ namespace Cometan2
                 NextMovie();
             }
         }
-        private void awf(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_playBack_Click(object sender, RoutedEventArgs e)
         {
             if (status.IsRandom)
             {
@@ -396,26 +400,26 @@ namespace Cometan2
                 PreMovie();
             }
         }
-        private void awg(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_saveComment_Click(object sender, RoutedEventArgs e)
         {
             SaveComment();
         }
         /// <summary>
         /// The selection is cleared when the grid is sorted.
         /// </summary>
-        private void awh(object sender, global::System.Windows.Controls.DataGridSortingEventArgs e)
+        private void dataGrid_Sorting(object sender, DataGridSortingEventArgs e)
         {
             global::System.Windows.Controls.DataGrid grid = dataGrid;
             grid.SelectedIndex = -1;
         }
-        private void awi(object sender, global::System.Windows.Controls.SelectedCellsChangedEventArgs e)
+        private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
         }
-        private void awj(object sender, global::System.Windows.DragEventArgs e)
+        private void Window_DragEnter(object sender, DragEventArgs e)
         {
             e.Effects = global::System.Windows.DragDropEffects.All;
         }
-        private void awk(object sender, global::System.Windows.DragEventArgs e)
+        private void Window_Drop(object sender, DragEventArgs e)
         {
             if (e.Data.GetDataPresent(global::System.Windows.DataFormats.FileDrop))
             {
@@ -428,7 +432,7 @@ namespace Cometan2
         /// because the hosted player would cover WPF content drawn in the same window. Mouse, key
         /// and drag-and-drop events are then rewired to that window.
         /// </summary>
-        private void awl(object sender, global::System.Windows.RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             getPlayerMode();
             ApplySavedLayout();
@@ -446,8 +450,8 @@ namespace Cometan2
                     grid_left.Children.Remove(grid_skin);
                     ow = new OverlayWindow(grid_left, grid_skin, apr);
                     ow.MouseWheel += Window_MouseWheel;
-                    ow.DragEnter += awj;
-                    ow.Drop += awk;
+                    ow.DragEnter += Window_DragEnter;
+                    ow.Drop += Window_Drop;
                     ow.MouseDown += Window_MouseDown;
                     ow.MouseDoubleClick += Window_PreviewMouseDoubleClick;
                     ow.KeyDown += Window_KeyDown;
@@ -476,7 +480,7 @@ namespace Cometan2
                 playlist = playCtrl.LoadLastList(App_Dir);
             }
             // With two or more saved folders, each folder becomes its own submenu item. Otherwise
-            // the menu item itself opens the single playlist through ayf.
+            // the menu item itself opens the single playlist through plylst_Top_Click.
             if (playlistFolder.Count >= 2)
             {
                 foreach (string text in playlistFolder)
@@ -518,25 +522,25 @@ namespace Cometan2
                 OpenFiles(array);
             }
         }
-        private void awm(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_copyComm_Click(object sender, RoutedEventArgs e)
         {
-            CommentData data = awp();
+            CommentData data = GetSelectedComment();
             if (data != null && data.comment != null)
             {
                 global::System.Windows.Clipboard.SetText(data.comment);
             }
         }
-        private void awn(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_copyID_Click(object sender, RoutedEventArgs e)
         {
-            CommentData data = awp();
+            CommentData data = GetSelectedComment();
             if (data != null && data.id != null)
             {
                 global::System.Windows.Clipboard.SetText(data.id);
             }
         }
-        private void awo(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_copyOpt_Click(object sender, RoutedEventArgs e)
         {
-            CommentData data = awp();
+            CommentData data = GetSelectedComment();
             if (data != null && data.command != null)
             {
                 global::System.Windows.Clipboard.SetText(data.command);
@@ -546,7 +550,7 @@ namespace Cometan2
         /// Returns the selected comment, or null when nothing is selected or the index lies beyond
         /// cd.
         /// </summary>
-        private CommentData awp()
+        private CommentData GetSelectedComment()
         {
             global::System.Windows.Controls.DataGrid grid = dataGrid;
             int selectedIndex = grid.SelectedIndex;
@@ -556,11 +560,11 @@ namespace Cometan2
             }
             return (CommentData)new global::System.Windows.Controls.DataGridCellInfo(grid.SelectedItem, dataGridColumn1).Item;
         }
-        private void awq(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_JumpComm_Click(object sender, RoutedEventArgs e)
         {
-            awt();
+            JumpToSelectedComment();
         }
-        private void awr(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_addBookComm_Click(object sender, RoutedEventArgs e)
         {
             global::System.Windows.Controls.DataGrid grid = dataGrid;
             int selectedIndex = grid.SelectedIndex;
@@ -622,7 +626,7 @@ namespace Cometan2
             }
             return new global::System.TimeSpan(0, 0, total + shift_time);
         }
-        private void awt()
+        private void JumpToSelectedComment()
         {
             global::System.Windows.Controls.DataGrid grid = dataGrid;
             int selectedIndex = grid.SelectedIndex;
@@ -651,9 +655,9 @@ namespace Cometan2
             global::System.TimeSpan ts = new global::System.TimeSpan(0, 0, 0, 0, (int)milliseconds);
             JumpPos(ts);
         }
-        private void awu(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_NGID_Click(object sender, RoutedEventArgs e)
         {
-            CommentData data = awp();
+            CommentData data = GetSelectedComment();
             if (data != null)
             {
                 AddNG(data.id);
@@ -663,7 +667,7 @@ namespace Cometan2
         /// Auto-scroll and user sorting exclude each other. Enabling auto-scroll turns sorting off
         /// and resets the DataContext, which rebinds cd in its original order.
         /// </summary>
-        private void awv(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_AutoScroll_Click(object sender, RoutedEventArgs e)
         {
             if (status.IsAutoScroll)
             {
@@ -684,7 +688,7 @@ namespace Cometan2
         /// telop_mode 0 follows the player's alignment. Modes 2 and 3 fix it to the top or bottom.
         /// Other modes leave ane unchanged.
         /// </summary>
-        private void aww()
+        private void UpdateMediaPos()
         {
             int telop_mediaPos = status.telop_mediaPos;
             switch (telop_mediaPos)
@@ -713,50 +717,50 @@ namespace Cometan2
                     break;
             }
         }
-        private void awx(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_mediaMidPos_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             int position = 0;
             saveStatus.telop_mediaPos = position;
-            // Changing the media position also resets the aoq offset to 0,0.
+            // Changing the media position also resets the transComment offset to 0,0.
             transComment.X = 0.0;
             transComment.Y = 0.0;
-            aww();
+            UpdateMediaPos();
         }
-        private void awy(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_mediaTopPos_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             int position = 1;
             saveStatus.telop_mediaPos = position;
             transComment.X = 0.0;
             transComment.Y = 0.0;
-            aww();
+            UpdateMediaPos();
         }
-        private void awz(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_mediaUnderPos_Click(object sender, RoutedEventArgs e)
         {
             SaveStatus saveStatus = status;
             int position = 2;
             saveStatus.telop_mediaPos = position;
             transComment.X = 0.0;
             transComment.Y = 0.0;
-            aww();
+            UpdateMediaPos();
         }
-        private void axa(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_vposRight_Click(object sender, RoutedEventArgs e)
         {
             status.vposRight = true;
             dataGridColumn1.ElementStyle = colRight;
         }
-        private void axb(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_vposLeft_Click(object sender, RoutedEventArgs e)
         {
             status.vposRight = false;
             dataGridColumn1.ElementStyle = colLeft;
         }
-        private void axc(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_dateRight_Click(object sender, RoutedEventArgs e)
         {
             status.dateRight = true;
             dataGridColumn6.ElementStyle = colRight;
         }
-        private void axd(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_dateLeft_Click(object sender, RoutedEventArgs e)
         {
             status.dateRight = false;
             dataGridColumn6.ElementStyle = colLeft;
@@ -767,7 +771,7 @@ namespace Cometan2
         /// case-sensitive. The sort panel is disabled while the search runs and re-enabled on every
         /// exit.
         /// </summary>
-        private void axe(int startIndex, bool focusSearchBox = false)
+        private void ListSearch(int startIndex, bool focusSearchBox = false)
         {
             dock_sort.IsEnabled = false;
             string text = tb_sortList.Text;
@@ -849,7 +853,7 @@ namespace Cometan2
             }
             dock_sort.IsEnabled = true;
         }
-        private void axf(object sender, global::System.Windows.RoutedEventArgs e)
+        private void menu_viewSort_Click(object sender, RoutedEventArgs e)
         {
             status.viewSort = !status.viewSort;
             dock_sort.Visibility = ToVisibility(status.viewSort);

@@ -545,7 +545,7 @@ namespace Cometan2
                 btn_telop.Content = "";
             }
 
-            aww();
+            UpdateMediaPos();
 
             double panelWidth = status.comm_panelWidth;
             // The saved comment panel width is capped at half the window width.
