@@ -152,21 +152,21 @@ namespace Cometan2
 			//size---------------------------------------------------------
 			if (status.IsPreSize)
 			{
-				// When amm is set, the stored bounds amn..amq are saved instead of the live window
-				// size. Every value is divided by apr before saving.
+				// When IsFullScreen is set, the stored bounds normalWidth..normalTop are saved instead of the live window
+				// size. Every value is divided by dpiRatio before saving.
 				if (IsFullScreen)
 				{
-					status.def_w = (int)(amn / apr);
-					status.def_h = (int)(amo / apr);
-					status.def_x = (int)(amp / apr);
-					status.def_y = (int)(amq / apr);
+					status.def_w = (int)(normalWidth / dpiRatio);
+					status.def_h = (int)(normalHeight / dpiRatio);
+					status.def_x = (int)(normalLeft / dpiRatio);
+					status.def_y = (int)(normalTop / dpiRatio);
 				}
 				else
 				{
-					status.def_w = (int)(ActualWidth / apr);
-					status.def_h = (int)(ActualHeight / apr);
-					status.def_x = (int)(Left / apr);
-					status.def_y = (int)(Top / apr);
+					status.def_w = (int)(ActualWidth / dpiRatio);
+					status.def_h = (int)(ActualHeight / dpiRatio);
+					status.def_x = (int)(Left / dpiRatio);
+					status.def_y = (int)(Top / dpiRatio);
 				}
 
 			}
@@ -181,20 +181,20 @@ namespace Cometan2
 
 			//resume
 			int ts = 0;
-			// -1 marks a trim point that is not set; the values are only filled in when aps or apt
+			// -1 marks a trim point that is not set; the values are only filled in when start_flag or range_flag
 			// is true.
 			int trim_ts = -1;
 			int trim_te = -1;
 			
-			if (!string.IsNullOrWhiteSpace(current_source) && aow.TotalMilliseconds > 0)
+			if (!string.IsNullOrWhiteSpace(current_source) && mediaDuration.TotalMilliseconds > 0)
 			{
 				if (!IsAfter)
 				{
-					if (CurrentTS < aow)
+					if (CurrentTS < mediaDuration)
 					{
 						// The resume position is stored in units of 10 ms, so 1 min 30 s (90,000
 						// ms) is saved as 9000. It is kept only while the position is still before
-						// aow; otherwise it stays 0 and playback restarts from the beginning.
+						// mediaDuration; otherwise it stays 0 and playback restarts from the beginning.
 						ts = (int)(CurrentTS.TotalMilliseconds / 10);
 					}
 				}
@@ -207,8 +207,8 @@ namespace Cometan2
 					trim_te = (int)(range_end.TotalMilliseconds / 10);
 				}
 				int r=-1;
-				// These are fixed codes for the current anx/any values: 1 and 2 come from anx, 3
-				// and 4 from any. anx is tested first, so it wins when both match. Any other
+				// These are fixed codes for the current aspectHeight/aspectWidth values: 1 and 2 come from aspectHeight, 3
+				// and 4 from aspectWidth. aspectHeight is tested first, so it wins when both match. Any other
 				// combination is saved as -1.
 				if (aspectHeight == 12)
 				{
@@ -242,8 +242,8 @@ namespace Cometan2
 		{
 			if (alt_mode)
 			{
-				aqa = true;
-				aqb = e.GetPosition(grid_media);
+				IsCommentDrag = true;
+				commentDragPoint = e.GetPosition(grid_media);
 				// The transform is attached when dragging starts so that the offset changes in
 				// player_drag take effect on the player.
 				player.RenderTransform = transCanvas;
@@ -251,35 +251,35 @@ namespace Cometan2
 		}
 		private void player_drag(object d, System.Windows.Input.MouseEventArgs e)
 		{
-			if (aqa)
+			if (IsCommentDrag)
 			{
 				System.Windows.Point MPoint = e.GetPosition(grid_media);
 				double x = MPoint.X;
 				double y = MPoint.Y;
 				// The movement since the last event is added to the offset, and the anchor is then
 				// moved to the current point, so each event only contributes its own delta.
-				double movex = x - aqb.X;
-				double movey = y - aqb.Y;
+				double movex = x - commentDragPoint.X;
+				double movey = y - commentDragPoint.Y;
 				transComment.X += movex;
 				transComment.Y += movey;
 
-				aqb = MPoint;
+				commentDragPoint = MPoint;
 			}
 		}
 		private void player_dragfin(object b, MouseEventArgs e)
 		{
-			if (aqa)
+			if (IsCommentDrag)
 			{
-				aqa = false;
+				IsCommentDrag = false;
 			}
 		}
 		private void player__dragMoveCancel(object b, MouseEventArgs e)
 		{
-			aqa = false;
+			IsCommentDrag = false;
 		}
 		private void player_dragdblclick(object b, MouseButtonEventArgs e)
 		{
-			aqa = false;
+			IsCommentDrag = false;
 		}
 		private void playghost(object b, RoutedEventArgs e)
 		{
@@ -474,13 +474,13 @@ namespace Cometan2
 
 		void onscreenkeyboard(object obj, KeyboardFocusChangedEventArgs e)
 		{
-			osk();
+			ShowTouchKeyboard();
 		}
 
 		/// <summary>
 		/// タッチキーボード
 		/// </summary>
-		private void osk()
+		private void ShowTouchKeyboard()
 		{
 			if (status.IsOSK)
 			{
@@ -500,28 +500,28 @@ namespace Cometan2
 		}
 		private void playmensemouserelease(object b, MouseButtonEventArgs e)
 		{
-			ape = false;
+			IsGesture = false;
 		}
 		private void playmensemousemove(object sender, MouseEventArgs e)
 		{
-			ape = false;
+			IsGesture = false;
 		}
 		private void set_Mense_off(object sender, MouseEventArgs e)
 		{
-			ape = false;
+			IsGesture = false;
 		}
 		private void playmensemousedblclick(object b, MouseButtonEventArgs e)
 		{
-			// Only takes effect while amm is set or the window is maximized.
+			// Only takes effect while IsFullScreen is set or the window is maximized.
 			if (IsFullScreen||WindowState == WindowState.Maximized)
 			{
-				ape = true;
+				IsGesture = true;
 			}
 
 		}
 		private void P_seek2Visibility(object b, MouseButtonEventArgs e)
 		{
-			ape = false;
+			IsGesture = false;
 		}
 		private void P_Ctrl_Visibility(object sender, MouseEventArgs e)
 		{

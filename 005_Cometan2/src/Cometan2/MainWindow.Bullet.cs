@@ -26,7 +26,7 @@ namespace Cometan2
             if (this.grid_media.IsMouseOver)
             {
                 System.Windows.Input.Mouse.OverrideCursor = Cursors.None;
-                this.apy = System.Windows.Input.Mouse.GetPosition(this.grid_left);
+                this.cursorHidePoint = System.Windows.Input.Mouse.GetPosition(this.grid_left);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Cometan2
         private async void CheckForUpdatesWithPlugin()
         {
             bool isNotified = false;
-            this.aoh.Stop();
+            this.timer_updateCheck.Stop();
             this.nicocomInfo = new Infomation();
             this.nicocomInfo.btn_cancel.Click += new RoutedEventHandler(InfoClose_Click);
             int moveLength = 26;
@@ -209,7 +209,7 @@ namespace Cometan2
             if (isNotified)
             {
                 this.grid_skin.Children.Add(this.nicocomInfo);
-                this.aoi.Start();
+                this.timer_info.Start();
             }
             else
             {
@@ -274,7 +274,7 @@ namespace Cometan2
                     if (!((this.Ts_media_bullet - this.cd[j].time) >= this.Ts_delay) && j > this.bulletStatus.pre_comm)
                     {
                         this.bulletStatus.pre_comm = j;
-                        this.bulletin = new Bulletin(this, this.cd[j], this.ane, this.chk_IsPause);
+                        this.bulletin = new Bulletin(this, this.cd[j], this.activeCanvas, this.chk_IsPause);
 
                         bool isTop = false;
                         // A comment with both position fields at 0 always goes to the top rows.
@@ -383,7 +383,7 @@ namespace Cometan2
             maxCom = j;
             this.bulletStatus.next_com = maxCom;
             this.bulletStatus.init_row++;
-            // init_row counts ticks and restarts after captionRow ticks, or whenever the top rows
+            // init_row counts ticks and restarts after GetMaxRows() ticks, or whenever the top rows
             // are empty.
             if (this.bulletStatus.init_row > this.GetMaxRows() || this.bulletStatus.text_row == 0)
                 this.bulletStatus.init_row = 0;
@@ -418,7 +418,7 @@ namespace Cometan2
             else
                 this.Ts_media_cp = this.TotalShift > 0 ? this.player.Position - this.ts_TotalShift : this.player.Position + this.ts_TotalShift;
 
-            // Caps scrollIndex at the last comment before GetJumpIndex runs.
+            // Caps scrollIndex at the last comment before FindCurrentIndexAsync runs.
             this.scrollIndex = this.scrollIndex >= this.cd.Count ? this.cd.Count - 1 : this.scrollIndex;
             this.scrollIndex = await this.FindCurrentIndexAsync();
 

@@ -777,7 +777,7 @@ namespace Cometan2 {
             if (status.IsBullet) {
                 // Clearing the overlay removes the comments already on screen when the overlay is
                 // turned off.
-                ane.Children.Clear();
+                activeCanvas.Children.Clear();
                 btn_comment.Content = "\ue006";
                 this.ShowMessage("Telop Off", false);
             }
@@ -789,25 +789,25 @@ namespace Cometan2 {
         }
 
         private void ShowMessage(string b, bool is_Webdings) {
-            System.Windows.Controls.Label label = anf;
+            System.Windows.Controls.Label label = activeStatusLabel;
             if (label != null) {
-                if (ane == null) {
+                if (activeCanvas == null) {
                     return;
                 }
                 // The timer is restarted so that a new message stays up for the full interval,
                 // even if an earlier one was still showing.
-                System.Windows.Threading.DispatcherTimer dispatcherTimer = aoe;
+                System.Windows.Threading.DispatcherTimer dispatcherTimer = timer_message;
                 if (dispatcherTimer != null)
                     dispatcherTimer.Stop();
                 if (is_Webdings) {
-                    anf.FontFamily = new System.Windows.Media.FontFamily("Webdings");
+                    activeStatusLabel.FontFamily = new System.Windows.Media.FontFamily("Webdings");
                 }
                 else {
-                    anf.FontFamily = new System.Windows.Media.FontFamily("Meiryo");
+                    activeStatusLabel.FontFamily = new System.Windows.Media.FontFamily("Meiryo");
                 }
-                anf.Visibility = Visibility.Visible;
-                anf.Content = b;
-                aoe.Start();
+                activeStatusLabel.Visibility = Visibility.Visible;
+                activeStatusLabel.Content = b;
+                timer_message.Start();
             }
         }
 
@@ -816,11 +816,11 @@ namespace Cometan2 {
         /// call.
         /// </summary>
         private void MessageTimer_Tick(object b, EventArgs e) {
-            DispatcherTimer dispatcherTimer = aoe;
+            DispatcherTimer dispatcherTimer = timer_message;
             if (dispatcherTimer != null)
                 dispatcherTimer.Stop();
-            if (anf != null)
-                anf.Visibility = Visibility.Collapsed;
+            if (activeStatusLabel != null)
+                activeStatusLabel.Visibility = Visibility.Collapsed;
         }
 
         private void MinimizeWindow() {
@@ -844,9 +844,9 @@ namespace Cometan2 {
         private void Media_PreviewMouseLeftButtonDown(object b, System.Windows.Input.MouseButtonEventArgs e) {
             // The window position is recorded here so the handler below can tell a click from a
             // drag.
-            amr = new System.Windows.Point(Left, Top);
-            apd = true;
-            ams = e.GetPosition((System.Windows.IInputElement)grid_media);
+            pressWindowPos = new System.Windows.Point(Left, Top);
+            IsMediaPressed = true;
+            pressMousePos = e.GetPosition((System.Windows.IInputElement)grid_media);
         }
 
 
@@ -872,17 +872,17 @@ namespace Cometan2 {
 
         private void Media_MouseLeftButtonDown(object b, System.Windows.Input.MouseButtonEventArgs e) {
             RefreshSortList();
-            if (!IsFullScreen && !aqa) {
+            if (!IsFullScreen && !IsCommentDrag) {
                 // DragMove returns once the button is released, so the position check below sees
                 // where the window ended up.
                 DragMove();
             }
             if (IsFullScreen || WindowState == WindowState.Maximized) {
-                ape = true;
+                IsGesture = true;
             }
             // The window did not move, so this press counts as a click: it toggles the chosen
             // control bar and resumes playback.
-            if (amr == new System.Windows.Point(Left, Top)) {
+            if (pressWindowPos == new System.Windows.Point(Left, Top)) {
                 if (status.ViewChange == 1) {
                     switch (status.ViewControl) {
                         case 0:

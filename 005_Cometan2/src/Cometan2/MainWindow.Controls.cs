@@ -49,7 +49,7 @@ namespace Cometan2
         {
             // Events raised while the window is still being built are ignored, since the player
             // and status are not ready yet.
-            if (!aml)
+            if (!IsWindowReady)
                 return;
             else
             {
@@ -88,7 +88,7 @@ namespace Cometan2
                 case 0:
                     stack_seekbar2.Visibility = ToVisibility(false);
                     stack_seekbar3.Visibility = ToVisibility(false);
-                    anh = seekbar1;
+                    seekbar = seekbar1;
                     label_current = label_current1;
                     // A positive ViewChange pins the controls visible; at zero they are hidden
                     // here and shown on hover by Window_MouseMove.
@@ -105,7 +105,7 @@ namespace Cometan2
                 case 1:
                     border_Ctrl.Visibility = ToVisibility(false);
                     stack_seekbar2.Visibility = ToVisibility(false);
-                    anh = seekbar3;
+                    seekbar = seekbar3;
                     label_current = label_current3;
                     if (status.ViewChange > 0)
                         stack_seekbar3.Visibility = ToVisibility(true);
@@ -116,7 +116,7 @@ namespace Cometan2
                 case 2:
                     border_Ctrl.Visibility = ToVisibility(false);
                     stack_seekbar3.Visibility = ToVisibility(false);
-                    anh = seekbar2;
+                    seekbar = seekbar2;
                     label_current = label_current2;
                     if (status.ViewChange > 0)
                         stack_seekbar2.Visibility = ToVisibility(true);
@@ -167,13 +167,13 @@ namespace Cometan2
             // menu is usable.
             Mouse.OverrideCursor = mouseCursor;
             // シークバーからクリックした位置を割り出す
-            Point pos = Mouse.GetPosition(this.anh); 
-            double w = this.anh.ActualWidth;
+            Point pos = Mouse.GetPosition(this.seekbar); 
+            double w = this.seekbar.ActualWidth;
             // Ratio of the click position to the bar width, scaled by the bar's Maximum; for
             // example a click at x=150 on a 600-wide bar with Maximum 1200 gives 0.25 and 300
             // seconds. The cast to int drops fractional seconds.
             double magnif = pos.X / w;
-            double value = this.anh.Maximum * magnif;
+            double value = this.seekbar.Maximum * magnif;
             p_range_start = new TimeSpan(0, 0, (int)value);
 
             if (player.NaturalDuration.HasTimeSpan)
@@ -479,7 +479,7 @@ namespace Cometan2
             // hide timer.
             if (Mouse.OverrideCursor == Cursors.None)
             {
-                Vector distance_m = apy - pos_;
+                Vector distance_m = cursorHidePoint - pos_;
                 double dist_x = Math.Abs(distance_m.X);
                 double dist_y = Math.Abs(distance_m.Y);
                 if (dist_x > thres_x || dist_y > thres_y)
@@ -491,7 +491,7 @@ namespace Cometan2
             }
 
             //ジェスチャー
-            if (ape && !alt_mode)
+            if (IsGesture && !alt_mode)
             { 
                 if (IsFullScreen || WindowState == WindowState.Maximized)
                 {
@@ -576,7 +576,7 @@ namespace Cometan2
 
 
             // Hover reveal applies only when the controls are not pinned by ViewChange.
-            if (!aml || status.ViewChange != 0)
+            if (!IsWindowReady || status.ViewChange != 0)
                 return;
             //ViewControl
             double mh = grid_media.ActualHeight ;
@@ -788,7 +788,7 @@ namespace Cometan2
             MenuItem two_item = (MenuItem)((MenuItem)b).Parent;
             MenuItem parent = (MenuItem)two_item.Parent;
             int delIndex = parent.Items.IndexOf(two_item);
-            // The menu position doubles as the removedText index; the menu must be built in the
+            // The menu position doubles as the bookMarks index; the menu must be built in the
             // same order.
             bookMarks.RemoveAt(delIndex);
             if (status.saveShift)

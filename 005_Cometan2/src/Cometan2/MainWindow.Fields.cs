@@ -195,33 +195,32 @@ namespace Cometan2
 		public List<AdvanceShift> advShifts = new List<AdvanceShift>();
 		private List<BookMark> bookMarks = new List<BookMark>();
 
-		// Fields the fragments use and nothing else declared.
 		private bool start_flag;
 		private bool range_flag;
 		private TimeSpan range_start;
 		private TimeSpan range_end;
 		private TimeSpan p_range_start;
-		private Canvas ane;
-		private Label anf;
-		private Label ang;
-		private ProgressBar anh;
+		private Canvas activeCanvas;
+		private Label activeStatusLabel;
+		private Label activeDownStatusLabel;
+		private ProgressBar seekbar;
 		private Label label_current;
 		private double aspectHeight;
 		private double aspectWidth;
-		private double apr;
-		private bool aml;
-		private int aov;
-		private TimeSpan aow;
+		private double dpiRatio;
+		private bool IsWindowReady;
+		private int audioTrackCount;
+		private TimeSpan mediaDuration;
 		private bool isAudioTrackUpdating;
-		private double amn, amo, amp, amq;
-		private Point amr, ams;
-		private bool apc, apd, ape, apg, apq;
-		private int aph, api, apj, apk, apl, apm, apo;
-		private int aox;
-		private double aoy;
-		private bool aqa;
-		private Point aqb;
-		private Point apy;
+		private double normalWidth, normalHeight, normalLeft, normalTop;
+		private Point pressWindowPos, pressMousePos;
+		private bool _isPosting, IsMediaPressed, IsGesture, _infoMode, IsSeekRunning;
+		private int preAdvShift, pendingStopAction, pendingEndAction, pendingNextStop, pendingOpen, reloadFlag, reloadRetryCount;
+		private int infoTickCount;
+		private double ringAngle;
+		private bool IsCommentDrag;
+		private Point commentDragPoint;
+		private Point cursorHidePoint;
 		private Point before_pos;
 		private bool doubleFlag;
 		private bool is_mute;
@@ -236,12 +235,12 @@ namespace Cometan2
 		/// Ticks of timer_bullet (50 ms) in one second.
 		/// </summary>
 		private int ticksPerSecond = 20;
-		private DispatcherTimer aoa = new DispatcherTimer();
-		private DispatcherTimer aoc = new DispatcherTimer();
-		private DispatcherTimer aoe = new DispatcherTimer();
-		private DispatcherTimer aog = new DispatcherTimer();
-		private DispatcherTimer aoh = new DispatcherTimer();
-		private DispatcherTimer aoi = new DispatcherTimer();
+		private DispatcherTimer timer_position = new DispatcherTimer();
+		private DispatcherTimer timer_after = new DispatcherTimer();
+		private DispatcherTimer timer_message = new DispatcherTimer();
+		private DispatcherTimer timer_loadingRing = new DispatcherTimer();
+		private DispatcherTimer timer_updateCheck = new DispatcherTimer();
+		private DispatcherTimer timer_info = new DispatcherTimer();
 		private DispatcherTimer hodeTi = new DispatcherTimer();
 
 		public MainWindow()
@@ -450,26 +449,26 @@ namespace Cometan2
 		}
 
 		/// <summary>
-		/// Gives each timer the fragments start its interval and tick body: position, after-end,
+		/// Gives each of these timers its interval and tick body: position, after-end,
 		/// message, loading ring, update check, notice fade and cursor hide. The seek bar and clock
 		/// are the bottom panel's until ViewControlChange picks those of the view in use.
 		/// </summary>
 		private void initControls()
 		{
-			anh = seekbar1;
+			seekbar = seekbar1;
 			label_current = label_current1;
-			aoa.Interval = new TimeSpan(0, 0, 0, 0, 100);
-			aoa.Tick += PositionTimer_Tick;
-			aoc.Interval = new TimeSpan(0, 0, 0, 0, 100);
-			aoc.Tick += AfterTimer_Tick;
-			aoe.Interval = new TimeSpan(0, 0, 0, 0, 2000);
-			aoe.Tick += MessageTimer_Tick;
-			aog.Interval = new TimeSpan(0, 0, 0, 0, 50);
-			aog.Tick += LoadingRingTimer_Tick;
-			aoh.Interval = new TimeSpan(0, 0, 1);
-			aoh.Tick += (sender, e) => CheckForUpdatesWithPlugin();
-			aoi.Interval = new TimeSpan(0, 0, 0, 0, 100);
-			aoi.Tick += InfoTimer_Tick;
+			timer_position.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			timer_position.Tick += PositionTimer_Tick;
+			timer_after.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			timer_after.Tick += AfterTimer_Tick;
+			timer_message.Interval = new TimeSpan(0, 0, 0, 0, 2000);
+			timer_message.Tick += MessageTimer_Tick;
+			timer_loadingRing.Interval = new TimeSpan(0, 0, 0, 0, 50);
+			timer_loadingRing.Tick += LoadingRingTimer_Tick;
+			timer_updateCheck.Interval = new TimeSpan(0, 0, 1);
+			timer_updateCheck.Tick += (sender, e) => CheckForUpdatesWithPlugin();
+			timer_info.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			timer_info.Tick += InfoTimer_Tick;
 			hodeTi.Interval = new TimeSpan(0, 0, 3);
 			hodeTi.Tick += autoHideMouseCursorTimerTick;
 		}
@@ -604,7 +603,7 @@ namespace Cometan2
 		private void write_timer_request(object sender, EventArgs e)
 		{
 			this.timer_messageOut.Stop();
-			ang.Visibility = System.Windows.Visibility.Collapsed;
+			activeDownStatusLabel.Visibility = System.Windows.Visibility.Collapsed;
 		}
 
 		/// <summary>
@@ -688,7 +687,7 @@ namespace Cometan2
 		/// <summary>
 		/// 表示の一時停止用のプロパティ
 		/// </summary>
-		private bool bhc {
+		private bool IsPlaying {
 			// Play state and button glyph are set together. The glyphs ";" and "4" are symbol-font
 			// characters, so the button shows the pause glyph while playing.
 			set {

@@ -27,12 +27,12 @@ namespace Cometan2
             // Stored bounds are multiplied by dpiRatio. For example, with def_w 800 and dpiRatio
             // 1.25 the width becomes 1000. At a ratio of exactly 1.0 the current bounds are left
             // alone.
-            if (this.apr != 1.0 && sizeChk)
+            if (this.dpiRatio != 1.0 && sizeChk)
             {
-                base.Width = this.status.def_w * this.apr;
-                base.Height = this.status.def_h * this.apr;
-                base.Left = this.status.def_x * this.apr;
-                base.Top = this.status.def_y * this.apr;
+                base.Width = this.status.def_w * this.dpiRatio;
+                base.Height = this.status.def_h * this.dpiRatio;
+                base.Left = this.status.def_x * this.dpiRatio;
+                base.Top = this.status.def_y * this.dpiRatio;
             }
             bool mellow = this.status.MovieTitleView;
             bool flag2 = mellow;
@@ -69,7 +69,7 @@ namespace Cometan2
             BrushColor fontColor = new BrushColor();
             // Comments on the canvas take mouse hits only when NG_click is on. Otherwise clicks
             // pass through to the video.
-            this.ane.IsHitTestVisible = this.status.NG_click;
+            this.activeCanvas.IsHitTestVisible = this.status.NG_click;
             bool visibility = MainWindow.IsBoolVisible(this.dockPanel_side.Visibility);
             if (visibility)
             {
@@ -170,7 +170,7 @@ namespace Cometan2
         }
 
         /// <summary>
-        /// Runs MaxRowCalc on a thread-pool thread and returns its result.
+        /// Runs GetMaxCount on a thread-pool thread and returns its result.
         /// </summary>
         private async Task<int> Calc_MaxRow()
         {
@@ -252,7 +252,7 @@ namespace Cometan2
                     if (cometan_status)
                     {
                         this.label_commCount.Content = "Loading....";
-                        this.ang.Content = "Loading....";
+                        this.activeDownStatusLabel.Content = "Loading....";
                         if (this.com != null)
                         {
                             this.com.labelCount.Content = "Loading....";
@@ -260,7 +260,7 @@ namespace Cometan2
                         // The comment timer is stopped while downloading. RequestCData_OpenXML
                         // starts it again.
                         this.timer_messageOut.Stop();
-                        this.ang.Visibility = Visibility.Visible;
+                        this.activeDownStatusLabel.Visibility = Visibility.Visible;
                         this.ring_Comm.Visibility = Visibility.Visible;
                         bool? isVisible = this.dgw != null && this.dgw.IsVisible;
                         bool flag5 = isVisible.GetValueOrDefault() && isVisible != null;
@@ -270,7 +270,7 @@ namespace Cometan2
                         }
                         // current_xml is replaced only on this path. A cancel leaves the previous
                         // value in place.
-                        this.aog.Start();
+                        this.timer_loadingRing.Start();
                         this.current_xml = await global::CommentTools.Cometan.hima_GetCommentAsync(this.gw.rslt.ToArray(), this.gw.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
                         return last_id;
                     }
@@ -293,7 +293,7 @@ namespace Cometan2
 
         /// <summary>
         /// Resets the comment list and position state, loads comments for temp_id through
-        /// Comment_OpenXML, and refreshes the count labels. The call is skipped entirely while
+        /// LoadComments, and refreshes the count labels. The call is skipped entirely while
         /// another load is running.
         /// </summary>
         public async Task RequestCData_OpenXML(string temp_id)
@@ -315,7 +315,7 @@ namespace Cometan2
                     {
                         this.dgw.ring_Comm.Visibility = Visibility.Visible;
                     }
-                    this.aog.Start();
+                    this.timer_loadingRing.Start();
                     if (this.com != null)
                     {
                         this.com.btn_id.IsEnabled = false;
@@ -323,7 +323,7 @@ namespace Cometan2
                     this.current_id = temp_id;
                     this.LoadComments(false, false);
                     this.current_server = 0;
-                    // current_id is assigned again after Comment_OpenXML, so AutoSave and the labels
+                    // current_id is assigned again after LoadComments, so AutoSave and the labels
                     // use temp_id even if that call changes it.
                     this.current_id = temp_id;
                     this.AutoSave();
@@ -339,7 +339,7 @@ namespace Cometan2
                         string text = "/コメント数:";
                         count = this.cd.Count;
                         labelCount.Content = str + str2 + text + count.ToString();
-                        Label labelOverlay = this.ang;
+                        Label labelOverlay = this.activeDownStatusLabel;
                         string str3 = "comment:";
                         count2 = this.cd.Count;
                         labelOverlay.Content = str3 + count2.ToString();
@@ -347,7 +347,7 @@ namespace Cometan2
                     else
                     {
                         this.label_commCount.Content = "ID:/コメント数:";
-                        this.ang.Content = "comment:0";
+                        this.activeDownStatusLabel.Content = "comment:0";
                     }
                     if (this.com != null)
                     {

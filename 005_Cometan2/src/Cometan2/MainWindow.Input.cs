@@ -18,9 +18,9 @@ namespace Cometan2 {
 		public void ChangeCommentListView(bool first = false) {
 			if (!status.IsCommWindow) {
 				if (dockPanel_side.Visibility == Visibility.Visible) {
-					// Column order and widths are saved only when aml is set; visibility flags
+					// Column order and widths are saved only when IsWindowReady is set; visibility flags
 					// below are saved on every close.
-					if (aml) {
+					if (IsWindowReady) {
 						// DisplayIndex can change when the user reorders columns, so the header
 						// text, not the position, decides which comm_cols slot gets the index. A
 						// header outside these seven leaves every slot unchanged.
@@ -132,7 +132,7 @@ namespace Cometan2 {
 
 		/// <summary>
 		/// param selects what the button pair does: 0 seek step or bookmark, 1 the same with the
-		/// Ctrl meaning inverted, 2 previous or next movie, 3 atp or atq.
+		/// Ctrl meaning inverted, 2 previous or next movie, 3 SpeedDown or SpeedUp.
 		/// </summary>
 		public void ControlButton(int param, bool plus) {
 			switch (param) {
@@ -168,28 +168,28 @@ namespace Cometan2 {
 		}
 
 		/// <summary>
-		/// apq guards against re-entry so one seek finishes before another starts, and the finally
+		/// IsSeekRunning guards against re-entry so one seek finishes before another starts, and the finally
 		/// clears it even if the seek throws. Nothing happens until the media reports a duration.
 		/// </summary>
 		private void MediaControl(bool plus = false, bool onlyPause = false) {
-			if (apq) return;
+			if (IsSeekRunning) return;
 			if (player.NaturalDuration.HasTimeSpan == false) return;
 			try {
-				apq = true;
+				IsSeekRunning = true;
 				ChangeMediaPos(plus, onlyPause);
 			} finally {
-				apq = false;
+				IsSeekRunning = false;
 			}
 		}
 
 		private void mediaFaster(bool plus = false, bool onlyPause = false) {
-			if (apq) return;
+			if (IsSeekRunning) return;
 			if (player.NaturalDuration.HasTimeSpan == false) return;
 			try {
-				apq = true;
+				IsSeekRunning = true;
 				mediaFastSlow(plus, onlyPause);
 			} finally {
-				apq = false;
+				IsSeekRunning = false;
 			}
 		}
 
@@ -207,9 +207,9 @@ namespace Cometan2 {
 				} return;
 			}
 			int step = status.int_step;
-			double sec = anh.Value - step;
+			double sec = seekbar.Value - step;
 			if (start_flag) {
-				// With aps set, seeking back stops at apu instead of at 0.
+				// With start_flag set, seeking back stops at range_start instead of at 0.
 				sec = sec < range_start.TotalSeconds ? range_start.TotalSeconds : sec;
 			} else {
 				sec = sec < 0 ? 0 : sec;
@@ -227,7 +227,7 @@ namespace Cometan2 {
 			player.Position = new TimeSpan(0, 0, (int)sec);
 			// On-screen comments are cleared and their layout reset so comments from the old
 			// position do not stay drawn after the jump.
-			ane.Children.Clear();
+			activeCanvas.Children.Clear();
 			bulletStatus.InitCommentPos(false);
 			if ((bool)chk_IsPause.IsChecked) {
 				player.Pause();
@@ -260,19 +260,19 @@ namespace Cometan2 {
 			int step = status.int_step;
 			// While IsAfter is set, the step is added to Ts_after instead of moving the player.
 			if (!IsAfter) {
-				double sec = anh.Value + step;
+				double sec = seekbar.Value + step;
 				if (range_flag) {
-					// With apt set, seeking forward stops at apv; otherwise at the seekbar
+					// With range_flag set, seeking forward stops at range_end; otherwise at the seekbar
 					// maximum.
 					sec = sec > range_end.TotalSeconds ? range_end.TotalSeconds : sec;
 				} else {
-					sec = sec > anh.Maximum ? anh.Maximum : sec;
+					sec = sec > seekbar.Maximum ? seekbar.Maximum : sec;
 				}
 				player.Position = new TimeSpan(0, 0, (int)sec);
 			} else {
 				Ts_after = new TimeSpan(0, 0, (int)Ts_after.TotalSeconds + step);
 			}
-			ane.Children.Clear();
+			activeCanvas.Children.Clear();
 			bulletStatus.InitCommentPos(false);
 			if ((bool)chk_IsPause.IsChecked && status.IsAutoScroll && this.DataContext != null && IsMediaOpend
 			&& cd != null && cd.Count > 0 && (
@@ -295,10 +295,10 @@ namespace Cometan2 {
 				}
 				WindowState = WindowState.Normal;
 			} else {
-				amn = this.ActualWidth;
-				amo = this.ActualHeight;
-				amp = this.Left;
-				amq = this.Top;
+				normalWidth = this.ActualWidth;
+				normalHeight = this.ActualHeight;
+				normalLeft = this.Left;
+				normalTop = this.Top;
 				WindowStyle = System.Windows.WindowStyle.None;
 				WindowState = WindowState.Maximized;
 			}
@@ -364,16 +364,16 @@ namespace Cometan2 {
 				case Key.A:
 					switch (player.playerType) {
 						case 1:
-							// A cycles through audio tracks 1..aov and wraps from the last track
+							// A cycles through audio tracks 1..audioTrackCount and wraps from the last track
 							// to 1. With no track nothing happens; with one track its name is only
 							// shown.
-							if (aov == 0) {
+							if (audioTrackCount == 0) {
 								break;
-							} else if (aov == 1) {
+							} else if (audioTrackCount == 1) {
 								ShowMessage("Audio1", false);
 							} else {
 								int id = player.CurrentAudioTrack;
-								if (id == aov) {
+								if (id == audioTrackCount) {
 									ChangeAudioTrack(1);
 								} else {
 									ChangeAudioTrack(id + 1);
@@ -381,13 +381,13 @@ namespace Cometan2 {
 							}
 							break;
 						case 2:
-							if (aov == 0) {
+							if (audioTrackCount == 0) {
 								break;
-							} else if (aov == 1) {
+							} else if (audioTrackCount == 1) {
 								ShowMessage(player.TrackName(1), false);
 							} else {
 								int id = player.CurrentAudioTrack;
-								if (id == aov) {
+								if (id == audioTrackCount) {
 									ChangeAudioTrack(1);
 								} else {
 									ChangeAudioTrack(id + 1);
@@ -702,14 +702,14 @@ namespace Cometan2 {
 				double height = h * s;
 				double width;
 				if (aspectHeight > 0) {
-					// When anx is positive, the width comes from the height scaled by any/anx; the
+					// When aspectHeight is positive, the width comes from the height scaled by aspectWidth/aspectHeight; the
 					// height already holds the scale s.
 					width = height * (aspectWidth / aspectHeight);
 				} else {
 					width = w * s;
 				}
-				width = width * apr;
-				height = height * apr;
+				width = width * dpiRatio;
+				height = height * dpiRatio;
 				Size size = grid_bottom.RenderSize;
 				// Frame and control sizes are the window size minus the video grid, so only the
 				// video area gets the requested size.
@@ -737,8 +737,8 @@ namespace Cometan2 {
 			if (IsFullScreen) {
 				Change_Screen();
 			}
-			this.Width = w * apr;
-			this.Height = h * apr;
+			this.Width = w * dpiRatio;
+			this.Height = h * dpiRatio;
 			if (this.Width >= SystemParameters.PrimaryScreenWidth) {
 				this.Width = SystemParameters.WorkArea.Width;
 				Left = 0;
@@ -763,9 +763,9 @@ namespace Cometan2 {
 		}
 
 		private void chk_Top_Checked(object b, RoutedEventArgs e) {
-			// The checked state is flipped, not copied. Topmost follows it only while bhc is set.
+			// The checked state is flipped, not copied. Topmost follows it only while IsPlaying is set.
 			status.IsTopMost = !status.IsTopMost;
-			if (bhc) {
+			if (IsPlaying) {
 				this.Topmost = status.IsTopMost;
 			} else {
 				this.Topmost = false;

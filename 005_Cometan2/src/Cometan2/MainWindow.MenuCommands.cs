@@ -436,19 +436,19 @@ namespace Cometan2
         {
             getPlayerMode();
             ApplySavedLayout();
-            apr = CalcWPFDisplayRatio(this);
+            dpiRatio = CalcWPFDisplayRatio(this);
             DataGridInit_OrgSetting(true);
             LoadNGSettings();
             if (status.IsChkNew)
             {
-                aoh.Start();
+                timer_updateCheck.Start();
             }
             switch (player.playerType)
             {
                 case 1:
                 case 2:
                     grid_left.Children.Remove(grid_skin);
-                    ow = new OverlayWindow(grid_left, grid_skin, apr);
+                    ow = new OverlayWindow(grid_left, grid_skin, dpiRatio);
                     ow.MouseWheel += Window_MouseWheel;
                     ow.DragEnter += Window_DragEnter;
                     ow.Drop += Window_Drop;
@@ -468,7 +468,7 @@ namespace Cometan2
             }
             status.IsFirstCommWindow = false;
             grid_bottom.Visibility = global::System.Windows.Visibility.Visible;
-            aml = true;
+            IsWindowReady = true;
             if (status.telop_mode == 4)
             {
                 SetupCommentCanvas();
@@ -686,7 +686,7 @@ namespace Cometan2
         }
         /// <summary>
         /// telop_mode 0 follows the player's alignment. Modes 2 and 3 fix it to the top or bottom.
-        /// Other modes leave ane unchanged.
+        /// Other modes leave activeCanvas unchanged.
         /// </summary>
         private void UpdateMediaPos()
         {
@@ -707,13 +707,13 @@ namespace Cometan2
             switch (telop_mode)
             {
                 case 0:
-                    ane.VerticalAlignment = player.VerticalAlignment;
+                    activeCanvas.VerticalAlignment = player.VerticalAlignment;
                     break;
                 case 2:
-                    ane.VerticalAlignment = global::System.Windows.VerticalAlignment.Top;
+                    activeCanvas.VerticalAlignment = global::System.Windows.VerticalAlignment.Top;
                     break;
                 case 3:
-                    ane.VerticalAlignment = global::System.Windows.VerticalAlignment.Bottom;
+                    activeCanvas.VerticalAlignment = global::System.Windows.VerticalAlignment.Bottom;
                     break;
             }
         }

@@ -268,7 +268,7 @@ namespace Cometan2
                     }
                 }
 
-                if (aov == 0)
+                if (audioTrackCount == 0)
                 {
                     menu_AudioTrack.IsEnabled = false;
                     menu_AudioTrack.Foreground = MenuColor(false, false);
@@ -649,8 +649,8 @@ namespace Cometan2
             // Sizes are divided by dpiRatio so the title shows a pixel size that does not depend
             // on DPI scaling, next to the video's natural size. With no known duration the title
             // is cleared.
-            double width = player.ActualWidth / apr;
-            double height = player.ActualHeight / apr;
+            double width = player.ActualWidth / dpiRatio;
+            double height = player.ActualHeight / dpiRatio;
             Title = current_source + "[" + ((int)width).ToString() + "*" + ((int)height).ToString() + " / "
                 + player.NaturalVideoWidth.ToString() + "*" + player.NaturalVideoHeight.ToString() + "]";
         }
@@ -662,10 +662,10 @@ namespace Cometan2
                 Title = "";
                 return;
             }
-            double width = player.ActualWidth / apr;
+            double width = player.ActualWidth / dpiRatio;
             // Height is used here instead of ActualHeight, so the title shows the height just
             // given to the player rather than a height from a layout pass that may be out of date.
-            double height = player.Height / apr;
+            double height = player.Height / dpiRatio;
             Title = current_source + "[" + ((int)width).ToString() + "*" + ((int)height).ToString() + " / "
                 + player.NaturalVideoWidth.ToString() + "*" + player.NaturalVideoHeight.ToString() + "]";
         }
@@ -692,16 +692,16 @@ namespace Cometan2
             status.IsBullet = !status.IsBullet;
             if (status.IsBullet)
             {
-                ane.Visibility = ToVisibility(true);
+                activeCanvas.Visibility = ToVisibility(true);
                 btn_telop.Content = "N";
                 ShowMessage("Telop ON", false);
                 return;
             }
 
-            ane.Visibility = ToVisibility(false);
+            activeCanvas.Visibility = ToVisibility(false);
             btn_telop.Content = "";
             ShowMessage("Telop OFF", false);
-            ane.Children.Clear();
+            activeCanvas.Children.Clear();
             bulletStatus.InitCommentPos(true);
         }
 

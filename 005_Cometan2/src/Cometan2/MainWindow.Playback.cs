@@ -16,22 +16,22 @@ namespace Cometan2
     public partial class MainWindow
     {
         /// <summary>
-        /// Toggles between playing and paused. bhc true means playing. When no media is open, it
+        /// Toggles between playing and paused. IsPlaying true means playing. When no media is open, it
         /// instead opens the first playlist entry once, or, with resume on, the newest history
         /// entry.
         /// </summary>
         public void PlayMedia() {
             MainWindow self = this;
             if (self.IsMediaOpend) {
-                if (!self.bhc && self.chk_IsPause.IsChecked.Value) {
-                    self.anf.Visibility = ToVisibility(false);
+                if (!self.IsPlaying && self.chk_IsPause.IsChecked.Value) {
+                    self.activeStatusLabel.Visibility = ToVisibility(false);
                     if (!self.IsAfter) {
                         if (self.range_flag) {
                             // If an end point is set and the clock is at or past it, comments are
                             // reset and the player rewinds to the start point, or to zero, before
                             // playing.
                             if (self.CurrentTS >= self.range_end) {
-                                self.ane.Children.Clear();
+                                self.activeCanvas.Children.Clear();
                                 self.bulletStatus.InitCommentPos(true);
                                 if (self.start_flag) {
                                     self.player.Position = self.range_start;
@@ -54,7 +54,7 @@ namespace Cometan2
                         }
                     }
                     self.chk_IsPause.IsChecked = false;
-                    self.bhc = true;
+                    self.IsPlaying = true;
                     self.timer_scr.Start();
                     self.timer_bullet.Start();
 
@@ -65,7 +65,7 @@ namespace Cometan2
                     self.timer_scr.Stop();
                     self.chk_IsPause.IsChecked = true;
                     self.timer_bullet.Stop();
-                    self.bhc = false;
+                    self.IsPlaying = false;
                     if (!self.IsAfter) {
                         self.player.Pause();
                     }
@@ -95,9 +95,9 @@ namespace Cometan2
         private void StopMedia()
         {
             MainWindow self = this;
-            self.bhc = false;
+            self.IsPlaying = false;
             self.chk_IsPause.IsChecked = true;
-            self.anf.Visibility = ToVisibility(false);
+            self.activeStatusLabel.Visibility = ToVisibility(false);
             self.timer_scr.Stop();
             self.timer_bullet.Stop();
             if (self.start_flag) {
@@ -108,10 +108,10 @@ namespace Cometan2
             }
             self.IsAfter = false;
             self.Topmost = false;
-            self.ane.Children.Clear();
+            self.activeCanvas.Children.Clear();
             self.bulletStatus.InitCommentPos(true);
             // The comment list is rescrolled only when auto-scroll is on, media is open and
-            // comments exist, and when either the amu window or the side panel is visible.
+            // comments exist, and when either the dgw window or the side panel is visible.
             if (self.status.IsAutoScroll && self.DataContext != null && self.IsMediaOpend && self.cd != null && self.cd.Count > 0) {
                 if (self.dgw != null) {
                     if (self.dgw.IsVisible) {
@@ -139,7 +139,7 @@ namespace Cometan2
 
         /// <summary>
         /// A height ratio of 0 means the default: uniform stretch with NaN width and height, so
-        /// layout sizes the player. Any other value fills, and asx applies the sizing.
+        /// layout sizes the player. Any other value fills, and FitPlayerToAspect applies the sizing.
         /// </summary>
         private void SetAspect(double heightRatio, double widthRatio)
         {
@@ -240,12 +240,12 @@ namespace Cometan2
         {
             MainWindow self = this;
             if (self.player.NaturalDuration.HasTimeSpan) {
-                Point point = System.Windows.Input.Mouse.GetPosition(self.anh);
+                Point point = System.Windows.Input.Mouse.GetPosition(self.seekbar);
                 // Tooltip time is the fraction of the bar width times the duration, truncated to
                 // whole seconds. At x = 250 on a 500-wide bar of a 600 s file, that gives 300 s.
-                double seconds = self.player.NaturalDuration.TimeSpan.TotalSeconds * (point.X / self.anh.ActualWidth);
+                double seconds = self.player.NaturalDuration.TimeSpan.TotalSeconds * (point.X / self.seekbar.ActualWidth);
                 TimeSpan time = new TimeSpan(0, 0, (int)seconds);
-                self.anh.ToolTip = time.ToString();
+                self.seekbar.ToolTip = time.ToString();
             }
         }
 
@@ -285,7 +285,7 @@ namespace Cometan2
                     break;
             }
             self.player.Position = ts;
-            self.ane.Children.Clear();
+            self.activeCanvas.Children.Clear();
             self.bulletStatus.InitCommentPos(resetComments);
             // A paused player is kept paused after the jump, and the comment list is rescrolled
             // under the same conditions as in StopMedia.
@@ -315,35 +315,35 @@ namespace Cometan2
         {
             MainWindow self = this;
             if (self.player.NaturalDuration.HasTimeSpan) {
-                Point point = e.GetPosition(self.anh);
-                double width = self.anh.ActualWidth;
+                Point point = e.GetPosition(self.seekbar);
+                double width = self.seekbar.ActualWidth;
                 // The click target scales the bar's Maximum instead of the duration, and is
                 // truncated to whole seconds.
-                double seconds = self.anh.Maximum * (point.X / width);
+                double seconds = self.seekbar.Maximum * (point.X / width);
                 TimeSpan time = new TimeSpan(0, 0, (int)seconds);
                 self.JumpPos(time);
             }
         }
         public bool infoMode {
             get {
-                return apg;
+                return _infoMode;
             } set {
                 MainWindow self = this; bool mode = value;
-                self.apg = mode;
-                if (self.apg) {
+                self._infoMode = mode;
+                if (self._infoMode) {
                     self.ShowInfo();
                     return;
                 }
-                self.anf.Visibility = ToVisibility(false);
-                self.ang.Visibility = ToVisibility(false);
+                self.activeStatusLabel.Visibility = ToVisibility(false);
+                self.activeDownStatusLabel.Visibility = ToVisibility(false);
             }
         }
         private void ShowInfo()
         {
             MainWindow self = this;
-            self.anf.Visibility = ToVisibility(true);
-            self.ang.Visibility = ToVisibility(true);
-            self.anf.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
+            self.activeStatusLabel.Visibility = ToVisibility(true);
+            self.activeDownStatusLabel.Visibility = ToVisibility(true);
+            self.activeStatusLabel.Content = self.CurrentTS.ToString("hh\\:mm\\:ss");
             int commentCount = 0;
             if ((self.cd != null)) {
                 commentCount = self.cd.Count;
@@ -372,7 +372,7 @@ namespace Cometan2
                     info = info + "\n";
                 }
                 info = info + "comment:" + commentCount.ToString();
-                self.ang.Content = info;
+                self.activeDownStatusLabel.Content = info;
             }
         }
 
@@ -432,12 +432,12 @@ namespace Cometan2
                         self.timer_scr.Stop();
                         self.chk_IsPause.IsChecked = true;
                         self.timer_bullet.Stop();
-                        self.bhc = false;
+                        self.IsPlaying = false;
                         self.player.Pause();
                         self.IsAfter = false;
                         self.Topmost = false;
                         if (self.status.IsRepeat == true) {
-                            self.ane.Children.Clear();
+                            self.activeCanvas.Children.Clear();
                             self.bulletStatus.InitCommentPos(true);
                             if (self.start_flag) {
                                 self.player.Position = self.range_start;
@@ -448,7 +448,7 @@ namespace Cometan2
                             }
                             self.PlayMedia();
                         } else if (self.status.IsStopEnd == true) {
-                            self.ane.Children.Clear();
+                            self.activeCanvas.Children.Clear();
                             self.bulletStatus.InitCommentPos(true);
                             if (self.start_flag) {
                                 self.player.Position = self.range_start;
@@ -476,7 +476,7 @@ namespace Cometan2
                         }
                     }
                 }
-                self.anh.Value = self.CurrentTS.TotalSeconds;
+                self.seekbar.Value = self.CurrentTS.TotalSeconds;
             } else {
                 // After the end, the clock shows the held time rather than the player position.
                 self.CurrentTS = self.Ts_after;
@@ -534,7 +534,7 @@ namespace Cometan2
                 self.StopMedia();
                 self.RandomMovie();
             } else {
-                // With no comments there is nothing to show after the end. Because bhc is still
+                // With no comments there is nothing to show after the end. Because IsPlaying is still
                 // set while playing, PlayMedia takes its pause branch here.
                 if ((self.cd == null || self.cd.Count == 0)) {
                     self.PlayMedia();
@@ -546,24 +546,24 @@ namespace Cometan2
                 self.player.Pause();
                 self.IsAfter = true;
                 self.Ts_after = self.player.NaturalDuration.TimeSpan;
-                self.aoc.Start();
+                self.timer_after.Start();
             }
         }
 
         /// <summary>
-        /// Handles a deferred open request held in apl. It is cleared before acting so it runs
-        /// once. Code 1 sets apm and reloads the current source, code 2 only toggles playback, and
+        /// Handles a deferred open request held in pendingOpen. It is cleared before acting so it runs
+        /// once. Code 1 sets reloadFlag and reloads the current source, code 2 only toggles playback, and
         /// any other code is dropped.
         /// </summary>
         private void ProcessPendingOpen()
         {
             MainWindow self = this;
-            if (self.apl != 0) {
-                int pending = self.apl;
-                self.apl = 0;
+            if (self.pendingOpen != 0) {
+                int pending = self.pendingOpen;
+                self.pendingOpen = 0;
                 switch (pending) {
                     case 1:
-                        self.apm = 1;
+                        self.reloadFlag = 1;
                         break;
                     case 2:
                         self.PlayMedia();
@@ -576,27 +576,27 @@ namespace Cometan2
         }
 
         /// <summary>
-        /// Second stage of the deferred end-of-file chain: apj is consumed once and cleared. Code 2
-        /// also sets apk so ProcessPendingNextStop stops the player afterwards. Code 3 sets api to
+        /// Second stage of the deferred end-of-file chain: pendingEndAction is consumed once and cleared. Code 2
+        /// also sets pendingNextStop so ProcessPendingNextStop stops the player afterwards. Code 3 sets pendingStopAction to
         /// 6, which comes back here as code 4.
         /// </summary>
         private void ProcessPendingEndAction()
         {
             MainWindow self = this;
-            if (self.apj != 0) {
-                int action = self.apj;
-                self.apj = 0;
+            if (self.pendingEndAction != 0) {
+                int action = self.pendingEndAction;
+                self.pendingEndAction = 0;
                 switch (action) {
                     case 1:
                         self.PlayMedia();
                         break;
                     case 2:
                         self.NextMovie();
-                        self.apk = 1;
+                        self.pendingNextStop = 1;
                         break;
                     case 3:
                         self.RandomMovie();
-                        self.api = 6;
+                        self.pendingStopAction = 6;
                         break;
                     // Stops and rewinds, then resumes playback unless the settings ask to start
                     // paused.
@@ -611,32 +611,32 @@ namespace Cometan2
         }
 
         /// <summary>
-        /// First stage of the chain: api codes from QueueEndAction map to apj codes (1 to 1, 2 to
+        /// First stage of the chain: pendingStopAction codes from QueueEndAction map to pendingEndAction codes (1 to 1, 2 to
         /// 2, 4 to 3, 6 to 4). Mapped codes, and code 3 which maps to nothing, end with StopMedia.
         /// </summary>
         private void ProcessPendingStopAction()
         {
             MainWindow self = this;
-            if (self.api != 0) {
-                int action = self.api;
-                self.api = 0;
+            if (self.pendingStopAction != 0) {
+                int action = self.pendingStopAction;
+                self.pendingStopAction = 0;
                 switch (action) {
                     case 1:
-                        self.apj = 1;
+                        self.pendingEndAction = 1;
                         break;
                     case 2:
-                        self.apj = 2;
+                        self.pendingEndAction = 2;
                         break;
                     case 3:
                         break;
                     case 4:
-                        self.apj = 3;
+                        self.pendingEndAction = 3;
                         break;
                     case 6:
-                        self.apj = 4;
+                        self.pendingEndAction = 4;
                         break;
                     // With no comments loaded the player just stops. Otherwise the position is
-                    // held at the end with IsAfter set, so the clock reads Ts_after while aoc
+                    // held at the end with IsAfter set, so the clock reads Ts_after while timer_after
                     // runs.
                     case 5:
                         if ((self.cd == null || self.cd.Count == 0)) {
@@ -646,7 +646,7 @@ namespace Cometan2
                         self.player.Position = self.player.NaturalDuration.TimeSpan;
                         self.IsAfter = true;
                         self.Ts_after = self.player.NaturalDuration.TimeSpan;
-                        self.aoc.Start();
+                        self.timer_after.Start();
                         return;
                     default:
                         return;
@@ -658,9 +658,9 @@ namespace Cometan2
         private void ProcessPendingNextStop()
         {
             MainWindow self = this;
-            if (self.apk != 0) {
-                int step = self.apk;
-                self.apk = 0;
+            if (self.pendingNextStop != 0) {
+                int step = self.pendingNextStop;
+                self.pendingNextStop = 0;
                 if (step == 1) {
                     self.StopMedia();
                 }
@@ -668,24 +668,24 @@ namespace Cometan2
         }
 
         /// <summary>
-        /// Only AutoNext acts at once, by queuing apj 2 and stopping. The other modes are queued in
-        /// api for ProcessPendingStopAction. The checks run in priority order: repeat, next, stop,
+        /// Only AutoNext acts at once, by queuing pendingEndAction 2 and stopping. The other modes are queued in
+        /// pendingStopAction for ProcessPendingStopAction. The checks run in priority order: repeat, next, stop,
         /// random, then hold at end.
         /// </summary>
         private void QueueEndAction()
         {
             MainWindow self = this;
             if (self.status.IsRepeat == true) {
-                self.api = 1;
+                self.pendingStopAction = 1;
             } else if (self.status.IsAutoNext == true) {
-                self.apj = 2;
+                self.pendingEndAction = 2;
                 self.StopMedia();
             } else if (self.status.IsStopEnd == true) {
-                self.api = 3;
+                self.pendingStopAction = 3;
             } else if (self.status.IsRandom == true) {
-                self.api = 4;
+                self.pendingStopAction = 4;
             } else {
-                self.api = 5;
+                self.pendingStopAction = 5;
             }
         }
 
@@ -701,12 +701,12 @@ namespace Cometan2
             // Menu entries are numbered from 1 to match the track numbers passed to AudioTrack.
             // Each movie starts with an empty menu.
             self.menu_AudioTrack.Items.Clear();
-            self.aov = self.player.CountAudioTrack;
-            if ((self.aov != 0)) {
+            self.audioTrackCount = self.player.CountAudioTrack;
+            if ((self.audioTrackCount != 0)) {
                 int playerType = self.player.playerType;
                 switch (playerType) {
                     case 1:
-                        for (int track = 1; track <= self.aov; track++) {
+                        for (int track = 1; track <= self.audioTrackCount; track++) {
                             MenuItem item = new MenuItem();
                             item.Header = "オーディオ" + track.ToString();
                             item.IsCheckable = true;
@@ -716,7 +716,7 @@ namespace Cometan2
                         }
                         break;
                     case 2:
-                        for (int track = 1; track <= self.aov; track++) {
+                        for (int track = 1; track <= self.audioTrackCount; track++) {
                             MenuItem item = new MenuItem();
                             item.Header = self.player.TrackName(track);
                             item.IsCheckable = true;
@@ -732,7 +732,7 @@ namespace Cometan2
         private void AudioTrackMenu_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
             MainWindow self = this;
-            // Ignored while apn is set.
+            // Ignored while isAudioTrackUpdating is set.
             if (!(self.isAudioTrackUpdating)) {
                 MenuItem item = (MenuItem)sender;
                 MenuItem parent = (MenuItem)item.Parent;
@@ -768,7 +768,7 @@ namespace Cometan2
         {
             MainWindow self = this;
             // Clears the reload retry counter that MediaFailed increments.
-            self.apo = 0;
+            self.reloadRetryCount = 0;
             // Kept false until setup finishes, so nothing treats the media as open while ranges,
             // aspect and volume are restored. It is set true again just before playback may start.
             self.IsMediaOpend = false;
@@ -779,7 +779,7 @@ namespace Cometan2
             int aspect = -1;
             double volume = -1;
             if (self.player.NaturalDuration.HasTimeSpan) {
-                self.aow = self.player.NaturalDuration.TimeSpan;
+                self.mediaDuration = self.player.NaturalDuration.TimeSpan;
                 if (self.status.IsAjustSize) {
                     self.ChangeSpecSize(1);
                 }
@@ -806,14 +806,14 @@ namespace Cometan2
                         break;
                 }
             } else {
-                self.aow = new TimeSpan();
+                self.mediaDuration = new TimeSpan();
             }
-            self.seekbar1.Maximum = self.aow.TotalSeconds;
-            self.seekbar2.Maximum = self.aow.TotalSeconds;
-            self.seekbar3.Maximum = self.aow.TotalSeconds;
-            self.label_total1.Content = self.aow.ToString("hh\\:mm\\:ss");
-            self.label_total2.Content = self.aow.ToString("hh\\:mm\\:ss");
-            self.label_total3.Content = self.aow.ToString("hh\\:mm\\:ss");
+            self.seekbar1.Maximum = self.mediaDuration.TotalSeconds;
+            self.seekbar2.Maximum = self.mediaDuration.TotalSeconds;
+            self.seekbar3.Maximum = self.mediaDuration.TotalSeconds;
+            self.label_total1.Content = self.mediaDuration.ToString("hh\\:mm\\:ss");
+            self.label_total2.Content = self.mediaDuration.ToString("hh\\:mm\\:ss");
+            self.label_total3.Content = self.mediaDuration.ToString("hh\\:mm\\:ss");
             if (self.status.resumeAspect) {
                 switch (aspect) {
                     case 1:
@@ -834,20 +834,20 @@ namespace Cometan2
                 }
             }
             if (volume >= 0) {
-                // The slider is updated with aml cleared, and aml is restored afterwards, so the
+                // The slider is updated with IsWindowReady cleared, and IsWindowReady is restored afterwards, so the
                 // mute state stays; the player gets the volume here.
-                self.aml = false;
+                self.IsWindowReady = false;
                 self.slider_Volume.Value = volume;
-                self.aml = true;
+                self.IsWindowReady = true;
                 self.player.Volume = volume;
             }
             self.IsMediaOpend = true;
-            self.aoa.Start();
+            self.timer_position.Start();
             self.ShowActualSizeTitle();
             bool resumed = false;
             // Stored positions are in 10 ms units, so the limit is the duration in the same units.
             // A 10-minute file (600000 ms) gives a limit of 60000.
-            var limit = (int)(self.aow.TotalMilliseconds / 10);
+            var limit = (int)(self.mediaDuration.TotalMilliseconds / 10);
             // Resume only when the saved position is past 4 s (400 units) and more than 2 s (200
             // units) before the end. Otherwise the file starts from the beginning.
             if (vpos > 400 && vpos < limit - 200) {
@@ -855,7 +855,7 @@ namespace Cometan2
                 // Converts 10 ms units to milliseconds. For example, 30000 units gives 300000 ms,
                 // which is 5 minutes.
                 time = new TimeSpan(0, 0, 0, 0, (int)(vpos * 10));
-                if (time < self.aow) {
+                if (time < self.mediaDuration) {
                     switch (self.player.playerType) {
                         case 0:
                         case 1:
@@ -870,10 +870,10 @@ namespace Cometan2
             }
             if (endRange > -1) {
                 time = new TimeSpan(0, 0, 0, 0, (int)(endRange * 10));
-                if (time < self.aow) {
+                if (time < self.mediaDuration) {
                     // The end point is passed both as a fraction of the duration and as a time. 90
                     // s into a 600 s file gives 0.15.
-                    var endRatio = time.TotalSeconds / self.aow.TotalSeconds;
+                    var endRatio = time.TotalSeconds / self.mediaDuration.TotalSeconds;
                     self.setRangEnd(endRatio, time);
                 }
             }
@@ -881,8 +881,8 @@ namespace Cometan2
                 time = new TimeSpan(0, 0, 0, 0, (int)(startRange * 10));
                 // Unlike the end point, a start point equal to the full duration is still
                 // accepted.
-                if (time <= self.aow) {
-                    var startRatio = time.TotalSeconds / self.aow.TotalSeconds;
+                if (time <= self.mediaDuration) {
+                    var startRatio = time.TotalSeconds / self.mediaDuration.TotalSeconds;
                     self.setRange(startRatio, time);
                 }
             }
@@ -918,13 +918,13 @@ namespace Cometan2
             self.StopMedia();
             // Retries a failed open up to three times by clearing and reassigning the same source.
             // After the third failure the counter resets and playback stays stopped.
-            if ((self.apo < 3)) {
-                self.apo++;
+            if ((self.reloadRetryCount < 3)) {
+                self.reloadRetryCount++;
                 var source = self.player.Source;
                 self.player.Source = null;
                 self.player.Source = source;
             } else {
-                self.apo = 0;
+                self.reloadRetryCount = 0;
                 self.StopMedia();
             }
         }
@@ -932,14 +932,14 @@ namespace Cometan2
         private void Wmp_MediaError(object sender, AxWMPLib._WMPOCXEvents_MediaErrorEvent e)
         {
             MainWindow self = this;
-            // A playback error clears a pending open request through apl. If media was open, it is
+            // A playback error clears a pending open request through pendingOpen. If media was open, it is
             // marked closed and code 1 is queued for ProcessPendingOpen.
             self.axWmp.close();
             self.speed_ratio = 1;
             self.player.SpeedRatio = 1;
             if (self.IsMediaOpend) {
                 self.IsMediaOpend = false;
-                self.apl = 1;
+                self.pendingOpen = 1;
                 self.StopMedia();
             }
         }
@@ -959,7 +959,7 @@ namespace Cometan2
                 self.StopMedia();
                 self.RandomMovie();
             } else {
-                // Same end-of-file rules as Vlc_EndReached, minus its aou.EndReached call.
+                // Same end-of-file rules as Vlc_EndReached, minus its axAxVLC.EndReached call.
                 if ((self.cd == null || self.cd.Count == 0)) {
                     self.PlayMedia();
                     return;
@@ -967,7 +967,7 @@ namespace Cometan2
                 self.player.Pause();
                 self.IsAfter = true;
                 self.Ts_after = self.player.NaturalDuration.TimeSpan;
-                self.aoc.Start();
+                self.timer_after.Start();
             }
         }
 

@@ -60,13 +60,13 @@ namespace Cometan2
                 bulletStatus.InitCommentPos(true);
 
                 label_commCount.Content = "Loading....";
-                ang.Content = "Loading....";
+                activeDownStatusLabel.Content = "Loading....";
                 timer_messageOut.Stop();
-                ang.Visibility = System.Windows.Visibility.Visible;
+                activeDownStatusLabel.Visibility = System.Windows.Visibility.Visible;
                 ring_Comm.Visibility = System.Windows.Visibility.Visible;
                 if (dgw != null && dgw.IsVisible)
                     dgw.ring_Comm.Visibility = System.Windows.Visibility.Visible;
-                aog.Start();
+                timer_loadingRing.Start();
 
                 btn_reload.IsEnabled = false;
                 if (com != null)
@@ -109,7 +109,7 @@ namespace Cometan2
                                 {
                                     string temp = await plug.GetCommentAsync(id, plug.limit);
                                     string tempNg = temp;
-                                    // For appending plugins the fetched text goes through aro
+                                    // For appending plugins the fetched text goes through MergeComments
                                     // before it becomes current_xml.
                                     current_xml = MergeComments(tempNg);
                                 }
@@ -118,7 +118,7 @@ namespace Cometan2
                                     current_xml = await plug.GetCommentAsync(id, plug.limit);
                                 }
                             }
-                            // current_id is assigned here, before arp and AutoSave run.
+                            // current_id is assigned here, before LoadComments and AutoSave run.
                             current_id = id;//主にFC2ログイン用にここでID代入してる
                             isSelect = true;
                         }
@@ -271,7 +271,7 @@ namespace Cometan2
 
                     if (isPlugin)
                     {
-                        // Plugin results clear shareNG and always pass true as the second arp
+                        // Plugin results clear shareNG and always pass true as the second LoadComments
                         // argument, whether or not the plugin appends.
                         shareNG = null;
                         // !isSelect marks the data as coming from a local file rather than a
@@ -299,13 +299,13 @@ namespace Cometan2
                         // downloaded.
                         label_commCount.Content = "ID:" + current_id + "/コメント数:" + cd.Count.ToString();
 
-                        ang.Content = "comment:" + cd.Count.ToString();
+                        activeDownStatusLabel.Content = "comment:" + cd.Count.ToString();
                         if (!isSelect) label_commCount.Content += "(ローカル)";
                     }
                     else
                     {
                         label_commCount.Content = "ID:/コメント数:";
-                        ang.Content = "comment:0";
+                        activeDownStatusLabel.Content = "comment:0";
                     }
 
 
@@ -321,14 +321,14 @@ namespace Cometan2
 
                     if (isDo)
                     {
-                        // aof starts only when a load path ran. It appears to be the counterpart
-                        // of aog started above, while a path that did nothing hides the label
+                        // timer_messageOut starts only when a load path ran. It appears to be the counterpart
+                        // of timer_loadingRing started above, while a path that did nothing hides the label
                         // directly.
                         timer_messageOut.Start();
                     }
                     else
                     {
-                        ang.Visibility = System.Windows.Visibility.Hidden;
+                        activeDownStatusLabel.Visibility = System.Windows.Visibility.Hidden;
                     }
 
                     IsLoading = false;

@@ -25,8 +25,8 @@ namespace Cometan2
         // Infomation control event
         private void InfoTimer_Tick(object sender, EventArgs e)
         {
-            aox += 1;
-            if (aox < 30)
+            infoTickCount += 1;
+            if (infoTickCount < 30)
             {
                 return;
             }
@@ -39,7 +39,7 @@ namespace Cometan2
                 return;
             }
 
-            aoi.Stop();
+            timer_info.Stop();
             nicocomInfo.Visibility = ToVisibility(false);
             // Opacity is restored after hiding so the next notice shows at full strength.
             nicocomInfo.Opacity = 1d;
@@ -47,7 +47,7 @@ namespace Cometan2
 
         private void InfoClose_Click(object sender, RoutedEventArgs e)
         {
-            aoi.Stop();
+            timer_info.Stop();
             // The close button removes the notice from the grid instead of hiding it, so later
             // ticks or notices cannot show it again.
             grid_skin.Children.Remove(nicocomInfo);
@@ -93,26 +93,26 @@ namespace Cometan2
             {
                 // The ring turns 20 degrees per tick, and the search window's ring, when shown,
                 // gets the same angle. The angle returns to 0 once it reaches 360.
-                aoy += 20;
-                ring_Comm.RenderTransform = new RotateTransform() {Angle = aoy};
+                ringAngle += 20;
+                ring_Comm.RenderTransform = new RotateTransform() {Angle = ringAngle};
                 if (dgw != null)
                 {
                     if (dgw.IsVisible)
                     {
                         var searchWindow = dgw;
-                        var rotate = new RotateTransform() {Angle = aoy};
+                        var rotate = new RotateTransform() {Angle = ringAngle};
                         searchWindow.ring_Comm.RenderTransform = rotate;
                     }
                 }
 
-                aoy = aoy >= 360 ? 0 : aoy;
+                ringAngle = ringAngle >= 360 ? 0 : ringAngle;
             }
             else
             {
                 // When the ring is hidden the timer stops itself and the angle resets, so the next
                 // showing starts from 0.
-                aog.Stop();
-                aoy = 0;
+                timer_loadingRing.Stop();
+                ringAngle = 0;
             }
         }
 
@@ -122,11 +122,11 @@ namespace Cometan2
             {
                 // After-time advances by one timer interval per tick, and not while paused.
                 if (!(bool) chk_IsPause.IsChecked)
-                    Ts_after += aoc.Interval;
+                    Ts_after += timer_after.Interval;
             }
             else
             {
-                aoc.Stop();
+                timer_after.Stop();
             }
         }
 
@@ -134,14 +134,14 @@ namespace Cometan2
         {
             // When the shift has changed since the last tick, pre_comm is reset to -1 so the next
             // pass does not continue from a position computed under the old shift.
-            if (aph != currentAdvShift)
+            if (preAdvShift != currentAdvShift)
             {
                 bulletStatus.pre_comm = -1;
             }
 
             // Store the current shift only after the comparison, so the next tick detects any
             // later change.
-            aph = currentAdvShift;
+            preAdvShift = currentAdvShift;
 
             UpdateBulletTime((bool) chk_IsPause.IsChecked);
         }
@@ -185,7 +185,7 @@ namespace Cometan2
         {
             var cd = new CommentData() {comment = comment};
             CommentTools.ConvertMail(cd, command);
-            bulletin = new Bulletin(this, cd, ane, chk_IsPause);
+            bulletin = new Bulletin(this, cd, activeCanvas, chk_IsPause);
             bool isScrolling;
             // A comment with neither a vertical nor a horizontal position scrolls. A fixed top,
             // middle or bottom comment also scrolls when the matching telop option is enabled.
@@ -363,7 +363,7 @@ namespace Cometan2
         private int FindCurrentIndex()
         {
             int index = 0;
-            // Scan from the cached index apb toward the current time. If that entry is already
+            // Scan from the cached index scrollIndex toward the current time. If that entry is already
             // later than Ts_media_cp, walk backwards; otherwise walk forwards. Each tick then
             // costs only the distance moved since the last one.
             if (cd[scrollIndex].time > Ts_media_cp)
@@ -398,9 +398,9 @@ namespace Cometan2
             // IsBullet is turned off while the canvas is rebuilt and restored at the end, so no
             // comments are posted onto a canvas in mid-switch.
             bool isBullet = status.IsBullet;
-            // Telop mode 4 and above, together with aml, draws comments in a separate
+            // Telop mode 4 and above, together with IsWindowReady, draws comments in a separate
             // CanvasWindow. That window is created only when none is open and visible.
-            if (status.telop_mode >= 4 && aml)
+            if (status.telop_mode >= 4 && IsWindowReady)
             {
                 status.IsBullet = false;
                 canvas_comment.Children.Clear();
@@ -410,17 +410,17 @@ namespace Cometan2
                     canVw.Show();
                 }
 
-                // ane, anf and ang always point at the active canvas and labels. The rest of the
+                // activeCanvas, activeStatusLabel and activeDownStatusLabel always point at the active canvas and labels. The rest of the
                 // code draws through them, never through the fields directly.
-                ane = canVw.canvas_comment;
-                anf = canVw.lbl_status;
-                ang = canVw.lbl_downstatus;
+                activeCanvas = canVw.canvas_comment;
+                activeStatusLabel = canVw.lbl_status;
+                activeDownStatusLabel = canVw.lbl_downstatus;
             }
             else
             {
-                ane = canvas_comment;
-                anf = lbl_status;
-                ang = lbl_downstatus;
+                activeCanvas = canvas_comment;
+                activeStatusLabel = lbl_status;
+                activeDownStatusLabel = lbl_downstatus;
                 if (canVw != null)
                 {
                     if (canVw.IsVisible)
@@ -431,19 +431,19 @@ namespace Cometan2
 
                 if (status.telop_mode == 1)
                 {
-                    ane.VerticalAlignment = VerticalAlignment.Stretch;
-                    ane.SetBinding(HeightProperty, bind_mediaElement);
+                    activeCanvas.VerticalAlignment = VerticalAlignment.Stretch;
+                    activeCanvas.SetBinding(HeightProperty, bind_mediaElement);
                 }
                 else
                 {
-                    ane.VerticalAlignment = player.VerticalAlignment;
-                    ane.SetBinding(HeightProperty, bind_wmp);
+                    activeCanvas.VerticalAlignment = player.VerticalAlignment;
+                    activeCanvas.SetBinding(HeightProperty, bind_wmp);
                 }
             }
 
             // The canvas receives clicks only when NG-by-click is enabled. Otherwise clicks pass
             // through to the player.
-            ane.IsHitTestVisible = status.NG_click;
+            activeCanvas.IsHitTestVisible = status.NG_click;
 
             status.IsBullet = isBullet;
         }
@@ -683,7 +683,7 @@ namespace Cometan2
             do
             {
                 // The back and forward buttons show the step setting. The slow and fast buttons
-                // show the speed setting. Entries in app are picked per setting, with index 8 used
+                // show the speed setting. Entries in key_type are picked per setting, with index 8 used
                 // for every value outside 0 to 3.
                 int backStep = status.btn_step;
                 do
@@ -790,7 +790,7 @@ namespace Cometan2
                 OpenFiles(ofd.FileNames);
             }
 
-            // asi runs whether the dialog was confirmed or cancelled.
+            // RefreshSortList runs whether the dialog was confirmed or cancelled.
             RefreshSortList();
         }
 
@@ -798,21 +798,21 @@ namespace Cometan2
         {
             get
             {
-                return apc;
+                return _isPosting;
             }
             set
             {
                 // The flag is stored before the label is updated. Setting it true shows
                 // "Sending..." on the active status label.
-                apc = value;
+                _isPosting = value;
                 if ((bool) value)
                 {
-                    ang.Content = "Sending...";
-                    ang.Visibility = ToVisibility(true);
+                    activeDownStatusLabel.Content = "Sending...";
+                    activeDownStatusLabel.Visibility = ToVisibility(true);
                 }
                 else
                 {
-                    ang.Visibility = ToVisibility(false);
+                    activeDownStatusLabel.Visibility = ToVisibility(false);
                 }
             }
         }
