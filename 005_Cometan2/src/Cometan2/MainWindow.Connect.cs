@@ -603,11 +603,11 @@ namespace Cometan2 {
                 return;
             case 111:
                 btn_back2 = (System.Windows.Controls.Button)target;
-                btn_back2.Click += new RoutedEventHandler(btn_forward_Click);
+                btn_back2.Click += new RoutedEventHandler(btn_back_Click);
                 return;
             case 112:
                 btn_foward2 = (System.Windows.Controls.Button)target;
-                btn_foward2.Click += new RoutedEventHandler(btn_back_Click);
+                btn_foward2.Click += new RoutedEventHandler(btn_forward_Click);
                 return;
             case 113:
                 btn_stop2 = (System.Windows.Controls.Button)target;
@@ -754,8 +754,8 @@ namespace Cometan2 {
             case 151:
                 btn_back = (System.Windows.Controls.Button)target;
                 // The back buttons step back and the forward buttons step forward: the body named
-                // btn_forward_Click passes plus false to ControlButton, btn_back_Click passes true.
-                btn_back.Click += new RoutedEventHandler(btn_forward_Click);
+                // btn_back_Click passes plus false to ControlButton, btn_forward_Click passes true.
+                btn_back.Click += new RoutedEventHandler(btn_back_Click);
                 return;
             case 152:
                 btn_slow = (System.Windows.Controls.Button)target;
@@ -771,7 +771,7 @@ namespace Cometan2 {
                 return;
             case 155:
                 btn_foward = (System.Windows.Controls.Button)target;
-                btn_foward.Click += new RoutedEventHandler(btn_back_Click);
+                btn_foward.Click += new RoutedEventHandler(btn_forward_Click);
                 return;
             case 156:
                 btn_reload = (System.Windows.Controls.Button)target;

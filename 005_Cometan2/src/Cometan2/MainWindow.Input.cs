@@ -122,11 +122,11 @@ namespace Cometan2 {
 			ControlButton(status.btn_speed, true);
 		}
 
-		void btn_forward_Click(object b, RoutedEventArgs e) {
+		void btn_back_Click(object b, RoutedEventArgs e) {
 			ControlButton(status.btn_step, false);
 		}
 
-		void btn_back_Click(object b, RoutedEventArgs e) {
+		void btn_forward_Click(object b, RoutedEventArgs e) {
 			ControlButton(status.btn_step, true);
 		}
 

@@ -12,11 +12,8 @@ namespace Cometan2
         /// </summary>
         private void menu_NoFrame_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            bool isTitleBar = !status.IsTitleBar;
-            saveStatus.IsTitleBar = isTitleBar;
-            bool flag = IsFullScreen;
-            if (!flag)
+            status.IsTitleBar = !status.IsTitleBar;
+            if (!IsFullScreen)
             {
                 if (status.IsTitleBar)
                 {
@@ -178,11 +175,8 @@ namespace Cometan2
         /// </summary>
         private void menu_Random_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            bool value = !status.IsRandom;
-            saveStatus.IsRandom = value;
-            bool enabled = status.IsRandom;
-            if (enabled == true)
+            status.IsRandom = !status.IsRandom;
+            if (status.IsRandom)
             {
                 status.IsRepeat = false;
                 status.IsAutoNext = false;
@@ -191,11 +185,8 @@ namespace Cometan2
         }
         private void menu_Loop_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            bool value = !status.IsRepeat;
-            saveStatus.IsRepeat = value;
-            bool enabled = status.IsRepeat;
-            if (enabled == true)
+            status.IsRepeat = !status.IsRepeat;
+            if (status.IsRepeat)
             {
                 status.IsRandom = false;
                 status.IsAutoNext = false;
@@ -204,11 +195,8 @@ namespace Cometan2
         }
         private void menu_AutoplayStep_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            bool value = !status.IsAutoNext;
-            saveStatus.IsAutoNext = value;
-            bool enabled = status.IsAutoNext;
-            if (enabled == true)
+            status.IsAutoNext = !status.IsAutoNext;
+            if (status.IsAutoNext)
             {
                 status.IsRandom = false;
                 status.IsRepeat = false;
@@ -217,11 +205,8 @@ namespace Cometan2
         }
         private void menu_Stop_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            bool value = !status.IsStopEnd;
-            saveStatus.IsStopEnd = value;
-            bool enabled = status.IsStopEnd;
-            if (enabled == true)
+            status.IsStopEnd = !status.IsStopEnd;
+            if (status.IsStopEnd)
             {
                 status.IsRandom = false;
                 status.IsRepeat = false;
@@ -671,9 +656,7 @@ namespace Cometan2
         {
             if (status.IsAutoScroll)
             {
-                SaveStatus saveStatus = status;
-                bool value = false;
-                saveStatus.IsAutoScroll = value;
+                status.IsAutoScroll = false;
                 dataGrid.CanUserSortColumns = true;
                 return;
             }
@@ -719,9 +702,7 @@ namespace Cometan2
         }
         private void menu_mediaMidPos_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            int position = 0;
-            saveStatus.telop_mediaPos = position;
+            status.telop_mediaPos = 0;
             // Changing the media position also resets the transComment offset to 0,0.
             transComment.X = 0.0;
             transComment.Y = 0.0;
@@ -729,18 +710,14 @@ namespace Cometan2
         }
         private void menu_mediaTopPos_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            int position = 1;
-            saveStatus.telop_mediaPos = position;
+            status.telop_mediaPos = 1;
             transComment.X = 0.0;
             transComment.Y = 0.0;
             UpdateMediaPos();
         }
         private void menu_mediaUnderPos_Click(object sender, RoutedEventArgs e)
         {
-            SaveStatus saveStatus = status;
-            int position = 2;
-            saveStatus.telop_mediaPos = position;
+            status.telop_mediaPos = 2;
             transComment.X = 0.0;
             transComment.Y = 0.0;
             UpdateMediaPos();
