@@ -34,9 +34,7 @@ namespace Cometan2
                 base.Left = this.status.def_x * this.dpiRatio;
                 base.Top = this.status.def_y * this.dpiRatio;
             }
-            bool mellow = this.status.MovieTitleView;
-            bool flag2 = mellow;
-            if (flag2)
+            if (this.status.MovieTitleView)
             {
                 // The title bar's visibility follows whichever control bar belongs to the current
                 // preview mode, so it shows and hides along with that bar. For a preViewMode
@@ -70,8 +68,7 @@ namespace Cometan2
             // Comments on the canvas take mouse hits only when NG_click is on. Otherwise clicks
             // pass through to the video.
             this.activeCanvas.IsHitTestVisible = this.status.NG_click;
-            bool visibility = MainWindow.IsBoolVisible(this.dockPanel_side.Visibility);
-            if (visibility)
+            if (MainWindow.IsBoolVisible(this.dockPanel_side.Visibility))
             {
                 this.column_splitter.Width = new GridLength((double)this.status.splitter_width);
             }
@@ -146,8 +143,7 @@ namespace Cometan2
                     A = byte.MaxValue
                 }
             };
-            bool comm_HideHeader = this.status.comm_HideHeader;
-            if (comm_HideHeader)
+            if (this.status.comm_HideHeader)
             {
                 this.dataGrid.HeadersVisibility = DataGridHeadersVisibility.None;
             }
@@ -163,10 +159,9 @@ namespace Cometan2
             this.dataGridColumn5.Visibility = MainWindow.ToVisibility(this.status.comm_visible[4]);
             this.dataGridColumn6.Visibility = MainWindow.ToVisibility(this.status.comm_visible[5]);
             this.dataGridColumn7.Visibility = MainWindow.ToVisibility(this.status.comm_visible[6]);
-            BulletStatus status = this.bulletStatus;
             // This await resumes after the rest of the styling has run, so max_row updates later
             // than the visual settings do.
-            status.max_row = await this.Calc_MaxRow();
+            this.bulletStatus.max_row = await this.Calc_MaxRow();
         }
 
         /// <summary>
@@ -207,9 +202,7 @@ namespace Cometan2
                     }
                     else
                     {
-                        bool alwaysIDSearch = this.status.alwaysIDSearch;
-                        bool flag2 = alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id);
-                        if (flag2)
+                        if (this.status.alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id))
                         {
                             wk_id = this.current_id;
                             gid = await this.ct.GroupIDsGetAsync(wk_id, true);
@@ -223,16 +216,13 @@ namespace Cometan2
                     // The ID shown in the dialog is chosen by the same order of priority. When the
                     // filename branch was taken, it falls back to ct.movie_id.
                     string last_id = this.ct.movie_id;
-                    bool flag3 = this.com != null && !string.IsNullOrEmpty(this.com.tb_id.Text);
-                    if (flag3)
+                    if (this.com != null && !string.IsNullOrEmpty(this.com.tb_id.Text))
                     {
                         last_id = wk_id;
                     }
                     else
                     {
-                        bool alwaysIDSearch2 = this.status.alwaysIDSearch;
-                        bool flag4 = alwaysIDSearch2 && !string.IsNullOrWhiteSpace(this.current_id);
-                        if (flag4)
+                        if (this.status.alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id))
                         {
                             last_id = this.current_id;
                         }
@@ -262,9 +252,7 @@ namespace Cometan2
                         this.timer_messageOut.Stop();
                         this.activeDownStatusLabel.Visibility = Visibility.Visible;
                         this.ring_Comm.Visibility = Visibility.Visible;
-                        bool? isVisible = this.dgw != null && this.dgw.IsVisible;
-                        bool flag5 = isVisible.GetValueOrDefault() && isVisible != null;
-                        if (flag5)
+                        if (this.dgw != null && this.dgw.IsVisible)
                         {
                             this.dgw.ring_Comm.Visibility = Visibility.Visible;
                         }
@@ -309,9 +297,7 @@ namespace Cometan2
                     this.cd = new List<CommentData>();
                     this.bulletStatus.InitCommentPos(true);
                     this.ring_Comm.Visibility = Visibility.Visible;
-                    bool? isVisible = this.dgw != null && this.dgw.IsVisible;
-                    bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
-                    if (flag2)
+                    if (this.dgw != null && this.dgw.IsVisible)
                     {
                         this.dgw.ring_Comm.Visibility = Visibility.Visible;
                     }
@@ -356,9 +342,7 @@ namespace Cometan2
                         this.com.labelCount.Content = this.label_commCount.Content;
                     }
                     this.timer_messageOut.Start();
-                    isVisible = (this.miw != null && this.miw.IsVisible);
-                    bool flag3 = isVisible.GetValueOrDefault() && isVisible != null;
-                    if (flag3)
+                    if (this.miw != null && this.miw.IsVisible)
                     {
                         await this.miw.SetMovieInfo();
                     }
