@@ -394,8 +394,7 @@ namespace Cometan2
         /// </summary>
         private void dataGrid_Sorting(object sender, DataGridSortingEventArgs e)
         {
-            global::System.Windows.Controls.DataGrid grid = dataGrid;
-            grid.SelectedIndex = -1;
+            dataGrid.SelectedIndex = -1;
         }
         private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {

@@ -297,10 +297,10 @@ namespace Cometan2
                             if (self.dgw != null) {
                                 if (self.dgw.IsVisible) {
                                     self.comment_reload();
-                                } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
+                                } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
                                     self.comment_reload();
                                 }
-                            } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
+                            } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
                                 self.comment_reload();
                             }
                         }
@@ -461,10 +461,10 @@ namespace Cometan2
                                 if (self.dgw != null) {
                                     if (self.dgw.IsVisible) {
                                         self.comment_reload();
-                                    } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
+                                    } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
                                         self.comment_reload();
                                     }
-                                } else if (((Visibility)self.dockPanel_side.Visibility) == Visibility.Visible) {
+                                } else if (self.dockPanel_side.Visibility == Visibility.Visible) {
                                     self.comment_reload();
                                 }
                             }

@@ -107,11 +107,9 @@ namespace Cometan2
                                 isPlugin = true;
                                 if (isMustAdd)
                                 {
-                                    string temp = await plug.GetCommentAsync(id, plug.limit);
-                                    string tempNg = temp;
                                     // For appending plugins the fetched text goes through MergeComments
                                     // before it becomes current_xml.
-                                    current_xml = MergeComments(tempNg);
+                                    current_xml = MergeComments(await plug.GetCommentAsync(id, plug.limit));
                                 }
                                 else
                                 {
@@ -138,9 +136,7 @@ namespace Cometan2
                                 isPlugin = true;
                                 if (isMustAdd)
                                 {
-                                    string temp = await plug.GetCommentAsync(id, plug.limit);
-                                    string tempNg = temp;
-                                    current_xml = MergeComments(tempNg);
+                                    current_xml = MergeComments(await plug.GetCommentAsync(id, plug.limit));
                                 }
                                 else
                                 {

@@ -631,7 +631,7 @@ namespace Cometan2
             }
             else
             {
-                dataGridColumn1.ElementStyle = (Style) colLeft;
+                dataGridColumn1.ElementStyle = colLeft;
             }
 
             if (status.dateRight)
@@ -640,7 +640,7 @@ namespace Cometan2
             }
             else
             {
-                dataGridColumn6.ElementStyle = (Style) colLeft;
+                dataGridColumn6.ElementStyle = colLeft;
             }
 
             dock_sort.Visibility = ToVisibility(status.viewSort);
@@ -805,7 +805,7 @@ namespace Cometan2
                 // The flag is stored before the label is updated. Setting it true shows
                 // "Sending..." on the active status label.
                 _isPosting = value;
-                if ((bool) value)
+                if (value)
                 {
                     activeDownStatusLabel.Content = "Sending...";
                     activeDownStatusLabel.Visibility = ToVisibility(true);
