@@ -27,16 +27,14 @@ namespace Cometan2
             // Stored bounds are multiplied by dpiRatio. For example, with def_w 800 and dpiRatio
             // 1.25 the width becomes 1000. At a ratio of exactly 1.0 the current bounds are left
             // alone.
-            if (this.apr != 1.0 && sizeChk)
+            if (this.dpiRatio != 1.0 && sizeChk)
             {
-                base.Width = this.status.def_w * this.apr;
-                base.Height = this.status.def_h * this.apr;
-                base.Left = this.status.def_x * this.apr;
-                base.Top = this.status.def_y * this.apr;
+                base.Width = this.status.def_w * this.dpiRatio;
+                base.Height = this.status.def_h * this.dpiRatio;
+                base.Left = this.status.def_x * this.dpiRatio;
+                base.Top = this.status.def_y * this.dpiRatio;
             }
-            bool mellow = this.status.MovieTitleView;
-            bool flag2 = mellow;
-            if (flag2)
+            if (this.status.MovieTitleView)
             {
                 // The title bar's visibility follows whichever control bar belongs to the current
                 // preview mode, so it shows and hides along with that bar. For a preViewMode
@@ -69,9 +67,8 @@ namespace Cometan2
             BrushColor fontColor = new BrushColor();
             // Comments on the canvas take mouse hits only when NG_click is on. Otherwise clicks
             // pass through to the video.
-            this.ane.IsHitTestVisible = this.status.NG_click;
-            bool visibility = MainWindow.IsBoolVisible(this.dockPanel_side.Visibility);
-            if (visibility)
+            this.activeCanvas.IsHitTestVisible = this.status.NG_click;
+            if (MainWindow.IsBoolVisible(this.dockPanel_side.Visibility))
             {
                 this.column_splitter.Width = new GridLength((double)this.status.splitter_width);
             }
@@ -146,8 +143,7 @@ namespace Cometan2
                     A = byte.MaxValue
                 }
             };
-            bool comm_HideHeader = this.status.comm_HideHeader;
-            if (comm_HideHeader)
+            if (this.status.comm_HideHeader)
             {
                 this.dataGrid.HeadersVisibility = DataGridHeadersVisibility.None;
             }
@@ -163,14 +159,13 @@ namespace Cometan2
             this.dataGridColumn5.Visibility = MainWindow.ToVisibility(this.status.comm_visible[4]);
             this.dataGridColumn6.Visibility = MainWindow.ToVisibility(this.status.comm_visible[5]);
             this.dataGridColumn7.Visibility = MainWindow.ToVisibility(this.status.comm_visible[6]);
-            BulletStatus status = this.bulletStatus;
             // This await resumes after the rest of the styling has run, so max_row updates later
             // than the visual settings do.
-            status.max_row = await this.Calc_MaxRow();
+            this.bulletStatus.max_row = await this.Calc_MaxRow();
         }
 
         /// <summary>
-        /// Runs MaxRowCalc on a thread-pool thread and returns its result.
+        /// Runs GetMaxCount on a thread-pool thread and returns its result.
         /// </summary>
         private async Task<int> Calc_MaxRow()
         {
@@ -207,9 +202,7 @@ namespace Cometan2
                     }
                     else
                     {
-                        bool alwaysIDSearch = this.status.alwaysIDSearch;
-                        bool flag2 = alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id);
-                        if (flag2)
+                        if (this.status.alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id))
                         {
                             wk_id = this.current_id;
                             gid = await this.ct.GroupIDsGetAsync(wk_id, true);
@@ -223,16 +216,13 @@ namespace Cometan2
                     // The ID shown in the dialog is chosen by the same order of priority. When the
                     // filename branch was taken, it falls back to ct.movie_id.
                     string last_id = this.ct.movie_id;
-                    bool flag3 = this.com != null && !string.IsNullOrEmpty(this.com.tb_id.Text);
-                    if (flag3)
+                    if (this.com != null && !string.IsNullOrEmpty(this.com.tb_id.Text))
                     {
                         last_id = wk_id;
                     }
                     else
                     {
-                        bool alwaysIDSearch2 = this.status.alwaysIDSearch;
-                        bool flag4 = alwaysIDSearch2 && !string.IsNullOrWhiteSpace(this.current_id);
-                        if (flag4)
+                        if (this.status.alwaysIDSearch && !string.IsNullOrWhiteSpace(this.current_id))
                         {
                             last_id = this.current_id;
                         }
@@ -252,7 +242,7 @@ namespace Cometan2
                     if (cometan_status)
                     {
                         this.label_commCount.Content = "Loading....";
-                        this.ang.Content = "Loading....";
+                        this.activeDownStatusLabel.Content = "Loading....";
                         if (this.com != null)
                         {
                             this.com.labelCount.Content = "Loading....";
@@ -260,17 +250,15 @@ namespace Cometan2
                         // The comment timer is stopped while downloading. RequestCData_OpenXML
                         // starts it again.
                         this.timer_messageOut.Stop();
-                        this.ang.Visibility = Visibility.Visible;
+                        this.activeDownStatusLabel.Visibility = Visibility.Visible;
                         this.ring_Comm.Visibility = Visibility.Visible;
-                        bool? isVisible = this.dgw != null && this.dgw.IsVisible;
-                        bool flag5 = isVisible.GetValueOrDefault() && isVisible != null;
-                        if (flag5)
+                        if (this.dgw != null && this.dgw.IsVisible)
                         {
                             this.dgw.ring_Comm.Visibility = Visibility.Visible;
                         }
                         // current_xml is replaced only on this path. A cancel leaves the previous
                         // value in place.
-                        this.aog.Start();
+                        this.timer_loadingRing.Start();
                         this.current_xml = await global::CommentTools.Cometan.hima_GetCommentAsync(this.gw.rslt.ToArray(), this.gw.last_res.ToArray(), this.status.is20141205, this.status.down_Max, false);
                         return last_id;
                     }
@@ -293,7 +281,7 @@ namespace Cometan2
 
         /// <summary>
         /// Resets the comment list and position state, loads comments for temp_id through
-        /// Comment_OpenXML, and refreshes the count labels. The call is skipped entirely while
+        /// LoadComments, and refreshes the count labels. The call is skipped entirely while
         /// another load is running.
         /// </summary>
         public async Task RequestCData_OpenXML(string temp_id)
@@ -309,13 +297,11 @@ namespace Cometan2
                     this.cd = new List<CommentData>();
                     this.bulletStatus.InitCommentPos(true);
                     this.ring_Comm.Visibility = Visibility.Visible;
-                    bool? isVisible = this.dgw != null && this.dgw.IsVisible;
-                    bool flag2 = isVisible.GetValueOrDefault() && isVisible != null;
-                    if (flag2)
+                    if (this.dgw != null && this.dgw.IsVisible)
                     {
                         this.dgw.ring_Comm.Visibility = Visibility.Visible;
                     }
-                    this.aog.Start();
+                    this.timer_loadingRing.Start();
                     if (this.com != null)
                     {
                         this.com.btn_id.IsEnabled = false;
@@ -323,7 +309,7 @@ namespace Cometan2
                     this.current_id = temp_id;
                     this.LoadComments(false, false);
                     this.current_server = 0;
-                    // current_id is assigned again after Comment_OpenXML, so AutoSave and the labels
+                    // current_id is assigned again after LoadComments, so AutoSave and the labels
                     // use temp_id even if that call changes it.
                     this.current_id = temp_id;
                     this.AutoSave();
@@ -339,7 +325,7 @@ namespace Cometan2
                         string text = "/コメント数:";
                         count = this.cd.Count;
                         labelCount.Content = str + str2 + text + count.ToString();
-                        Label labelOverlay = this.ang;
+                        Label labelOverlay = this.activeDownStatusLabel;
                         string str3 = "comment:";
                         count2 = this.cd.Count;
                         labelOverlay.Content = str3 + count2.ToString();
@@ -347,7 +333,7 @@ namespace Cometan2
                     else
                     {
                         this.label_commCount.Content = "ID:/コメント数:";
-                        this.ang.Content = "comment:0";
+                        this.activeDownStatusLabel.Content = "comment:0";
                     }
                     if (this.com != null)
                     {
@@ -356,9 +342,7 @@ namespace Cometan2
                         this.com.labelCount.Content = this.label_commCount.Content;
                     }
                     this.timer_messageOut.Start();
-                    isVisible = (this.miw != null && this.miw.IsVisible);
-                    bool flag3 = isVisible.GetValueOrDefault() && isVisible != null;
-                    if (flag3)
+                    if (this.miw != null && this.miw.IsVisible)
                     {
                         await this.miw.SetMovieInfo();
                     }
