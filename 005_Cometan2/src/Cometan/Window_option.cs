@@ -28,13 +28,6 @@ namespace Cometan
         private FileEdit fileedit;
         private ColorPicker[] pick = new ColorPicker[pick_max];
         private ColorPicker[] shadow_pick = new ColorPicker[pick_max];
-        /// <summary>
-        /// pick_max is used when the pick and shadow_pick arrays are created, and static
-        /// initializers run in textual order, so it is still 0 at that point. Both arrays are then
-        /// zero-length, and the constructor's stores into pick[0] and onward would throw
-        /// IndexOutOfRangeException. Declaring pick_max before those fields, or making it const,
-        /// gives the arrays their 10 slots.
-        /// </summary>
         private static readonly int pick_max = 10;
         /// <summary>
         /// Ten three-digit ColorPicker indices, one per row from standard to black, in the same
